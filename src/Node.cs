@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using AppKit;
+using Foundation;
+namespace MsgViewer {		
+	/// <summary>
+	/// Outline-view item. It derives from NSObject so it can be handed to AppKit as an item.
+	/// Children live in leaf, and NodeList exposes that same list.
+	/// </summary>
+	public class Node : NSObject {		
+		public Node Parent = null;
+		public IList<Node> leaf = new List<Node> ();
+		public string root;
+		public Node() {}
+		public IList<Node> NodeList{
+			get { return leaf; }
+			set { leaf = value; }
+		}
+		public bool HasChildren{
+			get { return leaf.Count > 0; }
+		}
+		public string Name { get; set; }
+		public string FullName { get; set; }
+		public int itemFlag { get; set; }
+		public int State { get; set; }	//Check Box State		
+		/// <summary>
+		/// Get-only, so it can be set only through the six-argument constructor.
+		/// </summary>
+		public int checkBoxFlag { get;}
+		public int Count { get; set; }
+
+		public Node(string fldname, string FullAddr, string rootName, int flag, int CheckFlag, int iCount){
+			this.Name = fldname;
+			this.FullName = FullAddr;
+			this.itemFlag = flag;
+			this.root = rootName;						
+			this.checkBoxFlag = CheckFlag;
+			this.Count = iCount;
+		}
+
+
+		/// <summary>
+		/// Name must be non-null here, and the parameterless constructor leaves it unset.
+		/// </summary>
+		public override string ToString(){
+			return this.Name.ToString();
+		}
+
+	}
+}
