@@ -163,5 +163,24 @@ namespace MsgViewer
 		public static int EXIT_STATUS = 0;
 		public static int iBKModeG = 1;
 		public static string strProdTypeG = "1";
+		/// <summary>
+		/// Literals that ReadXMLFile uses by name; ReadXMLFile1 spells the same values inline.
+		/// FROM and TO are the mail titles of the table's second and third columns.
+		/// </summary>
+		public const string GLOBAL_CONSTANTS_FROM = "From";
+		public const string GLOBAL_CONSTANTS_TO = "To";
+		public const string GLOBAL_CONSTANTS_EMPTY = "";
+		public const string GLOBAL_CONSTANTS_DOUBLEQUOTES = "\"";
+		public const string GLOBAL_CONSTANTS_SPACE = " ";
+		public const string GLOBAL_CONSTANTS_ANGLELEFTBRACKET = "<";
+		public const string GLOBAL_CONSTANTS_ANGLERIGHTBRACKET = ">";
+		public const string GLOBAL_CONSTANTS_GREATERTHAN = ">";
+		public const string GLOBAL_CONSTANTS_DOT_CHAR = ".";
+		public const string GLOBAL_CONSTANTS_FORWARDSLASH = "/";
+		public const string GLOBAL_CONSTANTS_FALSE_SMALL = "false";
+		public const string GLOBAL_CONSTANTS_TRUE_SMALL = "true";
+		public const int GLOBAL_CONSTANTS_INT_0 = 0;
+		public const int GLOBAL_CONSTANTS_INT_1 = 1;
+		public const int GLOBAL_CONSTANTS_INT_5 = 5;
 	}
 }

@@ -46,4 +46,11 @@ namespace MsgViewer {
 		}
 
 	}
+	/// <summary>
+	/// Check box states kept in Node.State, an int: every new node starts Unchecked.
+	/// </summary>
+	public static class NodeState {
+		public const int Unchecked = 1;
+		public const int Checked = 2;
+	}
 }

@@ -3,7 +3,6 @@ using System.IO;
 using AppKit;
 using Foundation;
 using System.ComponentModel;
-using Aspose.Email.Outlook;
 using Aspose.Email;
 
 namespace MsgViewer
@@ -714,7 +713,7 @@ namespace MsgViewer
 			{				
 				// Opens the saving log at Desktop/TalsaTix/<PRODUCTNAMEDIR>/SavingLog.txt with the
 				// default handler. If the file is missing, the failure only reaches the error log.
-				System.Diagnostics.Process.Start(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop)+"/TalsaTix/"+Constants.PRODUCTNAMEDIR+"/SavingLog.txt");
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop)+"/TalsaTix/"+Constants.PRODUCTNAMEDIR+"/SavingLog.txt") { UseShellExecute = true });
 			}
 			catch (Exception err)
 			{

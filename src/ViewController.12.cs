@@ -6,10 +6,7 @@ using System.ComponentModel;
 using AppKit;
 using ObjCRuntime;
 using Foundation;
-using Include;
 using Microsoft.Win32;
-using Date;
-using ConvertMessage;
 namespace MsgViewer 
 {
 	public partial class ViewController : NSViewController

@@ -13,7 +13,6 @@ using System.Net.NetworkInformation;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.GZip;
-using ICSharpCode.SharpZipLib.Checksums;
 
 namespace MsgViewer
 {
@@ -488,7 +487,7 @@ namespace MsgViewer
 					filePath = filePath + "/TalsaTix/" + Constants.PRODUCTNAMEDIR + "/SavingLog.txt";
 					try
 					{
-						System.Diagnostics.Process.Start(filePath);
+						System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
 					}
 					catch (Exception ex)
 					{
@@ -499,7 +498,7 @@ namespace MsgViewer
 
 				try
 				{
-					System.Diagnostics.Process.Start(Constants.savingDestPath);
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Constants.savingDestPath) { UseShellExecute = true });
 				}
 				catch (Exception ex)
 				{
@@ -539,7 +538,7 @@ namespace MsgViewer
 					filePath = filePath + "/TalsaTix/" + Constants.PRODUCTNAMEDIR + "/SavingLog.txt";
 					try
 					{
-						System.Diagnostics.Process.Start(filePath);
+						System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
 					}
 					catch (Exception ex)
 					{
@@ -550,7 +549,7 @@ namespace MsgViewer
 
 				try
 				{
-					System.Diagnostics.Process.Start(Constants.savingDestPath);
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Constants.savingDestPath) { UseShellExecute = true });
 				}
 				catch (Exception ex)
 				{

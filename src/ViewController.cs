@@ -10,7 +10,6 @@ using AppKit; /* AppKit namespace is a complete wrapper around the system provid
 using System.Runtime.InteropServices; /* DllImport */
 using System.Threading.Tasks; /* Task */
 
-using Aspose.Email.Outlook;
 using ICSharpCode.SharpZipLib;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Runtime.CompilerServices;
@@ -168,9 +167,6 @@ namespace MsgViewer
 
 			try
 			{
-				treeDataSourceObj = new TreeDataSource(nodeTree);
-				TreeOutlineView.DataSource = treeDataSourceObj;
-				TreeOutlineView.Delegate = new TreeDelegate(treeDataSourceObj);
 				tableDataSourceObj = new TableDataSource();
 
 				AddFolderFlag = 0;
@@ -207,9 +203,12 @@ namespace MsgViewer
 			}
 			try
 			{
-				// The root node must exist before the tree data source reads it; AwakeFromNib runs
-				// first and builds the data source while this field is still null.
+				// The root node must exist before the tree data source reads it, so the data source
+				// is built here, after the root, and not in AwakeFromNib, which runs first.
 				nodeTree = new Node ("Desktop", "DesktopRoot", "", 0, 1, 0);
+				treeDataSourceObj = new TreeDataSource(nodeTree);
+				TreeOutlineView.DataSource = treeDataSourceObj;
+				TreeOutlineView.Delegate = new TreeDelegate(treeDataSourceObj);
 			}
 			catch (System.Exception e)
 			{
@@ -947,13 +946,13 @@ namespace MsgViewer
 			try
 			{
 				ret = false;
-				if (inputList.Count == 0)
+				if (inputOLMFilesList.Count == 0)
 				{
 					ret = false;
 				}
 				// The whole list is scanned with no early exit; matching is exact and
 				// case-sensitive on the full path.
-				inputList.ForEach(delegate (string item)
+				inputOLMFilesList.ForEach(delegate (string item)
 				{
 					if (fileName == item)
 					{
@@ -978,11 +977,11 @@ namespace MsgViewer
 				bool ret;
 				ret = false;
 				findFlag = false;
-				if (inputList.Count == 0)
+				if (inputOLMFilesList.Count == 0)
 				{
 					ret = false;
 				}
-				inputList.ForEach(delegate (string item)
+				inputOLMFilesList.ForEach(delegate (string item)
 				{
 					if (fileName == item)
 					{
@@ -994,7 +993,7 @@ namespace MsgViewer
 				{
 					// Only the first matching entry is removed, so any later duplicates of the
 					// same path stay in the list.
-					inputList.Remove(fileName);
+					inputOLMFilesList.Remove(fileName);
 					ret = true;
 
 				}

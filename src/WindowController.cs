@@ -137,7 +137,7 @@ namespace MsgViewer {
 		void TalsaTixClick (Foundation.NSObject sender)
 		{			
 			try {
-				Process.Start (Constants.WEBSITE);
+				Process.Start(new ProcessStartInfo(Constants.WEBSITE) { UseShellExecute = true });
 			}
 			catch (Exception ex) {
 				string strLog = string.Format("{0} exception caught", ex);
@@ -149,7 +149,7 @@ namespace MsgViewer {
 		void BuyClick (Foundation.NSObject sender)
 		{
 			try {
-				Process.Start (Constants.BUYURL);			
+				Process.Start(new ProcessStartInfo(Constants.BUYURL) { UseShellExecute = true });			
 			}
 			catch (Exception ex) {
 				string strLog = string.Format("{0} exception caught", ex);
@@ -161,7 +161,7 @@ namespace MsgViewer {
 		void HelpClick (Foundation.NSObject sender)
 		{			
 			try {
-				Process.Start (Constants.HELPURL);
+				Process.Start(new ProcessStartInfo(Constants.HELPURL) { UseShellExecute = true });
 			}
 			catch (Exception ex) {
 				string strLog = string.Format("{0} exception caught", ex);
