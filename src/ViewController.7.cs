@@ -1043,7 +1043,7 @@ namespace MsgViewer
                             // used.
                             strContentIDPath = strContentIDPath.Replace("&lt;", "<");
                             strContentIDPath = strContentIDPath.Replace("&gt;", ">");
-                            strContentIDPath = strContentIDPath.Replace("amp;", "<");
+                            strContentIDPath = strContentIDPath.Replace("&amp;", "&");
                         }
                         string strFullContentIDPath = strAttachmentFolder + Constants.GLOBAL_CONSTANTS_FORWARDSLASH + strContentIDPath;
                         // Attachments whose source file is missing are left out without a log

@@ -947,7 +947,7 @@ namespace MsgViewer
                             fileURLName = fileURLs[i].Substring(ixSlash + 1);
                             fileURLName = fileURLName.Replace("&lt;", "<");
                             fileURLName = fileURLName.Replace("&gt;", ">");
-                            fileURLName = fileURLName.Replace("amp;", "<");
+                            fileURLName = fileURLName.Replace("&amp;", "&");
                         }
                         string fileOLMURLFileName = strAttachmentsPath + "/" + fileURLName;
 
