@@ -195,13 +195,13 @@ namespace MsgViewer
 
 							inputOLMFilesList.Add(file);
 
-							Node myHitNode = nodeTree;
+							Node myHitNode = node3;
 
 							int foundLevel = 0;
 
-							// myHitNode starts at nodeTree, so the first segment searched is the
-							// selected folder's own name; a folder that already exists in the tree
-							// lets this file reuse it.
+							// myHitNode starts at the selected folder's node, so the first segment
+							// searched is a subfolder below it; a subfolder node already made for
+							// this folder lets this file reuse it.
 							int found = FindNode(ref myHitNode, selPath, file, ref foundLevel);
 
 

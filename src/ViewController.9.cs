@@ -42,8 +42,7 @@ namespace MsgViewer
 				removeFlag=0;
 
 				deleteFlag=1;
-				// Repeats full tree walks until a pass removes nothing, since each pass removes at
-				// most one node per parent.
+				// Repeats full tree walks until a pass removes nothing.
 				while(deleteFlag==1)
 				{
 					deleteFlag=0;
@@ -106,9 +105,10 @@ namespace MsgViewer
 			}
 		}
 		/// <summary>
-		/// Removes at most one checked node per parent per pass, then sets deleteFlag so RemoveItem
-		/// walks the tree again, because changing NodeList while iterating its siblings would break
-		/// the enumeration.
+		/// Removes this node from its parent when it is checked, then sets deleteFlag so RemoveItem
+		/// walks the tree again. The children are walked over a copy of the list, because a child
+		/// that removes itself changes NodeList, and the children of a removed node are still
+		/// visited so their archives leave the input list too.
 		/// </summary>
 		public void DeleteNodes(Node node)
 		{
@@ -162,7 +162,7 @@ namespace MsgViewer
 				}
 				if(node.HasChildren)
 				{
-					foreach(Node subNode in node.leaf)
+					foreach(Node subNode in new System.Collections.Generic.List<Node>(node.leaf))
 						DeleteNodes(subNode);
 				}
 			}
