@@ -614,8 +614,15 @@ namespace MsgViewer
                         worker2.RunWorkerAsync(obj);
                     }
                     // Setting this after the loop tells finishing workers that no more will be
-                    // queued and they may hide the progress UI when the count reaches zero.
+                    // queued and they may hide the progress UI when the count reaches zero. When
+                    // every worker finished before this, none of them hid it, so it is hidden here.
                     AddFileThreadFlag = 1;
+                    if (AddFileThreadCount == 0)
+                    {
+                        HideProgressBar();
+                        ResetFooterStatus();
+                        DisableStopButton();
+                    }
                 }
                 else if (result != 0)
                 {

@@ -28,6 +28,15 @@ namespace MsgViewer.Tests
 
 		public string Run (params string[] lines)
 		{
+			return Run (new StringReader (string.Join ("\n", lines) + "\n"));
+		}
+
+		/// <summary>
+		/// The same with the script read from the given reader, which may hold a line back until
+		/// the program has reached some point.
+		/// </summary>
+		public string Run (TextReader input)
+		{
 			string oldHome = Environment.GetEnvironmentVariable ("HOME");
 			string oldTmp = Environment.GetEnvironmentVariable ("TMPDIR");
 			TextReader oldIn = Console.In;
@@ -36,7 +45,7 @@ namespace MsgViewer.Tests
 			try {
 				Environment.SetEnvironmentVariable ("HOME", Home);
 				Environment.SetEnvironmentVariable ("TMPDIR", Path.Combine (Home, "tmp") + "/");
-				Console.SetIn (new StringReader (string.Join ("\n", lines) + "\n"));
+				Console.SetIn (input);
 				Console.SetOut (output);
 				MethodInfo main = typeof (ViewController).Assembly.EntryPoint;
 				main.Invoke (null, new object[] { new string[0] });
