@@ -93,14 +93,15 @@ namespace MsgViewer.Tests
 			AppRun app = new AppRun ();
 			string olm = app.MakeOlm ("a.olm",
 				"Inbox/m1.xml", Samples.Mail ("Hello", "Ann Lee <ann@acme.example>", new[] { "bob@roe.example" }, new[] { "Cid Cc <cc@x.example>" },
-					new[] { "Bea Bcc <bcc@x.example>" }, "Plain body", attachments: new[] { "report.txt=att0001", "notes.txt=att0002" }),
+					new[] { "Bea Bcc <bcc@x.example>" }, "Plain body", attachments: new[] { "report.txt=att0001", "notes.txt=att&0002" }),
 				"Inbox/m2.xml", Samples.Mail ("Html one", "bob@roe.example", new[] { "ann@acme.example" }, body: "<html><body><p>Hi there</p></body></html>", html: true),
 				"Inbox/com.microsoft.__Attachments/att0001", "report",
-				"Inbox/com.microsoft.__Attachments/att0002", "notes");
+				"Inbox/com.microsoft.__Attachments/att&0002", "notes");
 
 			string output = Browse (app, olm, "select RPaneTable 0", "show", "select RPaneTable 1", "show", "quit");
 
 			Assert.Contains ("\nTab1From: \"Ann Lee\" <ann@acme.example>\nTab1ToLabel: To:\nTab1To: bob@roe.example\nTab1CcLabel: Cc:\nTab1Cc: \"Cid Cc\" <cc@x.example>\nTab1BccLabel: Bcc:\nTab1Bcc: \"Bea Bcc\" <bcc@x.example>\nTab1SubLabel: Subject:\nTab1Sub: Hello\nTab1DateLabel: Date:\nTab1Date: " + Local ("2024-03-04T09:30:00") + "\n", output);
+			// The second file's URL holds an escaped "&", which names the stored file with "&".
 			Assert.Contains ("\nTab1Att: report.txt; notes.txt; \n", output);
 			Assert.Contains ("\nMailBodyTextView: Plain body\n", output);
 			// An HTML mail shows the text of its HTML body.

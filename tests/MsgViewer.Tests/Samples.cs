@@ -32,7 +32,7 @@ namespace MsgViewer.Tests
 				xml.Append ("<OPFMessageCopyAttachmentList>");
 				foreach (string attachment in attachments) {
 					string[] parts = attachment.Split ('=');
-					xml.Append ("<messageAttachment OPFAttachmentContentID=\"\" OPFAttachmentContentType=\"text/plain\" OPFAttachmentName=\"" + parts [0] + "\" OPFAttachmentURL=\"com.microsoft.__Attachments/" + parts [1] + "\"></messageAttachment>");
+					xml.Append ("<messageAttachment OPFAttachmentContentID=\"\" OPFAttachmentContentType=\"text/plain\" OPFAttachmentName=\"" + parts [0] + "\" OPFAttachmentURL=\"com.microsoft.__Attachments/" + Escape (parts [1]) + "\"></messageAttachment>");
 				}
 				xml.Append ("</OPFMessageCopyAttachmentList>\n");
 			}
