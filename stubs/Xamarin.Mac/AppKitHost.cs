@@ -656,6 +656,8 @@ namespace AppKit
 				TypeText(rest);
 			else if (command == "check" && words.Length == 2 && int.TryParse(words[1], out int checkRow))
 				Check(checkRow);
+			else if (command == "expand" && words.Length == 2 && int.TryParse(words[1], out int expandRow))
+				Expand(expandRow);
 			else if (command == "select" && words.Length == 3 && int.TryParse(words[2], out int row))
 				Select(words[1], row);
 			else if (command == "rows" && words.Length == 2)
@@ -755,6 +757,15 @@ namespace AppKit
 			NSObject item = outline?.ItemAtRow(row);
 			if (item != null && outline.Delegate?.GetView(outline, outline.columns.FirstOrDefault(), item) is NSButton button)
 				Press(button, true);
+		}
+
+		// The disclosure triangle of a row: the item opens where the data source calls it expandable.
+		static void Expand(int row)
+		{
+			NSOutlineView outline = Outline();
+			NSObject item = outline?.ItemAtRow(row);
+			if (item != null)
+				outline.ExpandItem(item, false);
 		}
 
 		static void Select(string name, int row)

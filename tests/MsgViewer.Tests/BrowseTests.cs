@@ -6,9 +6,9 @@ namespace MsgViewer.Tests
 {
 	/// <summary>
 	/// J3/J4: a tree click lists a folder's items in RPaneTable, a row click shows one item.
-	/// Each archive holds one folder, so the folder is tree row 2 (row 1 is the archive). The
-	/// files of a folder are read in directory order, so rows of different files are matched
-	/// wherever they stand.
+	/// Each archive holds one top-level folder, so it is tree row 2 (row 1 is the archive); a
+	/// deeper folder is reached by opening the rows above it. The files of a folder are read in
+	/// directory order, so rows of different files are matched wherever they stand.
 	/// </summary>
 	public class BrowseTests
 	{
@@ -91,14 +91,19 @@ namespace MsgViewer.Tests
 		public void AMailRowClickShowsTheHeadersAttachmentsAndBody ()
 		{
 			AppRun app = new AppRun ();
+			// Mail lies below the account folder, as in an archive of Outlook for Mac.
+			const string inbox = "Accounts/ann@acme.example/com.microsoft.__Messages/Inbox/";
 			string olm = app.MakeOlm ("a.olm",
-				"Inbox/m1.xml", Samples.Mail ("Hello", "Ann Lee <ann@acme.example>", new[] { "bob@roe.example" }, new[] { "Cid Cc <cc@x.example>" },
+				inbox + "m1.xml", Samples.Mail ("Hello", "Ann Lee <ann@acme.example>", new[] { "bob@roe.example" }, new[] { "Cid Cc <cc@x.example>" },
 					new[] { "Bea Bcc <bcc@x.example>" }, "Plain body", attachments: new[] { "report.txt=att0001", "notes.txt=att&0002" }),
-				"Inbox/m2.xml", Samples.Mail ("Html one", "bob@roe.example", new[] { "ann@acme.example" }, body: "<html><body><p>Hi there</p></body></html>", html: true),
-				"Inbox/com.microsoft.__Attachments/att0001", "report",
-				"Inbox/com.microsoft.__Attachments/att&0002", "notes");
+				inbox + "m2.xml", Samples.Mail ("Html one", "bob@roe.example", new[] { "ann@acme.example" }, body: "<html><body><p>Hi there</p></body></html>", html: true),
+				inbox + "com.microsoft.__Attachments/att0001", "report",
+				inbox + "com.microsoft.__Attachments/att&0002", "notes");
 
-			string output = Browse (app, olm, "select RPaneTable 0", "show", "select RPaneTable 1", "show", "quit");
+			string output = app.Run ("click Add File", olm, "", "wait", "expand 2", "expand 3", "expand 4", "tree", "select TreeOutlineView 5", "wait",
+				"select RPaneTable 0", "show", "select RPaneTable 1", "show", "quit");
+
+			Assert.Contains ("\n5           [ ] Inbox (2 )\n", output);
 
 			Assert.Contains ("\nTab1From: \"Ann Lee\" <ann@acme.example>\nTab1ToLabel: To:\nTab1To: bob@roe.example\nTab1CcLabel: Cc:\nTab1Cc: \"Cid Cc\" <cc@x.example>\nTab1BccLabel: Bcc:\nTab1Bcc: \"Bea Bcc\" <bcc@x.example>\nTab1SubLabel: Subject:\nTab1Sub: Hello\nTab1DateLabel: Date:\nTab1Date: " + Local ("2024-03-04T09:30:00") + "\n", output);
 			// The second file's URL holds an escaped "&", which names the stored file with "&".

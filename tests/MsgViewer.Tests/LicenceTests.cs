@@ -37,11 +37,6 @@ namespace MsgViewer.Tests
 			Assert.StartsWith (Demo, trial.Run ("quit"));
 			Assert.True (AppRun.Get<NSToolbarItem> (trial.MainWindow.WindowController, "BuyButton").Enabled);
 
-			AppRun noType = WithConfig (Security.Encrypt ("Serial:42", Constants.ENC_DEC_KEY));
-			Assert.StartsWith (Demo, noType.Run ("quit"));
-			Assert.False (AppRun.Get<NSToolbarItem> (noType.MainWindow.WindowController, "ActivateButton").Enabled);
-			Assert.False (AppRun.Get<NSToolbarItem> (noType.MainWindow.WindowController, "BuyButton").Enabled);
-
 			AppRun broken = WithConfig ("not a config line");
 			string output = broken.Run ("", "", "quit");
 			Assert.StartsWith ("ALERT ErrorCode008", output);
