@@ -457,13 +457,14 @@ namespace MsgViewer
                                             {
                                                 // Check1 with Check11 keeps only senders whose
                                                 // address contains Check1Text, compared
-                                                // case-insensitively. Check1 without Check11, or no
-                                                // Check1, writes every sender.
+                                                // case-insensitively; an item without a sender keeps
+                                                // none. Check1 without Check11, or no Check1, writes
+                                                // every sender.
                                                 if (Constants.Check1 == 1)//Contain in from
                                                 {
                                                     if (Constants.Check11 == 1)
                                                     {
-                                                        if (message1.From.Address.IndexOf(Constants.Check1Text, StringComparison.OrdinalIgnoreCase) < 0)
+                                                        if (message1.From == null || message1.From.Address.IndexOf(Constants.Check1Text, StringComparison.OrdinalIgnoreCase) < 0)
                                                         {
                                                             bTagMatched = false;
                                                         }
@@ -529,10 +530,6 @@ namespace MsgViewer
                                                 }
                                                 else
                                                 {
-                                                    // In this branch the message is marked as exported
-                                                    // before the sender lookup, so it counts even when
-                                                    // its sender is already listed for this folder.
-                                                    bExported = true;
                                                     try
                                                     {
                                                         if ((strProductType == "1") && (iTotAttCountGlobal >= 25))

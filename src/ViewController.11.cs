@@ -577,10 +577,8 @@ namespace MsgViewer
 				for (int i=0; i < iFileCountForDispaly; i++)
 				{
 					// Each list is filled at its own pace during export, so a row is added only
-					// when every list already holds an entry at that index. TotEmailAddCountList
-					// is not in this check, so a shorter list throws and sends the loop into the
-					// catch.
-					if(inputListFin.Count>=(i+1) && TotMailCountList.Count >= (i + 1) && TotExportedCountList.Count >= (i + 1) && ExportedStatusList.Count >= (i + 1))
+					// when every list already holds an entry at that index.
+					if(inputListFin.Count>=(i+1) && TotMailCountList.Count >= (i + 1) && TotExportedCountList.Count >= (i + 1) && TotEmailAddCountList.Count >= (i + 1) && ExportedStatusList.Count >= (i + 1))
 						Tab22DataSourceObj.Tab22TableList.Add(new Tab22Table(inputListFin[i], TotMailCountList[i].ToString(), TotExportedCountList[i].ToString(), TotEmailAddCountList[i].ToString(), ExportedStatusList[i]));
 				}
 		

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Collections.Generic;
 using Foundation;
 using AppKit;
@@ -74,12 +75,12 @@ namespace MsgViewer
 				foundLevel = 0;
 				Node node1 = null;
 
-				// Each segment is searched from the node matched for the previous one, so a later
-				// segment only matches below the earlier match.
+				// Each segment is searched among the children of the node matched for the previous
+				// one, so a later segment only matches directly below the earlier match.
 				for (j = 0; j < nLen - 1; j++)
 				{
 					found = 0;
-					node = searchFolder(node, abc[j], ref found);
+					node = node.leaf.FirstOrDefault(subnode => subnode.Name == abc[j]);
 					// A miss stops the walk but keeps the last match in node1, so a partial prefix
 					// still counts as found.
 					if (node == null)
@@ -168,7 +169,7 @@ namespace MsgViewer
 					}
 					node1.Parent = this.nodeTree;
 					node1.State = 1;
-					this.nodeTree.NodeList.Add(node1);
+					InvokeOnMainThread(() => { this.nodeTree.NodeList.Add(node1); });
 					Node node3 = node1;
 					foreach (string file in files1)
 					{
@@ -205,10 +206,10 @@ namespace MsgViewer
 							int found = FindNode(ref myHitNode, selPath, file, ref foundLevel);
 
 
-							// node4 defaults to the folder node, so a file sitting directly in the
-							// selected folder is attached to that node when no subfolder nodes are
-							// made.
-							Node node4 = node1;
+							// node4 defaults to the selected folder's node, so a file sitting directly
+							// in the selected folder is attached to that node when no subfolder nodes
+							// are made.
+							Node node4 = node3;
 							string[] subDirs = getSubDirInfo(selPath, file);
 							if (subDirs == null)
 							{
@@ -220,7 +221,7 @@ namespace MsgViewer
 							// is created, under the found "x".
 							if (found == 1)
 							{
-								node1 = myHitNode;
+								node4 = node1 = myHitNode;
 								// Stops before the last element, which is the file name rather
 								// than a folder.
 								for (Int32 m = foundLevel; m < subDirs.Length - 1; m++)
@@ -241,7 +242,7 @@ namespace MsgViewer
 									}
 									node4.State = 1;
 									node4.Parent = node1;
-									node1.NodeList.Add(node4);
+									InvokeOnMainThread(() => { node1.NodeList.Add(node4); });
 									node1 = node4;
 								}
 							}
@@ -272,7 +273,7 @@ namespace MsgViewer
 									}
 									node4.State = 1;
 									node4.Parent = node1;
-									node1.NodeList.Add(node4);
+									InvokeOnMainThread(() => { node1.NodeList.Add(node4); });
 									node1 = node4;
 								}
 							}
@@ -319,8 +320,9 @@ namespace MsgViewer
 								Log.WriteErrorLog(" " + valString + " in VC.AFT01");
 							}
 							// The file node is linked into the tree only after its contents are
-							// filled, and RefreshTree is then queued on the main thread.
-							node4.NodeList.Add(node2);
+							// filled, on the main thread, which alone changes the tree the outline
+							// view reads; RefreshTree is then queued there.
+							InvokeOnMainThread(() => { node4.NodeList.Add(node2); });
 							BeginInvokeOnMainThread(() => { RefreshTree(); });
 						}
 						catch (Exception ex)
@@ -658,6 +660,7 @@ namespace MsgViewer
 				{
 					BeginInvokeOnMainThread(() => { UpdateZeroCountFooterLabel(); });
 					iTableTreadFlag = 0;
+					stopFlag = 0;
 					BeginInvokeOnMainThread(() => { HideProgressBar(); });
 					BeginInvokeOnMainThread(() => { DisableStopButton(); });
 					return;

@@ -92,7 +92,7 @@ namespace MsgViewer
 						string spouse = string.Empty;
 						string birthDay = string.Empty;
 
-						XmlTextReader reader = new XmlTextReader(strPath);
+						using XmlTextReader reader = new XmlTextReader(strPath);
 						// With no resolver, the reader does not load external DTDs or entities
 						// referenced by the file.
 						reader.XmlResolver = null;
@@ -208,12 +208,11 @@ namespace MsgViewer
 																	if (emailTmpName[emailTmpName.Length - 1] == ' ') { emailTmpName = emailTmpName.Remove(emailTmpName.Length - 1, 1); }
 																	if (emailTmpName[emailTmpName.Length - 1] == '"') { emailTmpName = emailTmpName.Remove(emailTmpName.Length - 1, 1); }
 																	emailTemp = emailTemp.Remove(idx2, emailTemp.Length - idx2);
-																	// nameTemp grows only for entries that have a name,
-																	// while mail grows for every entry. Index i pairs a
-																	// name with its address only when every entry before
-																	// it had a name.
-																	nameTemp.Add(emailTmpName);
 																}
+																// nameTemp grows for every entry, as mail does, with
+																// an empty name where the entry has none, so index i
+																// pairs each name with its address.
+																nameTemp.Add(emailTmpName);
 																emailTemp = emailTemp.Replace("OPFContactEmailAddressAddress=", "");
 
 																if (emailTemp[0] == '"') { emailTemp = emailTemp.Remove(0, 1); }
@@ -626,11 +625,10 @@ namespace MsgViewer
 													contactVCF += "\n";
 												}
 
-												// This check leaves out the street, so a home
-												// address holding only a street is not written. The
-												// business check above includes the street but not
-												// the state.
-												if (homeCity.Length > 0 || homeState.Length > 0 || homeZip.Length > 0 || homeCountry.Length > 0)
+												// A home address is written when any of its parts
+												// is set. The business check above includes the
+												// street but not the state.
+												if (homeAddress.Length > 0 || homeCity.Length > 0 || homeState.Length > 0 || homeZip.Length > 0 || homeCountry.Length > 0)
 												{
 													try
 													{
@@ -672,8 +670,7 @@ namespace MsgViewer
 													// Newlines become the two characters \n so the note
 													// stays on one line.
 													notesYC = notesYC.Replace("\r\n", @"\n"); notesYC = notesYC.Replace("\n", @"\n");
-													contactVCF += "NOTE;CHARSET=WINDOWS-1252;ENCODING=QUOTED-PRINTABLE:";
-													contactVCF += "NOTE;ENCODING=QUOTED-PRINTABLE:";
+													contactVCF += "NOTE:";
 													contactVCF += notesYC; contactVCF += "\n";
 												}
 												if (anniversaryVCF.Length > 0) { contactVCF += "X-ANNIVERSARY:"; contactVCF += anniversaryVCF; contactVCF += "\n"; }
@@ -772,7 +769,7 @@ namespace MsgViewer
 												}
 												catch (Exception eh)
 												{
-													sw.Close(); string exh = string.Format("{0} exception caught", eh);
+													sw?.Close(); string exh = string.Format("{0} exception caught", eh);
 													Log.WriteErrorLog(" " + exh + " in VC.RFS043");
 												}
 											}

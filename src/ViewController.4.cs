@@ -116,7 +116,7 @@ namespace MsgViewer
 
                         // Setting XmlResolver to null stops the reader from fetching any external
                         // DTD or entity while parsing.
-                        XmlTextReader reader = new XmlTextReader(strPath);
+                        using XmlTextReader reader = new XmlTextReader(strPath);
                         reader.XmlResolver = null;
                         // Holds the last tag seen, as "<name>" after a start tag and "</name>"
                         // after an end tag. Text nodes are routed to a field by this value, and
@@ -274,8 +274,10 @@ namespace MsgViewer
                                                                         nameStr = nameStr.Remove(nameStr.Length - 1, 1);
 
                                                                     tmpEmailAdr = tmpEmailAdr.Remove(i_startName2, tmpEmailAdr.Length - i_startName2);  // remove name
-                                                                    grpMemberFirstNames.Add(nameStr);
                                                                 }
+                                                                // Every entry adds a name, empty when it has none, so
+                                                                // the names stay paired with the emails.
+                                                                grpMemberFirstNames.Add(nameStr);
 
                                                                 tmpEmailAdr = tmpEmailAdr.Replace(@"OPFContactEmailAddressAddress=", "");
                                                                 if (tmpEmailAdr[0] == '"')
@@ -346,11 +348,10 @@ namespace MsgViewer
                                                             while (true)
                                                             {
                                                                 int i_startName = s1.IndexOf(@"OPFContactEmailAddressAddress");
-                                                                // Here the segment ends at the next attribute whose
-                                                                // name begins with OPFContactEmailAddress, of
-                                                                // whatever kind. This is a shorter boundary than the
-                                                                // Type attribute used for group members.
-                                                                int i_endName = s1.IndexOf(@"OPFContactEmailAddress", i_startName + 1);
+                                                                // The segment ends at the Type attribute, as for
+                                                                // group members, so it holds the Name attribute
+                                                                // that follows the address.
+                                                                int i_endName = s1.IndexOf(@"OPFContactEmailAddressType", i_startName + 1);
                                                                 if ((i_startName == -1) || (i_endName == -1))
                                                                     break;
 
@@ -834,7 +835,7 @@ namespace MsgViewer
                                                     vCard += ";";
                                                     vCard += "\n";
                                                 }
-                                                if (privateStreet.Length > 0 || home_city.Length > 0 || home_state.Length > 0 || home_zip.Length > 0 || home_country.Length > 0)
+                                                if (privateStreet.Length > 0 || home_street.Length > 0 || home_city.Length > 0 || home_state.Length > 0 || home_zip.Length > 0 || home_country.Length > 0)
                                                 {
                                                     try
                                                     {
@@ -922,7 +923,7 @@ namespace MsgViewer
                                                     string cconn = ccc.ToString() + "n";
                                                     body = body.Replace("\r\n", cconn);
                                                     body = body.Replace("\n", cconn);
-                                                    vCard += "NOTE;ENCODING=QUOTED-PRINTABLE:";
+                                                    vCard += "NOTE:";
                                                     vCard += body;
                                                     vCard += "\n";
                                                 }
@@ -998,8 +999,11 @@ namespace MsgViewer
 
                                                         // Saving to MSG in memory and loading it back as a
                                                         // MapiMessage is the route used here to get a
-                                                        // MailMessage from the contact.
+                                                        // MailMessage from the contact. The stream is
+                                                        // rewound after saving, so loading reads it from its
+                                                        // start.
                                                         mapiContact.Save(mStream, ContactSaveFormat.Msg);
+                                                        mStream.Position = 0;
                                                         MapiMessage mapiMsg = MapiMessage.FromStream(mStream);
                                                         MailConversionOptions mailOptions = new MailConversionOptions();
                                                         // Each converted contact replaces the caller's
@@ -1015,7 +1019,7 @@ namespace MsgViewer
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    sw.Close();
+                                                    sw?.Close();
                                                     string msg = string.Format("{0} exception caught", ex);
                                                     Log.WriteErrorLog(" " + msg + " in VC.RFS043");
                                                 }

@@ -68,6 +68,7 @@ namespace MsgViewer
 						string CCOPTIONAL_ATTENDEES = string.Empty;
 						string CCRESOURCES = string.Empty;
 						string CCLOCATION = string.Empty;
+						string CCEVENT_LOCATION = string.Empty;
 						string CCSPEC_DATE = string.Empty;
 						string CCRECURRENCE_DESCRIPTION = string.Empty;
 						string CCRECURRENCE_UNTIL = string.Empty;
@@ -86,7 +87,7 @@ namespace MsgViewer
 						string storageDNCCID = string.Empty;
 						string organizerID = string.Empty;
 
-						var reader = new XmlTextReader(strPath);
+						using var reader = new XmlTextReader(strPath);
 						// With no resolver, the reader does not fetch external DTDs or entities
 						// named in the export.
 						reader.XmlResolver = null;
@@ -140,6 +141,7 @@ namespace MsgViewer
 										CCOPTIONAL_ATTENDEES = string.Empty;
 										CCRESOURCES = string.Empty;
 										CCLOCATION = string.Empty;
+										CCEVENT_LOCATION = string.Empty;
 										CCSPEC_DATE = string.Empty;
 										CCRECURRENCE_DESCRIPTION = string.Empty;
 										CCRECURRENCE_UNTIL = string.Empty;
@@ -222,6 +224,15 @@ namespace MsgViewer
 									{
 										CCLOCATION =reader.Value;
 									}
+									else if(strContent ==  "<OPFCalendarEventCopyLocation>")
+									{
+										CCEVENT_LOCATION = reader.Value;
+									}
+									else if(strContent ==  "<OPFRecurrenceGetPatternEndDate>")
+									{
+										// The end date takes the same basic form as the start time.
+										CCRECURRENCE_UNTIL = reader.Value.Replace("-","").Replace(":","");
+									}
 									break;
 								case XmlNodeType.EndElement:
 									try
@@ -263,7 +274,11 @@ namespace MsgViewer
 												{
 													CCRECURRENCE_DESCRIPTION = "FREQ=YEARLY";
 												}
-												else if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternRelativeMonthly")
+												else if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternRelativeYearly")
+												{
+													CCRECURRENCE_DESCRIPTION = "FREQ=YEARLY";
+												}
+												else if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternRelativeMonthly" || CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternAbsoluteMonthly")
 												{
 													CCRECURRENCE_DESCRIPTION = "FREQ=MONTHLY";
 												}
@@ -286,14 +301,16 @@ namespace MsgViewer
 												// Only one of the two zone fields gets the "TZID="
 												// prefix. CCLOCATION is prefixed only when
 												// CCTIMEZONE is empty, which is also the only case
-												// where timeZone1 falls back to it.
+												// where timeZone1 falls back to it. The name is
+												// quoted, since it may hold a colon, as in
+												// "(UTC+05:30) Chennai".
 												if(CCTIMEZONE.Length > 0)
 												{
-													CCTIMEZONE = "TZID="+CCTIMEZONE;
+													CCTIMEZONE = "TZID=\""+CCTIMEZONE+"\"";
 												}
 												else if(CCLOCATION.Length>0)
 												{
-													CCLOCATION = "TZID="+CCLOCATION;
+													CCLOCATION = "TZID=\""+CCLOCATION+"\"";
 												}
 											}
 											catch (Exception ex)
@@ -329,7 +346,7 @@ namespace MsgViewer
 											string ETime1 = CCEND_TIME;
 											string Subject1 = CCSUBJECT;
 											string Notes1 = Notes;
-											string location1 = string.Empty;
+											string location1 = CCEVENT_LOCATION;
 											string organizer1 = organizerID;
 											string categories1 = CCNOTE;
 											string freeBusy1 = CCOCCURRENCES;
@@ -350,7 +367,7 @@ namespace MsgViewer
 
 											string sbBuilder = "BEGIN:VCALENDAR"; 
 											sbBuilder = sbBuilder + "\n";
-											sbBuilder = sbBuilder + "VERSION:3.0"; 
+											sbBuilder = sbBuilder + "VERSION:2.0"; 
 											sbBuilder = sbBuilder + "\n"; 
 
 											bool isUtc = false;
@@ -380,8 +397,8 @@ namespace MsgViewer
 											{ 
 												if(timeZone1.Length > 0)
 												{
-													// Produces, for example, "DTSTART;TZID=Pacific
-													// Standard Time:20150304T093000".
+													// Produces, for example, "DTSTART;TZID=\"Pacific
+													// Standard Time\":20150304T093000".
 													sbBuilder = sbBuilder + "DTSTART;"+ timeZone1.ToString() + ":"+STime1.ToString(); 
 												}
 												else
@@ -442,17 +459,17 @@ namespace MsgViewer
 											}
 											if(Subject1.Length > 0)
 											{
-												sbBuilder = sbBuilder + "SUMMARY;CHARSET=UTF-8:"+Subject1;
+												sbBuilder = sbBuilder + "SUMMARY;CHARSET=UTF-8:"+EscapeCalendarText(Subject1);
 												sbBuilder = sbBuilder + "\n";
 											}
 											if(Notes1.Length > 0)
 											{
-												sbBuilder = sbBuilder + "DESCRIPTION;CHARSET=UTF-8:"+Notes1;
+												sbBuilder = sbBuilder + "DESCRIPTION;CHARSET=UTF-8:"+EscapeCalendarText(Notes1);
 												sbBuilder = sbBuilder + "\n";
 											}
 											if(location1.Length > 0)
 											{
-												sbBuilder = sbBuilder + "LOCATION;CHARSET=UTF-8:"+location1;
+												sbBuilder = sbBuilder + "LOCATION;CHARSET=UTF-8:"+EscapeCalendarText(location1);
 												sbBuilder = sbBuilder + "\n";
 											}
 											if(organizer1.Length>0)
@@ -564,7 +581,7 @@ namespace MsgViewer
 													string strErr2 = String.Format("{0} exception caught", ex2);
 													Log.WriteErrorLog(" "+strErr2+" in VC.RFS112");
 												}
-												sw2.Close();
+												sw2?.Close();
 											}
 											try
 											{
@@ -589,7 +606,7 @@ namespace MsgViewer
 																int fichr3 = CCLOCATION.IndexOf(")",fichr2,StringComparison.CurrentCulture);
 																if(fichr3 != -1)
 																{
-																	// For example, "TZID=(UTC+05:30) Chennai" gives
+																	// For example, "TZID=\"(UTC+05:30) Chennai\"" gives
 																	// "UTC+05:30", then "+05:30". That becomes 5 hours
 																	// plus 30 minutes added. "(UTC-08:00)" subtracts 8
 																	// hours. "(UTC)" leaves nothing, so no shift is
@@ -785,6 +802,14 @@ namespace MsgViewer
 			}
 		}
 
+		/// <summary>
+		/// A TEXT value for an iCalendar property line: backslashes, semicolons and commas are
+		/// escaped with a backslash and line breaks become "\n", so the value stays on its line.
+		/// </summary>
+		static string EscapeCalendarText(string text)
+		{
+			return text.Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\n", "\\n");
+		}
 
 		#endregion
 

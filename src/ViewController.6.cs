@@ -107,7 +107,7 @@ namespace MsgViewer
                         
                         // With XmlResolver set to null, external DTDs and entities are not fetched
                         // while reading.
-                        XmlTextReader XTR = new XmlTextReader(strPath);
+                        using XmlTextReader XTR = new XmlTextReader(strPath);
                         XTR.XmlResolver = null;
                         string strCurrentXMLTag = string.Empty;
                         string strPreviousXMLTag = string.Empty;
@@ -227,11 +227,11 @@ namespace MsgViewer
                                         }
                                         else if (strCurrentXMLTag == "<OPFCalendarEventCopyDescription>")
                                         {
-                                            OPFCalendarEventCopyDescription = XTR.Value;
+                                            strOPFCalendarEventCopyDescription = XTR.Value;
                                         }
                                         else if (strCurrentXMLTag == "<OPFCalendarEventCopyDescriptionPlain>")
                                         {
-                                            OPFCalendarEventCopyDescriptionPlain = XTR.Value;
+                                            strOPFCalendarEventCopyPlainTextDescription = XTR.Value;
                                         }
                                         else if (strCurrentXMLTag == "<OPFCalendarEventCopyTimeZone>")
                                         {
@@ -274,6 +274,14 @@ namespace MsgViewer
                                         {
                                             OPFCalendarEventCopyStartTimeZone = XTR.Value;
                                         }
+                                        else if (strCurrentXMLTag == "<OPFCalendarEventCopyLocation>")
+                                        {
+                                            OPFCalendarEventCopyLocation = XTR.Value;
+                                        }
+                                        else if (strCurrentXMLTag == "<OPFRecurrenceGetPatternEndDate>")
+                                        {
+                                            OPFRecurrenceGetPatternEndDate = XTR.Value;
+                                        }
                                         break;
                                     
                                     // The end of <appointment> is where the collected fields
@@ -311,7 +319,11 @@ namespace MsgViewer
                                                 {
                                                     OPFRecurrencePatternType = "FREQ=YEARLY";
                                                 }
-                                                else if (OPFRecurrencePatternType == "OPFRecurrencePatternRelativeMonthly")
+                                                else if (OPFRecurrencePatternType == "OPFRecurrencePatternRelativeYearly")
+                                                {
+                                                    OPFRecurrencePatternType = "FREQ=YEARLY";
+                                                }
+                                                else if (OPFRecurrencePatternType == "OPFRecurrencePatternRelativeMonthly" || OPFRecurrencePatternType == "OPFRecurrencePatternAbsoluteMonthly")
                                                 {
                                                     OPFRecurrencePatternType = "FREQ=MONTHLY";
                                                 }
@@ -327,14 +339,15 @@ namespace MsgViewer
                                                 // The event's own time zone wins, and the start time
                                                 // zone is used only when that is empty. Both get the
                                                 // "TZID=" prefix so they can follow "DTSTART;"
-                                                // directly.
+                                                // directly, with the name quoted, since it may hold a
+                                                // colon, as in "(UTC+05:30) Chennai".
                                                 if (OPFCalendarEventCopyTimeZone.Length > 0)
                                                 {
-                                                    OPFCalendarEventCopyTimeZone = "TZID=" + OPFCalendarEventCopyTimeZone;
+                                                    OPFCalendarEventCopyTimeZone = "TZID=\"" + OPFCalendarEventCopyTimeZone + "\"";
                                                 }
                                                 else if (OPFCalendarEventCopyStartTimeZone.Length > 0)
                                                 {
-                                                    OPFCalendarEventCopyStartTimeZone = "TZID=" + OPFCalendarEventCopyStartTimeZone;
+                                                    OPFCalendarEventCopyStartTimeZone = "TZID=\"" + OPFCalendarEventCopyStartTimeZone + "\"";
                                                 }
                                                 // Removing the separators gives the iCalendar basic
                                                 // form, e.g. "2016-03-04T09:30:00" becomes
@@ -371,7 +384,7 @@ namespace MsgViewer
                                                 
                                                 string type = OPFRecurrencePatternType;
                                                 
-                                                string strUntilDate = string.Empty;
+                                                string strUntilDate = OPFRecurrenceGetPatternEndDate.Replace("-", "").Replace(":", "");
                                                 string strByDay = string.Empty;
 
                                                 List<string> tempMailIDs = lstMultipleAttendeesFromRTFBody;
@@ -388,7 +401,7 @@ namespace MsgViewer
                                                 string strCalContents;
                                                 strCalContents = "BEGIN:VCALENDAR";
                                                 strCalContents += System.Environment.NewLine;
-                                                strCalContents += "VERSION:3.0";
+                                                strCalContents += "VERSION:2.0";
                                                 strCalContents += System.Environment.NewLine;
 
                                                 bool isTimeZone = false;
@@ -426,7 +439,7 @@ namespace MsgViewer
                                                 if (StartTime.Length > 0)
                                                 {
                                                     // With a zone the line reads e.g.
-                                                    // "DTSTART;TZID=X:20160304T093000", and without one
+                                                    // "DTSTART;TZID=\"X\":20160304T093000", and without one
                                                     // "DTSTART:20160304T093000".
                                                     if (Timezone.Length > 0)
                                                     {
@@ -510,20 +523,20 @@ namespace MsgViewer
                                                 if (Subject.Length > 0)
                                                 {
                                                     strCalContents += "SUMMARY;CHARSET=UTF-8:";
-                                                    strCalContents += Subject;
+                                                    strCalContents += EscapeCalendarText(Subject);
                                                     strCalContents += System.Environment.NewLine;
                                                 }
                                                 if (Description.Length > 0)
                                                 {
                                                     strCalContents += "DESCRIPTION;CHARSET=UTF-8:";
-                                                    strCalContents += Description;
+                                                    strCalContents += EscapeCalendarText(Description);
                                                     strCalContents += System.Environment.NewLine;
 
                                                 }
                                                 if (Location.Length > 0)
                                                 {
                                                     strCalContents += "LOCATION;CHARSET=UTF-8:";
-                                                    strCalContents += Location;
+                                                    strCalContents += EscapeCalendarText(Location);
                                                     strCalContents += System.Environment.NewLine;
                                                 }
                                                 if (Organizer.Length > 0)
@@ -655,7 +668,7 @@ namespace MsgViewer
                                                         string exstr1 = string.Format("{0} exception caught", ex1);
                                                         Log.WriteErrorLog(" " + exstr1 + " in VC.RFS112");
                                                     }
-                                                    file.Close();
+                                                    file?.Close();
 
 
                                                 }

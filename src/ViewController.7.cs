@@ -35,14 +35,15 @@ namespace MsgViewer
             List<string> ContentIDList = new List<string>();
             List<string> AttachmentNameList = new List<string>();
             List<string> AttachmentURLList = new List<string>();
-            XmlTextReader objReader = new XmlTextReader(strPath);
+            using XmlTextReader objReader = new XmlTextReader(strPath);
             // With no resolver, the reader does not fetch external DTDs or entities the file
             // refers to.
             objReader.XmlResolver = null;
             string strElement = string.Empty;
             string strData = string.Empty;
             // Only the per-node work is inside the try blocks. An exception thrown by Read itself,
-            // for malformed XML, leaves the method and no row is added.
+            // for malformed XML, leaves the method and no row is added; the reader is still
+            // disposed.
             while (objReader.Read())
             {
                 try
@@ -164,7 +165,6 @@ namespace MsgViewer
                                                     {
                                                         strCutAddress = strCutAddress.Remove(strCutAddress.Length - 1, 1);
                                                     }
-                                                    strEmailName = "";
                                                     // Entries are joined with "; ".
                                                     if (strTo.Length > 0)
                                                     {
@@ -955,14 +955,14 @@ namespace MsgViewer
             catch(Exception ex)
             {
                 // The fallback uses the last-modified text unconverted, even when a received or
-                // sent time was present. It is outside any try, so if that text does not parse,
-                // the exception leaves the method and no row is added.
-                msgMessage.Date = Convert.ToDateTime(strLastModified);
+                // sent time was present. When that text does not parse either, the date is left
+                // as it was.
+                msgMessage.Date = DateTime.TryParse(strLastModified, out DateTime lastModifiedDate) ? lastModifiedDate : msgMessage.Date;
                 string strErr = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strErr + " in VC.RXF36");
             }
-            // SentDate is used only for the table row. When strSent is empty or does not parse,
-            // the second parse in the catch throws again and the method ends without a row.
+            // SentDate is used only for the table row. When strSent is empty or does not parse, as
+            // for a draft, the row shows the message's date instead.
             DateTime SentDate;
             try
             {
@@ -970,7 +970,7 @@ namespace MsgViewer
             }
             catch(Exception ex)
             {
-                SentDate = Convert.ToDateTime(strSent);
+                SentDate = DateTime.TryParse(strSent, out DateTime sentDate) ? sentDate : msgMessage.Date;
                 string strErr = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strErr + " in VC.RXF3601");
             }

@@ -33,7 +33,7 @@ namespace MsgViewer
             List<string> fileNames = new List<string>();
             List<string> fileURLs = new List<string>();
 
-            XmlTextReader reader = new XmlTextReader(strPath);
+            using XmlTextReader reader = new XmlTextReader(strPath);
             reader.XmlResolver = null;
             string strPreviousElement = string.Empty;
             string strWholeFile = string.Empty;
@@ -144,7 +144,6 @@ namespace MsgViewer
                                                     if (fulltagTo[fulltagTo.Length - 1] == '\"')
                                                         fulltagTo = fulltagTo.Remove(fulltagTo.Length - 1, 1);
 
-                                                    dispName = "";
                                                     // Recipients are joined with "; ", the separator the
                                                     // MailMessage address setters parse.
                                                     if (strTo.Length > 0)
@@ -864,8 +863,8 @@ namespace MsgViewer
             catch (Exception ex)
             {
                 // If conversion fails the modified date is used as is, without time zone
-                // conversion. An unparsable value throws out of this catch.
-                mailMsg.Date = Convert.ToDateTime(strDateCreated);
+                // conversion. When that does not parse either, the date is left as it was.
+                mailMsg.Date = DateTime.TryParse(strDateCreated, out DateTime dateCreated) ? dateCreated : mailMsg.Date;
                 string strErrMessage = String.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strErrMessage + " in VC.RXF36");
             }
@@ -875,7 +874,7 @@ namespace MsgViewer
             }
             catch (Exception ex)
             {
-                DateTime vtime = Convert.ToDateTime(strSent);
+                DateTime.TryParse(strSent, out DateTime vtime);
                 string strErrMessage = String.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strErrMessage + " in VC.RXF3601");
             }

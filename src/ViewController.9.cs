@@ -378,9 +378,9 @@ namespace MsgViewer
 			{
 				DateTime curTime = DateTime.Now;
 				// Index 15 picks one entry of the culture's format list, so the folder name
-				// depends on the current culture and may contain characters such as '/' that
-				// create subfolders.
-				string strSpecificDate = curTime.GetDateTimeFormats()[15];
+				// depends on the current culture; a '/' in it becomes '-', so it makes no
+				// subfolders.
+				string strSpecificDate = curTime.GetDateTimeFormats()[15].Replace('/', '-');
 				// savingDestPath is appended to each time, so repeated exports nest date folders
 				// inside the previous one.
 				Constants.savingDestPath = Constants.savingDestPath + "/" + strSpecificDate;

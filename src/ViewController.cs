@@ -389,7 +389,7 @@ namespace MsgViewer
                 {
                     RefreshTree();
                 });
-                AddFileThreadCount--;
+                System.Threading.Interlocked.Decrement(ref AddFileThreadCount);
                 // The progress UI is only torn down once AddFiles has finished starting every
                 // worker (flag 1) and the last worker has finished (count 0); a worker finishing
                 // while others are still being queued leaves it running.
@@ -467,9 +467,9 @@ namespace MsgViewer
 			{
 				RefreshTree();
 			});
-			// The counter is changed from background threads without locking, so the check against
-			// zero relies on workers not finishing at the same moment.
-			AddFileThreadCount--;
+			// The counter is changed from background threads, so it is lowered atomically and no
+			// decrement is lost when workers finish at the same moment.
+			System.Threading.Interlocked.Decrement(ref AddFileThreadCount);
 			if (AddFileThreadFlag == 1)
 			{
 				stopFlag = 0;
@@ -592,13 +592,13 @@ namespace MsgViewer
                         // The counter is raised before the worker starts, so a worker that
                         // finishes quickly cannot bring it to zero while later files are still
                         // being queued.
-                        AddFileThreadCount++;
+                        System.Threading.Interlocked.Increment(ref AddFileThreadCount);
                         inputOLMFilesList.Add(fileName);
                         Node obj = new Node(fileName, fileName, "", 2, 1, 0);
                         if (obj == null)
                         {
                             Log.WriteErrorLog("obj is Null in VC.AFT02");
-                            AddFileThreadCount--;
+                            System.Threading.Interlocked.Decrement(ref AddFileThreadCount);
                             return;
                         }
                         obj.State = 1;
@@ -654,8 +654,8 @@ namespace MsgViewer
 
                 // The archive is opened twice: the input stream walks the entries in order while
                 // the zip file object reads each entry's content.
-                ZipFile zipf = new ZipFile(strFilePath);
-                ZipInputStream s = new ZipInputStream(File.OpenRead(strFilePath));
+                using ZipFile zipf = new ZipFile(strFilePath);
+                using ZipInputStream s = new ZipInputStream(File.OpenRead(strFilePath));
                 ZipEntry theEntry = s.GetNextEntry();
                 #region Delete Files if already present
                 string strTemp1 = Path.GetTempPath();
@@ -700,8 +700,8 @@ namespace MsgViewer
 
                     string fileName = theEntry.Name;
 
-                    // Attachment directories are not created here; files inside them go through
-                    // the file branch below.
+                    // Attachment directories are not created here, and their directory entries are
+                    // skipped; files inside them go through the file branch below.
                     if (theEntry.IsDirectory && fileName.IndexOf("com.microsoft.__Attachments", 0, StringComparison.CurrentCultureIgnoreCase) == -1)
                     {
                         directoryName += "/";
@@ -724,18 +724,18 @@ namespace MsgViewer
                             Log.WriteErrorLog(" " + message + " in VC.OlamFolderExtraction1");
                         }
                     }
-                    else
+                    else if (!theEntry.IsDirectory)
                     {
                         strTemp1 += "/";
                         strTemp1 += theEntry.Name;
 
                         if (IsPathInsideFolder(strTemp, strTemp1))
                         {
-                            using (StreamReader inStream = new StreamReader(zipf.GetInputStream(theEntry)))
+                            using (Stream inStream = zipf.GetInputStream(theEntry))
                             {
-                                using (StreamWriter outStream = File.CreateText(strTemp1))
+                                using (FileStream outStream = File.Create(strTemp1))
                                 {
-                                    outStream.Write(inStream.ReadToEnd());
+                                    inStream.CopyTo(outStream);
                                     outStream.Close();
                                 }
                             }
@@ -765,8 +765,8 @@ namespace MsgViewer
 				#region Delete Folder if already present
 				string strOLMFileNameOnly = Path.GetFileName(strFilePath);
 
-				ZipFile zipf = new ZipFile(strFilePath);
-				ZipInputStream s = new ZipInputStream(File.OpenRead(strFilePath));
+				using ZipFile zipf = new ZipFile(strFilePath);
+				using ZipInputStream s = new ZipInputStream(File.OpenRead(strFilePath));
 				ZipEntry theEntry = s.GetNextEntry();
 				string strTemp1 = Path.GetTempPath();
 				if (strTemp1.Substring(strTemp1.Length - 1, 1) != "/")
@@ -827,14 +827,13 @@ namespace MsgViewer
 
 							if (IsPathInsideFolder(strTemp, strTemp1))
 							{
-								// Entries are read as text and rewritten with a text writer, so
-								// only text content survives unchanged; the whole entry is held in
-								// memory while copying.
-								using (StreamReader inStream = new StreamReader(zipf.GetInputStream(theEntry)))
+								// Entries are copied byte for byte, so binary attachments such as
+								// images and documents come out unchanged.
+								using (Stream inStream = zipf.GetInputStream(theEntry))
 								{
-									using (StreamWriter outStream = File.CreateText(strTemp1))
+									using (FileStream outStream = File.Create(strTemp1))
 									{
-										outStream.Write(inStream.ReadToEnd());
+										inStream.CopyTo(outStream);
 										outStream.Close();
 									}
 								}
@@ -926,10 +925,9 @@ namespace MsgViewer
 						}
 						n.State = 1;
 						n.Parent = nn;
-						nn.leaf.Add(n);
-						// The node list is changed on this worker thread while the refresh is
-						// queued to the main thread, so the outline view may read the tree while
-						// it is still growing.
+						// The node list is changed on the main thread, where the outline view reads
+						// it, and the refresh is queued there.
+						InvokeOnMainThread(delegate { nn.leaf.Add(n); });
 						BeginInvokeOnMainThread(delegate
 						{
 							RefreshTree();

@@ -82,17 +82,13 @@ namespace Aspose.Email.Mapi
 
 		/// <summary>
 		/// Reads an item written by MapiContact.Save (a contact). The stream is read from its
-		/// position, or from the start when it is left at its end.
+		/// position; one left at its end holds no item and throws.
 		/// </summary>
 		public static MapiMessage FromStream(Stream stream)
 		{
 			if (stream == null)
 			{
 				throw new ArgumentNullException("stream");
-			}
-			if (stream.CanSeek && stream.Position == stream.Length)
-			{
-				stream.Position = 0;
 			}
 			IReadOnlyList<VCard> cards = Vcf.Deserialize(stream, Encoding.UTF8, true);
 			if (cards.Count == 0)

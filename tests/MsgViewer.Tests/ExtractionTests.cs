@@ -109,6 +109,36 @@ namespace MsgViewer.Tests
 			Assert.Contains ("Total Email Addresses Saved : 25", SavingLog (app));
 		}
 
+		/// <summary>
+		/// A contact gives the addresses of its notes, with or without the sender filter; a draft
+		/// without times keeps its attachment for the attachment filter; an appointment is written
+		/// as iCalendar text (read back from the scratch file) with its quoted time zone, escaped
+		/// text, location, plain description and monthly rule with its end.
+		/// </summary>
+		[Fact]
+		public void ContactsDraftsAndAppointmentsAreReadWhole ()
+		{
+			AppRun app = new AppRun ();
+			string olm = app.MakeOlm ("a.olm",
+				"Address Book/Contacts.xml", Samples.Contacts (new[] { "FirstName=Ann", "NotesPlain=Ask zed@z.com please" }),
+				"Drafts/d.xml", Samples.Mail ("Draft", "dee@d.com", new[] { "bob@b.com" }, sent: "", attachments: new[] { "report.txt=att1" }),
+				"Drafts/com.microsoft.__Attachments/att1", "report",
+				"Calendar/Calendar.xml", Samples.Calendar (new[] { "Summary=Plan; review, go", "StartTime=2024-03-04T09:30:00", "EndTime=2024-03-04T10:30:00",
+					"StartTimeZone=(UTC+05:30) Chennai", "Location=Room 4, east wing", "DescriptionPlain=Line one\nline two",
+					"OPFRecurrencePatternType=OPFRecurrencePatternAbsoluteMonthly", "OPFRecurrenceGetPatternEndDate=2024-12-04T00:00:00" }));
+
+			Run (app, Script (olm, Extract (app.Path2 ("plain")).Concat (Extract (app.Path2 ("from"), "toggle FilterCheck", "toggle FromCheck", "toggle FromContainsCheck", "type FromText nobody"))
+				.Concat (Extract (app.Path2 ("attachment"), "toggle FilterCheck", "toggle AttachmentCheck")).ToArray ()));
+
+			Assert.Equal (new[] { "zed@z.com" }, Addresses (ArchiveFolder (app.Path2 ("plain")), "Address Book", "Body.csv"));
+			Assert.Equal (new[] { "zed@z.com" }, Addresses (ArchiveFolder (app.Path2 ("from")), "Address Book", "Body.csv"));
+			Assert.Equal (new[] { "dee@d.com" }, Addresses (ArchiveFolder (app.Path2 ("attachment")), "Drafts", "From.csv"));
+			string ics = File.ReadAllText (app.Path2 ("tmp", "TalsaTix", "OLMViewer", "tempCalendarVcf.ics"));
+			Assert.Contains ("\nBEGIN:VEVENT\nDTSTART;TZID=\"(UTC+05:30) Chennai\":20240304T093000\nDTEND;TZID=\"(UTC+05:30) Chennai\":20240304T103000\n"
+				+ "SUMMARY;CHARSET=UTF-8:Plan\\; review\\, go\nDESCRIPTION;CHARSET=UTF-8:Line one\\nline two\nLOCATION;CHARSET=UTF-8:Room 4\\, east wing\n", ics);
+			Assert.Contains ("\nRRULE:FREQ=MONTHLY;UNTIL=20241204T000000\n", ics);
+		}
+
 		[Fact]
 		public void NothingCheckedOrNoDestinationStartsNothing ()
 		{
@@ -234,7 +264,7 @@ namespace MsgViewer.Tests
 		}
 
 		/// <summary>Script lines, one of which is held back until a condition holds (at most a minute).</summary>
-		class HeldInput : TextReader
+		internal class HeldInput : TextReader
 		{
 			readonly Queue<string> lines;
 			readonly string held;

@@ -57,6 +57,23 @@ namespace MsgViewer.Tests
 			Assert.Equal ("Desktop [" + box + " [one.olm [F1 (1 )] s1 [s2 [three.olm [F3 (1 )]] two.olm [F2 (2 )]]]]", Nodes (Root (app)));
 		}
 
+		/// <summary>
+		/// Each subfolder is matched among the children of the one above it, so a folder named
+		/// like a deeper folder elsewhere gets its own node, whichever is read first.
+		/// </summary>
+		[Fact]
+		public void AddFolderMatchesSubfoldersLevelByLevel ()
+		{
+			AppRun app = new AppRun ();
+			app.MakeOlm ("box/a/b/x.olm", "F/m.xml", Mail);
+			app.MakeOlm ("box/b/a/y.olm", "G/m.xml", Mail);
+			string box = app.Path2 ("box");
+
+			app.Run ("click Add Folder", box, "", "wait", "quit");
+
+			Assert.Equal ("Desktop [" + box + " [a [b [x.olm [F (1 )]]] b [a [y.olm [G (1 )]]]]]", Nodes (Root (app)));
+		}
+
 		[Fact]
 		public void FoldersAddedOneAfterTheOtherKeepTheirOwnSubfolderNodes ()
 		{
