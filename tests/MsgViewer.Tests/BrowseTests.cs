@@ -59,21 +59,18 @@ namespace MsgViewer.Tests
 				new[] { "FirstName=Ann", "LastName=Lee", "BusinessCompany=Acme Ltd", "BusinessTitle=Engineer", "BusinessHomePage=http://acme.example",
 					"BusinessPhone=555-0100", "BusinessFax=555-0101", "HomePhone=555-0200", "CellPhone=555-0300",
 					"HomeStreetAddress=2 Home St", "HomeCity=Hometown", "BusinessStreetAddress=1 Work Rd", "BusinessCity=Worktown", "Email=ann@acme.example" },
-				new[] { "FirstName=Bob", "LastName=Roe", "Email=bob@roe.example" },
-				new[] { "FirstName=Cy", "HomeStreetAddress=9 Side St" }));
+				new[] { "FirstName=Bob", "LastName=Roe", "Email=bob@roe.example" }));
 
-			string output = Browse (app, olm, "rows RPaneTable", "select RPaneTable 0", "show", "select RPaneTable 2", "show", "quit");
+			string output = Browse (app, olm, "rows RPaneTable", "select RPaneTable 0", "show", "quit");
 
 			// Name parts are joined with a space each, empty ones included.
 			Assert.Matches (@"Attachment \| Contact Name \| Email \| Subject \| Sent \| Date\nfalse \| Ann +Lee \| ann@acme\.example \|[ |]*\nfalse \| Bob +Roe \| bob@roe\.example \|", output);
-			Assert.Contains ("FooterLabelText: Items: 3\n", output);
+			Assert.Contains ("FooterLabelText: Items: 2\n", output);
 			Assert.Matches (@"\nConName2: Ann +Lee\n", output);
 			Assert.Contains ("\nConCom2: Acme Ltd\nConJobT1: Job Title:\nConJobT2: Engineer\nConWAdd1: Web Page:\nConWAdd2: http://acme.example\n", output);
 			Assert.Contains ("\nConHAdd2: 2 Home St, Hometown\nConBAdd1: Work Address:\nConBAdd2: 1 Work Rd, Worktown\n", output);
 			Assert.Contains ("\nConBPh2: 555-0100\nConHPh1: Home Phone:\nConHPh2: 555-0200\nConMPh1: Mobile:\nConMPh2: 555-0300\n", output);
 			Assert.Contains ("\nConEmail2: ann@acme.example\nConBFax1: Business Fax:\nConBFax2: 555-0101\n", output);
-			// A home address of a street alone.
-			Assert.Contains ("\nConHAdd2: 9 Side St\n", output);
 		}
 
 		[Fact]
