@@ -15,48 +15,6 @@ namespace MsgViewer
 	public partial class ViewController : NSViewController
 	{
 		/// <summary>
-		/// Depth-first search by Name from node down through leaf; the first match in visit order
-		/// wins, so duplicate folder names elsewhere in the subtree can be hit before the intended
-		/// one. found is set to 1 only on a match, and callers must reset it to 0 first.
-		/// </summary>
-		public Node searchFolder(Node node, string folder, ref int found)
-		{
-			try
-			{
-				if (node == null)
-				{
-					return null;
-				}
-				if (node.Name == folder)
-				{
-					found = 1;
-					return node;
-				}
-				if (node.HasChildren)
-				{
-					foreach (Node subnode in node.leaf)
-					{
-						Node resultNode = searchFolder(subnode, folder, ref found);
-
-						// found, not resultNode, tells a hit from a miss, because a miss in one
-						// child returns null and the search must go on to the next child.
-						if (found == 1)
-						{
-							return resultNode; // If the node is found in a subnode, return it
-						}
-					}
-				}
-			}
-			catch (Exception ex)
-			{
-				string valString = (String.Format("{0} exception caught", ex));
-				Log.WriteErrorLog(" " + valString + " in VC.searchFolder func");
-			}
-
-			return null;
-		}
-
-		/// <summary>
 		/// Walks the directory part of a file path (relative to root) down the tree, one segment
 		/// per level, starting from the passed node. On return, node is the deepest matching folder
 		/// node and foundLevel is how many leading segments matched; returns 1 if at least one
@@ -70,7 +28,6 @@ namespace MsgViewer
 				// last element is the file name and is never searched.
 				string[] abc = folder.Remove(0, root.Length + 1).Split('/');
 				int nLen = abc.Length;
-				int found = 0;
 				int j = 0;
 				foundLevel = 0;
 				Node node1 = null;
@@ -79,13 +36,11 @@ namespace MsgViewer
 				// one, so a later segment only matches directly below the earlier match.
 				for (j = 0; j < nLen - 1; j++)
 				{
-					found = 0;
 					node = node.leaf.FirstOrDefault(subnode => subnode.Name == abc[j]);
 					// A miss stops the walk but keeps the last match in node1, so a partial prefix
 					// still counts as found.
 					if (node == null)
 					{
-						found = 0;
 						break;
 					}
 					node1 = node;
