@@ -729,20 +729,30 @@ namespace MsgViewer
                         strTemp1 += "/";
                         strTemp1 += theEntry.Name;
 
-                        if (IsPathInsideFolder(strTemp, strTemp1))
+                        // A file whose folder was not created, such as one in an attachment
+                        // directory, fails alone and the remaining entries are still extracted.
+                        try
                         {
-                            using (Stream inStream = zipf.GetInputStream(theEntry))
+                            if (IsPathInsideFolder(strTemp, strTemp1))
                             {
-                                using (FileStream outStream = File.Create(strTemp1))
+                                using (Stream inStream = zipf.GetInputStream(theEntry))
                                 {
-                                    inStream.CopyTo(outStream);
-                                    outStream.Close();
+                                    using (FileStream outStream = File.Create(strTemp1))
+                                    {
+                                        inStream.CopyTo(outStream);
+                                        outStream.Close();
+                                    }
                                 }
                             }
+                            else
+                            {
+                                Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OlamFolderExtraction1");
+                            }
                         }
-                        else
+                        catch (System.Exception e)
                         {
-                            Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OlamFolderExtraction1");
+                            string message = string.Format("{0} exception caught", e);
+                            Log.WriteErrorLog(" " + message + " in VC.OlamFolderExtraction1");
                         }
                     }
                     theEntry = s.GetNextEntry();
