@@ -31,7 +31,7 @@ namespace MsgViewer.Tests
 		{
 			AppRun app = new AppRun ();
 			string a = app.MakeOlm ("in/a.olm", "Accounts/Inbox/m1.xml", Mail, "Accounts/Inbox/m2.xml", Mail,
-				"Accounts/Inbox/com.microsoft.__Attachments/f.txt", "payload", "Accounts/Inbox/Sub/m3.xml", Mail,
+				"Accounts/Inbox/com.microsoft.__Attachments/f.txt", "\uFEFFpayload", "Accounts/Inbox/Sub/m3.xml", Mail,
 				"Accounts/Sent/m4.xml", Mail, "Accounts/Empty/", "");
 			string b = app.MakeOlm ("in/b.olm", "Top/m.xml", Mail);
 
@@ -40,6 +40,8 @@ namespace MsgViewer.Tests
 			Assert.Contains ("0 [ ] Desktop\n1   [ ] " + a + "\n2     [ ] Accounts (0 )\n3   [ ] " + b + "\n4     [ ] Top (1 )\n", output);
 			// Deeper levels stay collapsed on the screen; the attachment folder is left out.
 			Assert.Equal ("Desktop [" + a + " [Accounts (0 ) [Empty (0 ) Inbox (2 ) [Sub (1 )] Sent (1 )]] " + b + " [Top (1 )]]", Nodes (Root (app)));
+			// The archive is unpacked byte for byte: the attachment keeps its byte-order mark.
+			Assert.Equal (new byte[] { 0xEF, 0xBB, 0xBF, (byte) 'p' }, System.IO.File.ReadAllBytes (app.Path2 ("tmp", "TalsaTix", "OLMViewer", "a.olm", "Accounts", "Inbox", "com.microsoft.__Attachments", "f.txt")).Take (4));
 		}
 
 		[Fact]
