@@ -255,10 +255,10 @@ namespace MsgViewer
 							// If extraction throws, an empty path is still handed to
 							// FillTreeFromOLMFile, and its failure is caught on its own so the
 							// file node is still added.
-							var olamFolderPath = "";
+							var olmFolderPath = "";
 							try
 							{
-								olamFolderPath = OlamFolderExtractionWithContents(file);
+								olmFolderPath = OLMFolderExtractionWithContents(file);
 							}
 							catch (Exception ex)
 							{
@@ -268,7 +268,7 @@ namespace MsgViewer
 								
 							try
 							{ 
-								FillTreeFromOLMFile(olamFolderPath, node2, relativeFilePath);
+								FillTreeFromOLMFile(olmFolderPath, node2, relativeFilePath);
 							}
 							catch (Exception ex){
 								string valString = (String.Format("{0} exception caught", ex));

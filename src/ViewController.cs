@@ -376,7 +376,7 @@ namespace MsgViewer
             string strPath = "";
             try
             {
-                strPath = OlamFolderExtractionWithContents(node.root);
+                strPath = OLMFolderExtractionWithContents(node.root);
             }
             catch (Exception e) { string message = string.Format("{0} exception caught", e); Log.WriteErrorLog(" " + message + " in VC.AFT01"); }
 
@@ -645,7 +645,7 @@ namespace MsgViewer
             }
         }
 
-        public string OlamFolderExtraction(string strFilePath)
+        public string OLMFolderExtraction(string strFilePath)
 		{
 			string strTemp = "";
             try
@@ -715,13 +715,13 @@ namespace MsgViewer
                             }
                             else
                             {
-                                Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OlamFolderExtraction1");
+                                Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OLMFolderExtraction1");
                             }
                         }
                         catch (System.Exception e)
                         {
                             string message = string.Format("{0} exception caught", e);
-                            Log.WriteErrorLog(" " + message + " in VC.OlamFolderExtraction1");
+                            Log.WriteErrorLog(" " + message + " in VC.OLMFolderExtraction1");
                         }
                     }
                     else if (!theEntry.IsDirectory)
@@ -746,13 +746,13 @@ namespace MsgViewer
                             }
                             else
                             {
-                                Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OlamFolderExtraction1");
+                                Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OLMFolderExtraction1");
                             }
                         }
                         catch (System.Exception e)
                         {
                             string message = string.Format("{0} exception caught", e);
-                            Log.WriteErrorLog(" " + message + " in VC.OlamFolderExtraction1");
+                            Log.WriteErrorLog(" " + message + " in VC.OLMFolderExtraction1");
                         }
                     }
                     theEntry = s.GetNextEntry();
@@ -762,12 +762,12 @@ namespace MsgViewer
             catch(System.Exception e)
             {
 				string message = string.Format("{0} exception caught", e);
-				Log.WriteErrorLog(" " + message + " in VC.OlamFolderExtraction2");
+				Log.WriteErrorLog(" " + message + " in VC.OLMFolderExtraction2");
 				return strTemp;
             }
 		}
 
-        public string OlamFolderExtractionWithContents(string strFilePath)
+        public string OLMFolderExtractionWithContents(string strFilePath)
         {
 	        string strTemp = "";
 			try
@@ -825,7 +825,7 @@ namespace MsgViewer
 						}
 						else
 						{
-							Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OlamFolderExtraction3");
+							Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OLMFolderExtraction3");
 						}
 					}
 					else
@@ -850,13 +850,13 @@ namespace MsgViewer
 							}
 							else
 							{
-								Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OlamFolderExtraction3");
+								Log.WriteErrorLog(" Entry outside extraction folder skipped in VC.OLMFolderExtraction3");
 							}
 						}
 						catch (System.Exception e)
 						{
 							string message = string.Format("{0} exception caught", e);
-							Log.WriteErrorLog(" " + message + " in VC.OlamFolderExtraction3");
+							Log.WriteErrorLog(" " + message + " in VC.OLMFolderExtraction3");
 						}
 
 					}
@@ -870,7 +870,7 @@ namespace MsgViewer
 			catch (System.Exception e)
 			{
 				string message = string.Format("{0} exception caught", e);
-				Log.WriteErrorLog(" " + message + " in VC.OlamFolderExtraction2");
+				Log.WriteErrorLog(" " + message + " in VC.OLMFolderExtraction2");
 				return strTemp;
 			}
         }
