@@ -15,11 +15,11 @@ namespace MsgViewer
 		public string FirstColumn { get; set; }
 		public string SecondColumn { get; set; }
 		public string ThirdColumn { get; set; }
-		public string ForthColumn { get; set; }
+		public string FourthColumn { get; set; }
 		public string FifthColumn { get; set; }
 		public string SixthColumn { get; set; }
 		public int SeventhColumn { get; set; }
-		public MailMessage EightColumn { get; set; }
+		public MailMessage EighthColumn { get; set; }
 		public MapiContact NinthColumn { get; set; }
 		public Appointment TenthColumn { get; set; }
 
@@ -28,11 +28,11 @@ namespace MsgViewer
 			FirstColumn = c1;
 			SecondColumn = c2;
 			ThirdColumn = c3;
-			ForthColumn = c4;
+			FourthColumn = c4;
 			FifthColumn = c5;
 			SixthColumn = c6;
 			SeventhColumn = c7;
-			EightColumn = c8;
+			EighthColumn = c8;
 			NinthColumn = c9;
 			TenthColumn = c10;
 		}

@@ -33,7 +33,7 @@ namespace MsgViewer
 					view.StringValue = item.ThirdColumn ?? "";
 					break;
 				case "Col4":
-					view.StringValue = item.ForthColumn ?? "";
+					view.StringValue = item.FourthColumn ?? "";
 					break;
 				case "Col5":
 					view.StringValue = item.FifthColumn ?? "";

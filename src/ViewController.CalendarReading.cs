@@ -751,7 +751,7 @@ namespace MsgViewer
 														this.RefreshTable();
 													});
 													this.BeginInvokeOnMainThread (delegate {
-														this.UpdateLodingCountFooterLabel();
+														this.UpdateLoadingCountFooterLabel();
 													});
 													// A stop request is checked only after an item has
 													// been listed. The current item always finishes

@@ -32,7 +32,7 @@ namespace MsgViewer
 					DisableCalUI ();
 					MailBodyLabel.Hidden = true;
 					// NinthColumn holds the contact for contact rows, as TenthColumn holds the
-					// appointment and EightColumn the message.
+					// appointment and EighthColumn the message.
 					Aspose.Email.Mapi.MapiContact contactObj = tableDataSourceObj.TableList [rowNumber].NinthColumn;
 					{//display Attachment category
 
@@ -278,10 +278,10 @@ namespace MsgViewer
 					DisableCalUI ();
 					MailBodyLabel.Hidden = false;
 					// Header fields come from the row's own columns, while CC, Bcc, attachments
-					// and body are read from the message in EightColumn.
+					// and body are read from the message in EighthColumn.
 					string fromStr = tableDataSourceObj.TableList [rowNumber].SecondColumn;
 					string toStr = tableDataSourceObj.TableList [rowNumber].ThirdColumn;				
-					string subjectStr = tableDataSourceObj.TableList [rowNumber].ForthColumn;				
+					string subjectStr = tableDataSourceObj.TableList [rowNumber].FourthColumn;				
 					string dateStr = tableDataSourceObj.TableList [rowNumber].SixthColumn;				
 
 					Tab1From.StringValue = fromStr ; Tab1From.ToolTip = fromStr ; 
@@ -292,15 +292,15 @@ namespace MsgViewer
 					// not left showing.
 					Tab1Cc.StringValue = " " ; Tab1Bcc.StringValue = " ";
 					try{
-						if (tableDataSourceObj.TableList [rowNumber].EightColumn.
+						if (tableDataSourceObj.TableList [rowNumber].EighthColumn.
 							CC.ToString() != null) {
-							Tab1Cc.StringValue = tableDataSourceObj.TableList [rowNumber].EightColumn.CC.ToString ();
-							Tab1Cc.ToolTip = tableDataSourceObj.TableList [rowNumber].EightColumn.
+							Tab1Cc.StringValue = tableDataSourceObj.TableList [rowNumber].EighthColumn.CC.ToString ();
+							Tab1Cc.ToolTip = tableDataSourceObj.TableList [rowNumber].EighthColumn.
 								CC.ToString ();
 						}
-						if (tableDataSourceObj.TableList [rowNumber].EightColumn.Bcc.ToString () != null) {
-							Tab1Bcc.StringValue = tableDataSourceObj.TableList [rowNumber].EightColumn.Bcc.ToString ();
-							Tab1Bcc.ToolTip = tableDataSourceObj.TableList [rowNumber].EightColumn.Bcc.ToString ();
+						if (tableDataSourceObj.TableList [rowNumber].EighthColumn.Bcc.ToString () != null) {
+							Tab1Bcc.StringValue = tableDataSourceObj.TableList [rowNumber].EighthColumn.Bcc.ToString ();
+							Tab1Bcc.ToolTip = tableDataSourceObj.TableList [rowNumber].EighthColumn.Bcc.ToString ();
 						}
 					}catch(Exception e){
 						string excStr = string.Format ("{0} exception caught", e);
@@ -313,7 +313,7 @@ namespace MsgViewer
 						
 						foreach (Aspose.Email
 							.Attachment item in 
-							tableDataSourceObj.TableList [rowNumber].EightColumn.Attachments) {
+							tableDataSourceObj.TableList [rowNumber].EighthColumn.Attachments) {
 							string singleAttStr = String.Empty;
 							if(item.Name != null){ singleAttStr = item.Name;}
 							if(singleAttStr.Length>0){
@@ -328,7 +328,7 @@ namespace MsgViewer
 						string excStr = string.Format ("{0} exception caught", e);
 						Log.WriteErrorLog (" " + excStr + " in VC.TVC02");
 					}
-					MailBodyTextView.TextStorage.MutableString.SetString ((NSString)tableDataSourceObj.TableList [rowNumber].EightColumn.Body);
+					MailBodyTextView.TextStorage.MutableString.SetString ((NSString)tableDataSourceObj.TableList [rowNumber].EighthColumn.Body);
 				}
 			}catch(Exception e){
 				string excStr = string.Format ("{0} exception caught", e);
@@ -344,7 +344,7 @@ namespace MsgViewer
 				nint rowNumber = TreeOutlineView.ClickedRow;
 				Node nodeObj = (Node)TreeOutlineView.ItemAtRow (rowNumber);
 				curSelectedRowName = nodeObj.Name;
-				if (iTableTreadFlag == 1) {
+				if (iTableThreadFlag == 1) {
 					NSAlert alert = new NSAlert() {
 						AlertStyle = NSAlertStyle.Informational,
 						InformativeText = "Messages are still being loaded for previously selected folder. Do you want to cancel it?",
@@ -364,11 +364,11 @@ namespace MsgViewer
 					if(result == 1000)
 					{
 						// Raising stopFlag asks the running load to end. The UI thread then polls
-						// for iTableTreadFlag to clear, but only for nine 50 ms sleeps, about 450
+						// for iTableThreadFlag to clear, but only for nine 50 ms sleeps, about 450
 						// ms. After that the new load starts even if the old one is still running.
 						stopFlag = 1;
 						int delayCount = 0;
-						while (iTableTreadFlag == 1) {
+						while (iTableThreadFlag == 1) {
 							delayCount++;
 							Thread.Sleep (50);
 							if (delayCount > 8) {
@@ -424,7 +424,7 @@ namespace MsgViewer
 				FooterLabelText.StringValue = "Loading...";
 				// Set before the worker starts so that a folder click during the load reaches the
 				// cancel prompt above.
-				iTableTreadFlag = 1;
+				iTableThreadFlag = 1;
 
 				BackgroundWorker bckWorker = new BackgroundWorker ();
 

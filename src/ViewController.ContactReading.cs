@@ -752,7 +752,7 @@ namespace MsgViewer
 
 														BeginInvokeOnMainThread(() =>
 																		  {
-																			  UpdateLodingCountFooterLabel();
+																			  UpdateLoadingCountFooterLabel();
 																		  });
 
 														File.Delete(ssFolarPath);

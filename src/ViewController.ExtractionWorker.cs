@@ -43,7 +43,7 @@ namespace MsgViewer
                 // Run-wide state is reset here so a second run from the same controller starts
                 // from zero counts and empty status lists.
                 iFileCount = 0;
-                iFileCountForDispaly = 0;
+                iFileCountForDisplay = 0;
                 // The four status lists are filled by Insert at iFileCount, one entry per folder.
                 // The list index must stay equal to the folder index, so each folder is cleared
                 // once here and gets exactly one entry per list below.
@@ -170,7 +170,7 @@ namespace MsgViewer
                             ExportedStatusList.Insert((iFileCount), "Complete");
                             TotExportedCountList.Insert((iFileCount), 0);
                             TotEmailAddCountList.Insert((iFileCount), 0);
-                            iFileCountForDispaly++;
+                            iFileCountForDisplay++;
                             iFileCount++;
                             BeginInvokeOnMainThread(() => { UpdateExportStatus(); });
                             continue;
@@ -205,13 +205,13 @@ namespace MsgViewer
                         ExportedStatusList.Insert((iFileCount), "Error");
                         TotExportedCountList.Insert((iFileCount), 0);
                         TotEmailAddCountList.Insert((iFileCount), 0);
-                        iFileCountForDispaly++;
+                        iFileCountForDisplay++;
                         iFileCount++;
                         BeginInvokeOnMainThread(() => { UpdateExportStatus(); });
                     }
                     else
                     {
-                        iFileCountForDispaly++;
+                        iFileCountForDisplay++;
                         // This is the progress step per file. For example, 4 files gives 25 and 3
                         // files gives 33.33…. tmpcount is at least 1 here because empty folders
                         // continued above.

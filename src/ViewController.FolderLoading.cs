@@ -462,7 +462,7 @@ namespace MsgViewer
 			}
 		}
 
-		public void UpdateLodingCountFooterLabel()
+		public void UpdateLoadingCountFooterLabel()
 		{
 			FooterLabelText.StringValue = "Loading ( " + curMsgCount + " )";
 		}
@@ -551,7 +551,7 @@ namespace MsgViewer
 								{
 									curMsgCount++;
 
-									BeginInvokeOnMainThread(() => { UpdateLodingCountFooterLabel(); });
+									BeginInvokeOnMainThread(() => { UpdateLoadingCountFooterLabel(); });
 								}	
 							}
 							catch (Exception ex)
@@ -614,7 +614,7 @@ namespace MsgViewer
 				if (curMsgCount <= 0)
 				{
 					BeginInvokeOnMainThread(() => { UpdateZeroCountFooterLabel(); });
-					iTableTreadFlag = 0;
+					iTableThreadFlag = 0;
 					stopFlag = 0;
 					BeginInvokeOnMainThread(() => { HideProgressBar(); });
 					BeginInvokeOnMainThread(() => { DisableStopButton(); });
@@ -625,7 +625,7 @@ namespace MsgViewer
 				// item.
 				BeginInvokeOnMainThread(() => { RefreshTable(); });
 
-				iTableTreadFlag = 0;
+				iTableThreadFlag = 0;
 				stopFlag = 0;
 
 				BeginInvokeOnMainThread(() => { UpdateTotCountFooterLabel(); });
@@ -634,7 +634,7 @@ namespace MsgViewer
 			}
 			catch (Exception ex)
 			{
-				iTableTreadFlag = 0;
+				iTableThreadFlag = 0;
 				BeginInvokeOnMainThread(() => { HideProgressBar(); });
 				string valString = (String.Format("{0} exception caught", ex));
 				Log.WriteErrorLog(" " + valString + " in VC.DMIT09");

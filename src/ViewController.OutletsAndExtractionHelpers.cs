@@ -274,13 +274,13 @@ namespace MsgViewer
             try
             {
                 // Shows the running message count against the total for the file currently being
-                // processed; iFileCountForDispaly is 1-based, so the list is read at index count -
+                // processed; iFileCountForDisplay is 1-based, so the list is read at index count -
                 // 1. When it is 0, the index is -1 and the call throws into the catch below.
-                ProgressStatusText.StringValue=iCurMessageCountGlobal.ToString()+" / "+TotMailCountList[iFileCountForDispaly - 1].ToString();
+                ProgressStatusText.StringValue=iCurMessageCountGlobal.ToString()+" / "+TotMailCountList[iFileCountForDisplay - 1].ToString();
 
                 // A file with no messages skips the progress bar update, so the bar never advances
                 // for an empty file.
-                if (TotMailCountList[iFileCountForDispaly-1] > 0)
+                if (TotMailCountList[iFileCountForDisplay-1] > 0)
                 {
                     UpdateProgressBar();
                 }
@@ -567,14 +567,14 @@ namespace MsgViewer
 
 		/// <summary>
 		/// Rebuilds the status table from scratch, with one row for each processed file up to
-		/// iFileCountForDispaly.
+		/// iFileCountForDisplay.
 		/// </summary>
 		public void UpdateExportStatus()
 		{
 			try
 			{
 				Tab22DataSourceObj.Tab22TableList.Clear();
-				for (int i=0; i < iFileCountForDispaly; i++)
+				for (int i=0; i < iFileCountForDisplay; i++)
 				{
 					// Each list is filled at its own pace during export, so a row is added only
 					// when every list already holds an entry at that index.
@@ -587,7 +587,7 @@ namespace MsgViewer
 				Tab22Table.DataSource=Tab22DataSourceObj;
 				Tab22Table.Delegate= new Tab22TableDelegate(Tab22DataSourceObj);
 				Tab22Table.ReloadData();
-				Tab22Table.ScrollRowToVisible(iFileCountForDispaly - 1);
+				Tab22Table.ScrollRowToVisible(iFileCountForDisplay - 1);
 			}
 			catch(Exception err)
 			{

@@ -32,7 +32,7 @@ namespace MsgViewer
 		public List<string> filterList = new List<string>();
 		public List<string> SkipFileNameList = new List<string>();
 		public List<int> SkipFileIndexList = new List<int>();
-		int iTableTreadFlag = 0;  int stopFlag = 0;
+		int iTableThreadFlag = 0;  int stopFlag = 0;
 		int deleteFlag = 0;
 		string curSelectedRowName = "";
 		string strTempFolder = ""; int strTempFolderLen = 0;
@@ -63,7 +63,7 @@ namespace MsgViewer
 		string strProductType = "";
 		/* Variables for Tab 2 */
 		Tab22TableDataSource Tab22DataSourceObj;
-		int iFileCount = 0, iFileCountForDispaly = 0;
+		int iFileCount = 0, iFileCountForDisplay = 0;
 		int iExportedMailCount = 0;
 		int iTotAttCount = 0;
 		int iTotAttCountGlobal = 0;
@@ -220,7 +220,7 @@ namespace MsgViewer
 				nodeTree.Parent = null;
 				nodeTree.State = 1;
 
-				iTableTreadFlag = 0;
+				iTableThreadFlag = 0;
 
 				stopFlag = 0;
 				deleteFlag = 0;

@@ -106,7 +106,7 @@ namespace MsgViewer.Tests
 
 			// Stop is pressed once the folder's reading has started.
 			Func<bool> reading = () => NSApplication.SharedApplication.MainWindow?.ContentViewController is ViewController view
-				&& AppRun.Get<int> (view, "iTableTreadFlag") == 1 && AppRun.Get<NSButton> (view, "StopButton").Enabled;
+				&& AppRun.Get<int> (view, "iTableThreadFlag") == 1 && AppRun.Get<NSButton> (view, "StopButton").Enabled;
 
 			string output = app.Run (new ExtractionTests.HeldInput (script, "click Stop", reading));
 
