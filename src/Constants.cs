@@ -164,7 +164,7 @@ namespace MsgViewer
 		public static int iBKModeG = 1;
 		public static string strProdTypeG = "1";
 		/// <summary>
-		/// Literals that ReadXMLFile uses by name; ReadXMLFile1 spells the same values inline.
+		/// Literals that ReadXMLFile uses by name; ReadXMLFileToMessage spells the same values inline.
 		/// FROM and TO are the mail titles of the table's second and third columns.
 		/// </summary>
 		public const string GLOBAL_CONSTANTS_FROM = "From";

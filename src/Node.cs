@@ -4,19 +4,19 @@ using Foundation;
 namespace MsgViewer {		
 	/// <summary>
 	/// Outline-view item. It derives from NSObject so it can be handed to AppKit as an item.
-	/// Children live in leaf, and NodeList exposes that same list.
+	/// The child nodes live in children, and NodeList exposes that same list.
 	/// </summary>
 	public class Node : NSObject {		
 		public Node Parent = null;
-		public IList<Node> leaf = new List<Node> ();
+		public IList<Node> children = new List<Node> ();
 		public string root;
 		public Node() {}
 		public IList<Node> NodeList{
-			get { return leaf; }
-			set { leaf = value; }
+			get { return children; }
+			set { children = value; }
 		}
 		public bool HasChildren{
-			get { return leaf.Count > 0; }
+			get { return children.Count > 0; }
 		}
 		public string Name { get; set; }
 		public string FullName { get; set; }

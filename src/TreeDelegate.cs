@@ -41,7 +41,7 @@ namespace MsgViewer
 		void SetNodeState (Node node, int state)
 		{
 			node.State = state;
-			foreach (Node subNode in node.leaf)
+			foreach (Node subNode in node.children)
 				SetNodeState (subNode, state);
 		}
 	}

@@ -21,7 +21,7 @@ namespace MsgViewer
         /// and builds msg and a MAPI calendar item from it. Failures are caught and logged at each
         /// step.
         /// </summary>
-        public void ReadCalendar1(string strPath, ref MailMessage msg)
+        public void ReadCalendarToMessage(string strPath, ref MailMessage msg)
         {
             try
             {

@@ -27,7 +27,7 @@ namespace MsgViewer
         /// contact converts, mailMessage is left as passed in. Every exception is logged and
         /// swallowed, never rethrown to the caller.
         /// </summary>
-        public void ReadContact1(string strPath, ref MailMessage mailMessage)
+        public void ReadContactToMessage(string strPath, ref MailMessage mailMessage)
         {
             string vCardPath = Path.GetTempPath();
 

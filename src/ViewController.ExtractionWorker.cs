@@ -265,7 +265,7 @@ namespace MsgViewer
                                         // as a mail message, 1 is then read as a contact, and 2 as
                                         // a calendar item. Whatever ends up in message1 goes
                                         // through the same address extraction below.
-                                        readStatus = ReadXMLFile1(currentFile, ref message1);
+                                        readStatus = ReadXMLFileToMessage(currentFile, ref message1);
                                         try
                                         {
                                             if (readStatus == 0)
@@ -294,7 +294,7 @@ namespace MsgViewer
                                     {
                                         try
                                         {
-                                            ReadContact1(currentFile, ref message1);
+                                            ReadContactToMessage(currentFile, ref message1);
                                             // stopFlag is a separate field from bStopFlag. Here it
                                             // is checked only after a contact or calendar read,
                                             // and when set it leaves the file loop for this
@@ -315,7 +315,7 @@ namespace MsgViewer
                                     {
                                         try
                                         {
-                                            ReadCalendar1(currentFile, ref message1);
+                                            ReadCalendarToMessage(currentFile, ref message1);
                                             if (stopFlag == 1)
                                             {
                                                 break;
@@ -484,7 +484,7 @@ namespace MsgViewer
                                                                 // CSV row, the duplicate list and all three counters
                                                                 // are updated together, so the counts match the rows
                                                                 // written.
-                                                                if (!FindFileInFromFList(message1.From.Address))
+                                                                if (!FindAddressInFromFList(message1.From.Address))
                                                                 {
                                                                     writeEmailAddr(destPath, "From.csv", message1.From);
                                                                     FromListF.Add(message1.From.Address);
@@ -511,7 +511,7 @@ namespace MsgViewer
                                                             {
                                                                 break;
                                                             }
-                                                            if (!FindFileInFromFList(message1.From.Address))
+                                                            if (!FindAddressInFromFList(message1.From.Address))
                                                             {
                                                                 writeEmailAddr(destPath, "From.csv", message1.From);
                                                                 FromListF.Add(message1.From.Address);
@@ -536,7 +536,7 @@ namespace MsgViewer
                                                         {
                                                             break;
                                                         }
-                                                        if (!FindFileInFromFList(message1.From.Address))
+                                                        if (!FindAddressInFromFList(message1.From.Address))
                                                         {
                                                             writeEmailAddr(destPath, "From.csv", message1.From);
                                                             FromListF.Add(message1.From.Address);
@@ -591,7 +591,7 @@ namespace MsgViewer
                                                                     matchFound = 1;
                                                                     try
                                                                     {
-                                                                        if (!FindFileInToFList(maTmp))
+                                                                        if (!FindAddressInToFList(maTmp))
                                                                         {
                                                                             writeEmailAddr(destPath, "To.csv", ma);
                                                                             ToListF.Add(maTmp);
@@ -631,7 +631,7 @@ namespace MsgViewer
                                                                 {
                                                                     break;
                                                                 }
-                                                                if (!FindFileInToFList(ma.Address))
+                                                                if (!FindAddressInToFList(ma.Address))
                                                                 {
                                                                     writeEmailAddr(destPath, "To.csv", ma);
                                                                     ToListF.Add(ma.Address);
@@ -660,7 +660,7 @@ namespace MsgViewer
                                                             {
                                                                 break;
                                                             }
-                                                            if (!FindFileInToFList(ma.Address))
+                                                            if (!FindAddressInToFList(ma.Address))
                                                             {
                                                                 writeEmailAddr(destPath, "To.csv", ma);
                                                                 ToListF.Add(ma.Address);
@@ -690,7 +690,7 @@ namespace MsgViewer
                                                         messageCc1 = message1.CC;
                                                         // Each recipient is compared against every CcList
                                                         // entry. Duplicates are held back by
-                                                        // FindFileInCcFList, which is keyed by ma.ToString()
+                                                        // FindAddressInCcFList, which is keyed by ma.ToString()
                                                         // in this path.
                                                         foreach (string toCheckID in Constants.CcList)
                                                         {
@@ -711,7 +711,7 @@ namespace MsgViewer
                                                                     matchFound = 1;
                                                                     try
                                                                     {
-                                                                        if (!FindFileInCcFList(maTmp))
+                                                                        if (!FindAddressInCcFList(maTmp))
                                                                         {
                                                                             writeEmailAddr(destPath, "Cc.csv", ma);
                                                                             CcListF.Add(maTmp);
@@ -750,7 +750,7 @@ namespace MsgViewer
                                                             }
                                                             try
                                                             {
-                                                                if (!FindFileInCcFList(ma.Address))
+                                                                if (!FindAddressInCcFList(ma.Address))
                                                                 {
                                                                     writeEmailAddr(destPath, "Cc.csv", ma);
                                                                     CcListF.Add(ma.Address);
@@ -780,7 +780,7 @@ namespace MsgViewer
                                                             {
                                                                 break;
                                                             }
-                                                            if (!FindFileInCcFList(ma.Address))
+                                                            if (!FindAddressInCcFList(ma.Address))
                                                             {
                                                                 writeEmailAddr(destPath, "Cc.csv", ma);
                                                                 CcListF.Add(ma.Address);
@@ -827,7 +827,7 @@ namespace MsgViewer
                                                                     matchFound = 1;
                                                                     try
                                                                     {
-                                                                        if (!FindFileInBccFList(maTmp))
+                                                                        if (!FindAddressInBccFList(maTmp))
                                                                         {
                                                                             writeEmailAddr(destPath, "Bcc.csv", ma);
                                                                             BccListF.Add(maTmp);
@@ -863,7 +863,7 @@ namespace MsgViewer
                                                             }
                                                             try
                                                             {
-                                                                if (!FindFileInBccFList(ma.Address))
+                                                                if (!FindAddressInBccFList(ma.Address))
                                                                 {
                                                                     writeEmailAddr(destPath, "Bcc.csv", ma);
                                                                     BccListF.Add(ma.Address);
@@ -892,7 +892,7 @@ namespace MsgViewer
                                                             {
                                                                 break;
                                                             }
-                                                            if (!FindFileInBccFList(ma.Address))
+                                                            if (!FindAddressInBccFList(ma.Address))
                                                             {
                                                                 writeEmailAddr(destPath, "Bcc.csv", ma);
                                                                 BccListF.Add(ma.Address);
@@ -932,7 +932,7 @@ namespace MsgViewer
                                                             {
                                                                 try
                                                                 {
-                                                                    if (!FindFileInBodyFList(bodyEmail))
+                                                                    if (!FindAddressInBodyFList(bodyEmail))
                                                                     {
                                                                         // Body entries are plain strings, so they go through
                                                                         // writeEmailAddrBody rather than the MailAddress
@@ -963,7 +963,7 @@ namespace MsgViewer
                                                             }
                                                             try
                                                             {
-                                                                if (!FindFileInBodyFList(bodyEmail))
+                                                                if (!FindAddressInBodyFList(bodyEmail))
                                                                 {
                                                                     writeEmailAddrBody(destPath, "Body.csv", bodyEmail);
                                                                     BodyListF.Add(bodyEmail);
@@ -995,7 +995,7 @@ namespace MsgViewer
                                                         }
                                                         try
                                                         {
-                                                            if (!FindFileInBodyFList(bodyEmail))
+                                                            if (!FindAddressInBodyFList(bodyEmail))
                                                             {
                                                                 writeEmailAddrBody(destPath, "Body.csv", bodyEmail);
                                                                 BodyListF.Add(bodyEmail);
@@ -1032,7 +1032,7 @@ namespace MsgViewer
                                                 // A message with no From throws here. Only the
                                                 // sender step is lost, since the recipient and body
                                                 // steps have their own try blocks.
-                                                if (!FindFileInFromFList(message1.From.Address))
+                                                if (!FindAddressInFromFList(message1.From.Address))
                                                 {
                                                     writeEmailAddr(destPath, "From.csv", message1.From);
                                                     FromListF.Add(message1.From.Address);
@@ -1057,7 +1057,7 @@ namespace MsgViewer
                                                     {
                                                         break;
                                                     }
-                                                    if (!FindFileInToFList(ma.Address))
+                                                    if (!FindAddressInToFList(ma.Address))
                                                     {
                                                         writeEmailAddr(destPath, "To.csv", ma);
                                                         ToListF.Add(ma.Address);
@@ -1083,7 +1083,7 @@ namespace MsgViewer
                                                     {
                                                         break;
                                                     }
-                                                    if (!FindFileInCcFList(ma.Address))
+                                                    if (!FindAddressInCcFList(ma.Address))
                                                     {
                                                         writeEmailAddr(destPath, "Cc.csv", ma);
                                                         CcListF.Add(ma.Address);
@@ -1109,7 +1109,7 @@ namespace MsgViewer
                                                     {
                                                         break;
                                                     }
-                                                    if (!FindFileInBccFList(ma.Address))
+                                                    if (!FindAddressInBccFList(ma.Address))
                                                     {
                                                         writeEmailAddr(destPath, "Bcc.csv", ma);
                                                         BccListF.Add(ma.Address);
@@ -1136,7 +1136,7 @@ namespace MsgViewer
                                                 }
                                                 try
                                                 {
-                                                    if (!FindFileInBodyFList(bodyEmail))
+                                                    if (!FindAddressInBodyFList(bodyEmail))
                                                     {
                                                         writeEmailAddrBody(destPath, "Body.csv", bodyEmail);
                                                         BodyListF.Add(bodyEmail);

@@ -36,7 +36,7 @@ namespace MsgViewer
 				// one, so a later segment only matches directly below the earlier match.
 				for (j = 0; j < nLen - 1; j++)
 				{
-					node = node.leaf.FirstOrDefault(subnode => subnode.Name == abc[j]);
+					node = node.children.FirstOrDefault(subnode => subnode.Name == abc[j]);
 					// A miss stops the walk but keeps the last match in node1, so a partial prefix
 					// still counts as found.
 					if (node == null)

@@ -14,7 +14,7 @@ namespace MsgViewer
 {
     public partial class ViewController : NSViewController
     {
-        int ReadXMLFile1(string strPath, ref MailMessage mailMsg)
+        int ReadXMLFileToMessage(string strPath, ref MailMessage mailMsg)
         {
             bool hasHTMLBody = false;
             string subject = string.Empty;

@@ -374,7 +374,7 @@ namespace MsgViewer
 		/// Returns true when some entry of FromListF contains strName as a substring, not only when
 		/// an entry equals it. The Find* methods below share this rule for their own lists.
 		/// </summary>
-		public bool FindFileInFromFList(string strName)
+		public bool FindAddressInFromFList(string strName)
 		{
 			try
 			{
@@ -397,7 +397,7 @@ namespace MsgViewer
 				return false;
 			}
 		}
-		public bool FindFileInBodyFList(string strName)
+		public bool FindAddressInBodyFList(string strName)
 		{
 			try
 			{
@@ -420,7 +420,7 @@ namespace MsgViewer
 			}
 		}
 
-		public bool FindFileInToFList(string strName)
+		public bool FindAddressInToFList(string strName)
 		{
 			try
 			{
@@ -442,7 +442,7 @@ namespace MsgViewer
 				return false;
 			}
 		}
-		public bool FindFileInCcFList(string strName)
+		public bool FindAddressInCcFList(string strName)
 		{
 			try
 			{
@@ -464,7 +464,7 @@ namespace MsgViewer
 				return false;
 			}
 		}
-		public bool FindFileInBccFList(string strName)
+		public bool FindAddressInBccFList(string strName)
 		{
 			try
 			{
@@ -629,7 +629,7 @@ namespace MsgViewer
 						inputListFinRoot1.Add(node.root);
 					}
 
-                foreach (var item in node.leaf)
+                foreach (var item in node.children)
                 {
                     GetSelectedItems(item);
                 }

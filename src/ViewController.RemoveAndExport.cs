@@ -82,7 +82,7 @@ namespace MsgViewer
 				}
 				if(node.HasChildren)
 				{
-					foreach(Node subNode in node.leaf)
+					foreach(Node subNode in node.children)
 						CheckForDeleteNodeSelection(subNode, ref bFlag);
 				}
 			}
@@ -126,7 +126,7 @@ namespace MsgViewer
 					int lpIndexCounter=0;
 					if(removeList.Count>0)
 						removeList.Clear();
-					foreach(Node subNode in node.Parent.leaf)
+					foreach(Node subNode in node.Parent.children)
 					{
 						if(subNode.State==NodeState.Checked)
 						{
@@ -162,7 +162,7 @@ namespace MsgViewer
 				}
 				if(node.HasChildren)
 				{
-					foreach(Node subNode in new System.Collections.Generic.List<Node>(node.leaf))
+					foreach(Node subNode in new System.Collections.Generic.List<Node>(node.children))
 						DeleteNodes(subNode);
 				}
 			}
@@ -179,7 +179,7 @@ namespace MsgViewer
 				node.State = NodeState.Unchecked;
 				if(node.HasChildren)
 				{
-					foreach(Node subNode in node.leaf)
+					foreach(Node subNode in node.children)
 						ResetNodes(subNode);
 				}
 			}

@@ -358,7 +358,7 @@ namespace MsgViewer
                 /* Expand the nodes directly below the root */
                 if (nodeTree.HasChildren)
                 {
-                    foreach (Node item in nodeTree.leaf)
+                    foreach (Node item in nodeTree.children)
                     {
                         TreeOutlineView.ExpandItem(item, false);
                     }
@@ -937,7 +937,7 @@ namespace MsgViewer
 						n.Parent = nn;
 						// The node list is changed on the main thread, where the outline view reads
 						// it, and the refresh is queued there.
-						InvokeOnMainThread(delegate { nn.leaf.Add(n); });
+						InvokeOnMainThread(delegate { nn.children.Add(n); });
 						BeginInvokeOnMainThread(delegate
 						{
 							RefreshTree();

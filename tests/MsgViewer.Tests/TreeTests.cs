@@ -18,7 +18,7 @@ namespace MsgViewer.Tests
 		{
 			if (!node.HasChildren)
 				return node.Name;
-			return node.Name + " [" + string.Join (" ", node.leaf.OrderBy (n => n.Name, StringComparer.Ordinal).Select (Nodes)) + "]";
+			return node.Name + " [" + string.Join (" ", node.children.OrderBy (n => n.Name, StringComparer.Ordinal).Select (Nodes)) + "]";
 		}
 
 		static Node Root (AppRun app)
