@@ -361,7 +361,7 @@ namespace MsgViewer
 					// 1000 is the value AppKit returns for the first added button, so this branch
 					// means "Yes". Any other answer keeps the running load and leaves the view
 					// untouched.
-					if(result == 1000)
+					if(result == (int)NSAlertButtonReturn.First)
 					{
 						// Raising stopFlag asks the running load to end. The UI thread then polls
 						// for iTableThreadFlag to clear, but only for nine 50 ms sleeps, about 450

@@ -123,7 +123,7 @@ namespace MsgViewer
 						return;
 					}
 					node1.Parent = this.nodeTree;
-					node1.State = 1;
+					node1.State = NodeState.Unchecked;
 					InvokeOnMainThread(() => { this.nodeTree.NodeList.Add(node1); });
 					Node node3 = node1;
 					foreach (string file in files1)
@@ -195,7 +195,7 @@ namespace MsgViewer
 										stopFlag = 0;
 										return;
 									}
-									node4.State = 1;
+									node4.State = NodeState.Unchecked;
 									node4.Parent = node1;
 									InvokeOnMainThread(() => { node1.NodeList.Add(node4); });
 									node1 = node4;
@@ -226,7 +226,7 @@ namespace MsgViewer
 										stopFlag = 0;
 										return;
 									}
-									node4.State = 1;
+									node4.State = NodeState.Unchecked;
 									node4.Parent = node1;
 									InvokeOnMainThread(() => { node1.NodeList.Add(node4); });
 									node1 = node4;
@@ -249,7 +249,7 @@ namespace MsgViewer
 								return;
 							}
 
-							node2.State = 1;
+							node2.State = NodeState.Unchecked;
 							node2.Parent = node4;
 
 							// If extraction throws, an empty path is still handed to

@@ -612,7 +612,7 @@ namespace MsgViewer
                     }
                     else if (node.HasChildren)
                     {
-                        if (node.State == 2 && node.itemFlag == 3)
+                        if (node.State == NodeState.Checked && node.itemFlag == 3)
                         {
 							// The enumeration result is never used. It is lazy, but it still
 							// throws when the directory is missing or unreadable, and then the
@@ -622,7 +622,7 @@ namespace MsgViewer
 							inputListFinRoot1.Add(node.root);
 						}
                     }
-                    else if (node.State == 2 && node.itemFlag == 3)
+                    else if (node.State == NodeState.Checked && node.itemFlag == 3)
                     {
 						Directory.EnumerateFiles(node.FullName, "*.xml", SearchOption.TopDirectoryOnly);
 						inputListFin.Add(node.FullName);						

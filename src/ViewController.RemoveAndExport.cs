@@ -31,7 +31,7 @@ namespace MsgViewer
 					imageNameRemove.AddButton("Yes");
 					imageNameRemove.AddButton("No");
 					// The first added button returns 1000 and the second 1001, so 1001 is "No".
-					if(imageNameRemove.RunModal()==1001)	// 1001 for NO
+					if(imageNameRemove.RunModal()==(int)NSAlertButtonReturn.Second)	// 1001 for NO
 					{
 						return;
 					}
@@ -480,7 +480,7 @@ namespace MsgViewer
 					imagenameDemo.RunModal();
 				}
 
-				if (nRetCode == 1000)
+				if (nRetCode == (int)NSAlertButtonReturn.First)
 				{
 					// open log file if ok is pressed
 					string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
@@ -531,7 +531,7 @@ namespace MsgViewer
 					imagenameDemo.RunModal();
 				}
 					
-				if (nRetCode == 1000)
+				if (nRetCode == (int)NSAlertButtonReturn.First)
 				{
 					// open log file if ok is pressed
 					string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);

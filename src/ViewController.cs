@@ -218,7 +218,7 @@ namespace MsgViewer
 			try
 			{
 				nodeTree.Parent = null;
-				nodeTree.State = 1;
+				nodeTree.State = NodeState.Unchecked;
 
 				iTableThreadFlag = 0;
 
@@ -601,7 +601,7 @@ namespace MsgViewer
                             System.Threading.Interlocked.Decrement(ref AddFileThreadCount);
                             return;
                         }
-                        obj.State = 1;
+                        obj.State = NodeState.Unchecked;
                         obj.Parent = nodeTree;
                         obj.root = fileName;
                         // The node is attached and the tree refreshed on the main thread before
@@ -933,7 +933,7 @@ namespace MsgViewer
 							Log.WriteErrorLog(" Memory allocation error in VC.getDir1 func");
 							return;
 						}
-						n.State = 1;
+						n.State = NodeState.Unchecked;
 						n.Parent = nn;
 						// The node list is changed on the main thread, where the outline view reads
 						// it, and the refresh is queued there.

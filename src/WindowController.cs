@@ -36,7 +36,7 @@ namespace MsgViewer {
 
 				// RunModal returns 1000 for the first button added, which is "Ok". Swapping the
 				// two AddButton calls would swap the meaning of this test.
-				if(result == 1000)
+				if(result == (int)NSAlertButtonReturn.First)
 				{				
 					// EXIT_STATUS records the choice: 1 when the user confirms the exit, 0 when
 					// they cancel.
