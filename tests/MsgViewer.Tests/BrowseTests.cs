@@ -7,7 +7,7 @@ using Xunit;
 namespace MsgViewer.Tests
 {
 	/// <summary>
-	/// J3/J4: a tree click lists a folder's items in RPaneTable, a row click shows one item.
+	/// A tree click lists a folder's items in RPaneTable, a row click shows one item.
 	/// Each archive holds one top-level folder, so it is tree row 2 (row 1 is the archive); a
 	/// deeper folder is reached by opening the rows above it. The files of a folder are read in
 	/// directory order, so rows of different files are matched wherever they stand.
