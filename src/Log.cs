@@ -40,12 +40,12 @@ namespace MsgViewer
 				strLogFilePath = strLogFilePath + "/TalsaTix/" + Constants.PRODUCTNAMEDIR + "/" + Constants.PRODUCTNAMEDIR +"ErrorLog.txt" ;
 
 				// Each entry is prefixed with the local time, formatted by the current culture.
-				string serverDateTime = DateTime.Now.ToString() + " " + strMessage;
+				string logLine = DateTime.Now.ToString() + " " + strMessage;
 
 
 				FileStream fs = new FileStream(strLogFilePath, FileMode.Append, FileAccess.Write);
 				StreamWriter sw = new StreamWriter(fs);
-				sw.WriteLine(serverDateTime);
+				sw.WriteLine(logLine);
 				sw.Close();
 				fs.Close();
 

@@ -28,9 +28,9 @@ namespace MsgViewer {
 		public int checkBoxFlag { get;}
 		public int Count { get; set; }
 
-		public Node(string fldname, string FullAddr, string rootName, int flag, int CheckFlag, int iCount){
+		public Node(string fldname, string fullName, string rootName, int flag, int CheckFlag, int iCount){
 			this.Name = fldname;
-			this.FullName = FullAddr;
+			this.FullName = fullName;
 			this.itemFlag = flag;
 			this.root = rootName;						
 			this.checkBoxFlag = CheckFlag;

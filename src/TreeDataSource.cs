@@ -4,43 +4,43 @@ using Foundation;
 
 namespace MsgViewer {	
 	/// <summary>
-	/// Shows exactly one top-level item, tdsNode. A null item from the outline view means that top
+	/// Shows exactly one top-level item, rootNode. A null item from the outline view means that top
 	/// level.
 	/// </summary>
 	public class TreeDataSource : NSOutlineViewDataSource {
 		
-		protected Node tdsNode;
+		protected Node rootNode;
 		public TreeDataSource(){}	
 
-		public TreeDataSource (Node tmpNode)
+		public TreeDataSource (Node root)
 		{								
-			tdsNode = tmpNode;
+			rootNode = root;
 		}							
 
 		public override nint GetChildrenCount (NSOutlineView outlineView, NSObject item)
 		{
-			nint iCounter;
+			nint childCount;
 			try{
 				// The top level always has a single child, the root node.
 				if (item == null){
-					iCounter = 1;
+					childCount = 1;
 				}
 				else{
 					var node = item as Node;
 					if (node != null)
 					{			
-						iCounter = node.NodeList.Count;
+						childCount = node.NodeList.Count;
 					}
 					else
-						iCounter = 0;
+						childCount = 0;
 				}
 			}
 			catch(Exception ex){
 				string strLog = string.Format("{0} exception caught", ex);
 				Log.WriteErrorLog(" " + strLog + " in T2TDS.GetChildrenCount");
-				iCounter = 0;
+				childCount = 0;
 			}
-			return iCounter;
+			return childCount;
 		}
 
 		public override bool ItemExpandable (NSOutlineView outlineView, NSObject item)
@@ -55,7 +55,7 @@ namespace MsgViewer {
 					return false;
 				}
 				// A null item asks about the root itself.
-				return tdsNode.HasChildren;
+				return rootNode.HasChildren;
 			}
 			catch(Exception ex){
 				string strLog = string.Format("{0} exception caught", ex);
@@ -66,16 +66,13 @@ namespace MsgViewer {
 
 		public override NSObject GetObjectValue (NSOutlineView outlineView, NSTableColumn tableColumn, NSObject item)
 		{
-			NSObject o;
 			try{
 				if (item == null){
-					o = (NSString)tdsNode.Name;
-					return o;
+					return (NSString)rootNode.Name;
 				}
 				var node = item as Node;
 				if (node != null){					
-					o = (NSString)node.Name;
-					return o;
+					return (NSString)node.Name;
 				}
 				// Items that are not Node show as an empty string.
 				return new NSString ();
@@ -83,8 +80,7 @@ namespace MsgViewer {
 			catch(Exception ex){
 				string strLog = string.Format("{0} exception caught", ex);
 				Log.WriteErrorLog(" " + strLog + " in T2TDS.GetObjectValue");
-				o = (NSString)tdsNode.Name;
-				return o;
+				return (NSString)rootNode.Name;
 			}
 		}				
 
@@ -96,7 +92,7 @@ namespace MsgViewer {
 		{
 			try{
 			if (item == null){
-				return tdsNode; 				
+				return rootNode; 				
 			}
 			else
 			return (item as Node).NodeList[(int)childIndex];
@@ -104,7 +100,7 @@ namespace MsgViewer {
 			catch(Exception ex){
 				string strLog = string.Format("{0} exception caught", ex);
 				Log.WriteErrorLog(" " + strLog + " in T2TDS.GetChild");
-				return tdsNode;
+				return rootNode;
 			}
 		}
 	}
