@@ -315,11 +315,11 @@ namespace MsgViewer
 
 				#region Create Temporary Folder 
 				try{
-					string jj = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                    jj += "/TalsaTix/" + Constants.PRODUCTNAMEDIR;
-                    if (!Directory.Exists(jj))
+					string logFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                    logFolderPath += "/TalsaTix/" + Constants.PRODUCTNAMEDIR;
+                    if (!Directory.Exists(logFolderPath))
                     {
-                        Directory.CreateDirectory(jj);
+                        Directory.CreateDirectory(logFolderPath);
                     }
                 }
                 catch (Exception e) { string message = string.Format("{0} exception caught", e); Log.WriteErrorLog(" " + message + " in VC.VWA03"); }
@@ -887,7 +887,7 @@ namespace MsgViewer
 			return fullPath == fullBase || fullPath.StartsWith(fullBase + "/", StringComparison.Ordinal);
 		}
 
-		public void FillTreeFromOLMFile(string dir, Node nn, string root)
+		public void FillTreeFromOLMFile(string dir, Node parentNode, string root)
 		{
 			try
 			{
@@ -934,10 +934,10 @@ namespace MsgViewer
 							return;
 						}
 						n.State = NodeState.Unchecked;
-						n.Parent = nn;
+						n.Parent = parentNode;
 						// The node list is changed on the main thread, where the outline view reads
 						// it, and the refresh is queued there.
-						InvokeOnMainThread(delegate { nn.children.Add(n); });
+						InvokeOnMainThread(delegate { parentNode.children.Add(n); });
 						BeginInvokeOnMainThread(delegate
 						{
 							RefreshTree();
