@@ -26,31 +26,31 @@ namespace MsgViewer
 			{
 				// Drops root plus one separator, so "/a" and "/a/x/y.olm" give ["x", "y.olm"]; the
 				// last element is the file name and is never searched.
-				string[] abc = folder.Remove(0, root.Length + 1).Split('/');
-				int nLen = abc.Length;
+				string[] segments = folder.Remove(0, root.Length + 1).Split('/');
+				int nLen = segments.Length;
 				int j = 0;
 				foundLevel = 0;
-				Node node1 = null;
+				Node lastMatch = null;
 
 				// Each segment is searched among the children of the node matched for the previous
 				// one, so a later segment only matches directly below the earlier match.
 				for (j = 0; j < nLen - 1; j++)
 				{
-					node = node.children.FirstOrDefault(subnode => subnode.Name == abc[j]);
-					// A miss stops the walk but keeps the last match in node1, so a partial prefix
+					node = node.children.FirstOrDefault(subnode => subnode.Name == segments[j]);
+					// A miss stops the walk but keeps the last match in lastMatch, so a partial prefix
 					// still counts as found.
 					if (node == null)
 					{
 						break;
 					}
-					node1 = node;
+					lastMatch = node;
 
 
 					foundLevel++;
 				}
 				if (foundLevel > 0)
 				{
-					node = node1;
+					node = lastMatch;
 					return 1;
 				}
 				else
@@ -107,10 +107,10 @@ namespace MsgViewer
 						break;
 					}
 					string selPath = url.Path;
-					var files1 = System.IO.Directory.EnumerateFiles(selPath, "*.olm", SearchOption.AllDirectories);
+					var olmFiles = System.IO.Directory.EnumerateFiles(selPath, "*.olm", SearchOption.AllDirectories);
 
-					Node node1 = new Node(selPath, selPath, "", 1, 1, 0);
-					if (node1 == null)
+					Node parentNode = new Node(selPath, selPath, "", 1, 1, 0);
+					if (parentNode == null)
 					{
 						var alert = new NSAlert() { AlertStyle = NSAlertStyle.Critical, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "Memory allocation error during dir1 Tree creation." };
 						alert.RunModal();
@@ -122,11 +122,11 @@ namespace MsgViewer
 						stopFlag = 0;
 						return;
 					}
-					node1.Parent = this.nodeTree;
-					node1.State = NodeState.Unchecked;
-					InvokeOnMainThread(() => { this.nodeTree.NodeList.Add(node1); });
-					Node node3 = node1;
-					foreach (string file in files1)
+					parentNode.Parent = this.nodeTree;
+					parentNode.State = NodeState.Unchecked;
+					InvokeOnMainThread(() => { this.nodeTree.NodeList.Add(parentNode); });
+					Node folderNode = parentNode;
+					foreach (string file in olmFiles)
 					{
 						try
 						{
@@ -151,7 +151,7 @@ namespace MsgViewer
 
 							inputOLMFilesList.Add(file);
 
-							Node myHitNode = node3;
+							Node myHitNode = folderNode;
 
 							int foundLevel = 0;
 
@@ -161,10 +161,10 @@ namespace MsgViewer
 							int found = FindNode(ref myHitNode, selPath, file, ref foundLevel);
 
 
-							// node4 defaults to the selected folder's node, so a file sitting directly
+							// subfolderNode defaults to the selected folder's node, so a file sitting directly
 							// in the selected folder is attached to that node when no subfolder nodes
 							// are made.
-							Node node4 = node3;
+							Node subfolderNode = folderNode;
 							string[] subDirs = getSubDirInfo(selPath, file);
 							if (subDirs == null)
 							{
@@ -176,14 +176,14 @@ namespace MsgViewer
 							// is created, under the found "x".
 							if (found == 1)
 							{
-								node4 = node1 = myHitNode;
+								subfolderNode = parentNode = myHitNode;
 								// Stops before the last element, which is the file name rather
 								// than a folder.
 								for (Int32 m = foundLevel; m < subDirs.Length - 1; m++)
 								{
-									node4 = new Node(subDirs[m], subDirs[m], "", 1, 1, 0);
+									subfolderNode = new Node(subDirs[m], subDirs[m], "", 1, 1, 0);
 
-									if (node4 == null)
+									if (subfolderNode == null)
 									{
 										var alert = new NSAlert() { AlertStyle = NSAlertStyle.Critical, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "Memory allocation error during dir2 Tree creation." };
 										alert.RunModal();
@@ -195,10 +195,10 @@ namespace MsgViewer
 										stopFlag = 0;
 										return;
 									}
-									node4.State = NodeState.Unchecked;
-									node4.Parent = node1;
-									InvokeOnMainThread(() => { node1.NodeList.Add(node4); });
-									node1 = node4;
+									subfolderNode.State = NodeState.Unchecked;
+									subfolderNode.Parent = parentNode;
+									InvokeOnMainThread(() => { parentNode.NodeList.Add(subfolderNode); });
+									parentNode = subfolderNode;
 								}
 							}
 							else
@@ -206,15 +206,15 @@ namespace MsgViewer
 								// On a miss the chain is built again from the node for the
 								// selected folder, one node per segment, stopping at the file
 								// name.
-								node1 = node3;
-								foreach (string tmppath in subDirs)
+								parentNode = folderNode;
+								foreach (string segment in subDirs)
 								{
-									if (tmppath == fileInfo.Name)
+									if (segment == fileInfo.Name)
 									{
 										break;
 									}
-									node4 = new Node(tmppath, tmppath, " ", 1, 1, 0);
-									if (node4 == null)
+									subfolderNode = new Node(segment, segment, " ", 1, 1, 0);
+									if (subfolderNode == null)
 									{
 										var alert = new NSAlert() { AlertStyle = NSAlertStyle.Critical, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "Memory allocation error during dir3 Tree creation." };
 										alert.RunModal();
@@ -226,17 +226,17 @@ namespace MsgViewer
 										stopFlag = 0;
 										return;
 									}
-									node4.State = NodeState.Unchecked;
-									node4.Parent = node1;
-									InvokeOnMainThread(() => { node1.NodeList.Add(node4); });
-									node1 = node4;
+									subfolderNode.State = NodeState.Unchecked;
+									subfolderNode.Parent = parentNode;
+									InvokeOnMainThread(() => { parentNode.NodeList.Add(subfolderNode); });
+									parentNode = subfolderNode;
 								}
 							}
-							Node node2;
+							Node fileNode;
 
 
-							node2 = new Node(new FileInfo(file).Name, file, "", 2, 1, 0);
-							if (node2 == null)
+							fileNode = new Node(new FileInfo(file).Name, file, "", 2, 1, 0);
+							if (fileNode == null)
 							{
 								var alert = new NSAlert() { AlertStyle = NSAlertStyle.Critical, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "Memory allocation error during dir4 Tree creation." };
 								alert.RunModal();
@@ -249,8 +249,8 @@ namespace MsgViewer
 								return;
 							}
 
-							node2.State = NodeState.Unchecked;
-							node2.Parent = node4;
+							fileNode.State = NodeState.Unchecked;
+							fileNode.Parent = subfolderNode;
 
 							// If extraction throws, an empty path is still handed to
 							// FillTreeFromOLMFile, and its failure is caught on its own so the
@@ -268,7 +268,7 @@ namespace MsgViewer
 								
 							try
 							{ 
-								FillTreeFromOLMFile(olmFolderPath, node2, relativeFilePath);
+								FillTreeFromOLMFile(olmFolderPath, fileNode, relativeFilePath);
 							}
 							catch (Exception ex){
 								string valString = (String.Format("{0} exception caught", ex));
@@ -277,7 +277,7 @@ namespace MsgViewer
 							// The file node is linked into the tree only after its contents are
 							// filled, on the main thread, which alone changes the tree the outline
 							// view reads; RefreshTree is then queued there.
-							InvokeOnMainThread(() => { node4.NodeList.Add(node2); });
+							InvokeOnMainThread(() => { subfolderNode.NodeList.Add(fileNode); });
 							BeginInvokeOnMainThread(() => { RefreshTree(); });
 						}
 						catch (Exception ex)
@@ -510,7 +510,7 @@ namespace MsgViewer
 
 			try
 			{
-				String pstFullpath = (String)arg.Argument;
+				String folderPath = (String)arg.Argument;
 
 				try
 				{
@@ -527,8 +527,8 @@ namespace MsgViewer
 				// calendar items ends with a zero count.
 				curMsgCount = 0;
 
-				var files1 = System.IO.Directory.EnumerateFiles(pstFullpath, "*.xml", SearchOption.TopDirectoryOnly);
-				foreach (string selFileName in files1)
+				var xmlFiles = System.IO.Directory.EnumerateFiles(folderPath, "*.xml", SearchOption.TopDirectoryOnly);
+				foreach (string selFileName in xmlFiles)
 				{
 					try
 					{
