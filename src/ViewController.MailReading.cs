@@ -607,18 +607,18 @@ namespace MsgViewer
                                             while (true)
                                             {
                                                 int iAttachmentIndex = strSubCutAttachment.IndexOf("<messageAttachment", 0, StringComparison.CurrentCultureIgnoreCase);
-                                                int iAttachmentIndex1 = strSubCutAttachment.IndexOf("</messageAttachment>", 0, StringComparison.CurrentCultureIgnoreCase);
-                                                if ((iAttachmentIndex != -1) && (iAttachmentIndex1 != -1))
+                                                int iAttachmentEndIndex = strSubCutAttachment.IndexOf("</messageAttachment>", 0, StringComparison.CurrentCultureIgnoreCase);
+                                                if ((iAttachmentIndex != -1) && (iAttachmentEndIndex != -1))
                                                 {
                                                     string strContentID = "";
-                                                    strCutAttachment = strSubCutAttachment.Substring(iAttachmentIndex, iAttachmentIndex1 - iAttachmentIndex);
-                                                    int iContentIDIndex = strCutAttachment.IndexOf("OPFAttachmentContentID", 0, StringComparison.CurrentCultureIgnoreCase);
-                                                    if (iContentIDIndex != -1)
+                                                    strCutAttachment = strSubCutAttachment.Substring(iAttachmentIndex, iAttachmentEndIndex - iAttachmentIndex);
+                                                    int iAttrIndex = strCutAttachment.IndexOf("OPFAttachmentContentID", 0, StringComparison.CurrentCultureIgnoreCase);
+                                                    if (iAttrIndex != -1)
                                                     {
-                                                        int iContentTypeIndex = strSubCutAttachment.IndexOf("OPFAttachmentContentType", 0, StringComparison.CurrentCultureIgnoreCase);
-                                                        if (iContentTypeIndex != -1)
+                                                        int iAttrEndIndex = strSubCutAttachment.IndexOf("OPFAttachmentContentType", 0, StringComparison.CurrentCultureIgnoreCase);
+                                                        if (iAttrEndIndex != -1)
                                                         {
-                                                            strContentID = strCutAttachment.Substring(iContentIDIndex, iContentTypeIndex - iContentIDIndex);
+                                                            strContentID = strCutAttachment.Substring(iAttrIndex, iAttrEndIndex - iAttrIndex);
                                                             strContentID = strContentID.Replace("OPFAttachmentContentID=", Constants.GLOBAL_CONSTANTS_EMPTY);
                                                             if (strContentID[0] == Constants.GLOBAL_CONSTANTS_DOUBLEQUOTES[0])
                                                             {
@@ -636,13 +636,13 @@ namespace MsgViewer
                                                         }
                                                     }
                                                     string strName = string.Empty;
-                                                    iContentIDIndex = strCutAttachment.IndexOf("OPFAttachmentName", 0, StringComparison.CurrentCultureIgnoreCase);
-                                                    if (iContentIDIndex != -1)
+                                                    iAttrIndex = strCutAttachment.IndexOf("OPFAttachmentName", 0, StringComparison.CurrentCultureIgnoreCase);
+                                                    if (iAttrIndex != -1)
                                                     {
-                                                        int iContentTypeIndex = strSubCutAttachment.IndexOf("OPFAttachmentURL", 0, StringComparison.CurrentCultureIgnoreCase);
-                                                        if (iContentTypeIndex != -1)
+                                                        int iAttrEndIndex = strSubCutAttachment.IndexOf("OPFAttachmentURL", 0, StringComparison.CurrentCultureIgnoreCase);
+                                                        if (iAttrEndIndex != -1)
                                                         {
-                                                            strName = strCutAttachment.Substring(iContentIDIndex, iContentTypeIndex - iContentIDIndex);
+                                                            strName = strCutAttachment.Substring(iAttrIndex, iAttrEndIndex - iAttrIndex);
                                                             strName = strName.Replace("OPFAttachmentName=", Constants.GLOBAL_CONSTANTS_EMPTY);
                                                             if (strName[0] == Constants.GLOBAL_CONSTANTS_DOUBLEQUOTES[0])
                                                             {
@@ -666,15 +666,15 @@ namespace MsgViewer
                                                             }
                                                         }
                                                     }
-                                                    iContentIDIndex = strCutAttachment.IndexOf("OPFAttachmentURL", 0, StringComparison.CurrentCultureIgnoreCase);
-                                                    if (iContentIDIndex != -1)
+                                                    iAttrIndex = strCutAttachment.IndexOf("OPFAttachmentURL", 0, StringComparison.CurrentCultureIgnoreCase);
+                                                    if (iAttrIndex != -1)
                                                     {
                                                         // The URL is the last attribute, so for an
                                                         // attachment with no inner content the slice ends
                                                         // with the closing quote and the tag's ">". These
                                                         // are trimmed in that reverse order, e.g.
                                                         // OPFAttachmentURL="x/y/123"> becomes x/y/123.
-                                                        strContentID = strCutAttachment.Substring(iContentIDIndex, strCutAttachment.Length - iContentIDIndex);
+                                                        strContentID = strCutAttachment.Substring(iAttrIndex, strCutAttachment.Length - iAttrIndex);
                                                         strContentID = strContentID.Replace("OPFAttachmentURL=", Constants.GLOBAL_CONSTANTS_EMPTY);
                                                         if(strContentID[0]== Constants.GLOBAL_CONSTANTS_DOUBLEQUOTES[0])
                                                         {
@@ -692,7 +692,7 @@ namespace MsgViewer
                                                     }
                                                     // Removal goes past the start of this closing tag so
                                                     // the next search finds the next attachment.
-                                                    strSubCutAttachment = strSubCutAttachment.Remove(0,iAttachmentIndex1+Constants.GLOBAL_CONSTANTS_INT_5);
+                                                    strSubCutAttachment = strSubCutAttachment.Remove(0,iAttachmentEndIndex+Constants.GLOBAL_CONSTANTS_INT_5);
                                                 }
                                                 else
                                                 {
@@ -990,68 +990,68 @@ namespace MsgViewer
                 {
                     try
                     {
-                        string strImagePath = string.Empty;
+                        string strAttachmentFileName = string.Empty;
                         try
                         {
                             try
                             {
                                 if (AttachmentNameList[i].LastIndexOf(Constants.GLOBAL_CONSTANTS_DOT_CHAR[0]) != -1)
                                 {
-                                    strImagePath = AttachmentNameList[i].ToString();
+                                    strAttachmentFileName = AttachmentNameList[i].ToString();
                                 }
                             }
                             catch(Exception ex)
                             {
-                                strImagePath = string.Empty;
+                                strAttachmentFileName = string.Empty;
                                 string strErr = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + strErr + " in VC.RXF38");
                             }
                             // With no dotted name, the content ID becomes the file name.
-                            if (strImagePath == string.Empty)
+                            if (strAttachmentFileName == string.Empty)
                             {
-                                strImagePath = ContentIDList[i];
-                                if ((strImagePath.LastIndexOf(Constants.GLOBAL_CONSTANTS_DOT_CHAR[0]) == -1) && (AttachmentNameList[i].ToString().LastIndexOf(Constants.GLOBAL_CONSTANTS_DOT_CHAR[0]) != -1))
+                                strAttachmentFileName = ContentIDList[i];
+                                if ((strAttachmentFileName.LastIndexOf(Constants.GLOBAL_CONSTANTS_DOT_CHAR[0]) == -1) && (AttachmentNameList[i].ToString().LastIndexOf(Constants.GLOBAL_CONSTANTS_DOT_CHAR[0]) != -1))
                                 {
-                                    strImagePath = AttachmentNameList[i].ToString();
+                                    strAttachmentFileName = AttachmentNameList[i].ToString();
                                 }
                             }
                         }
                         catch(Exception ex)
                         {
-                            strImagePath = AttachmentNameList[i].ToString();
+                            strAttachmentFileName = AttachmentNameList[i].ToString();
                             string strErr = string.Format("{0} exception caught", ex);
                             Log.WriteErrorLog(" " + strErr + " in VC.RXF39");
                         }
                         // Keeping only the part after the last "/" keeps the copy inside the
                         // attachment folder, e.g. "a/b/c.png" becomes "c.png".
-                        int AttachmentPathLastIndex = strImagePath.LastIndexOf(Constants.GLOBAL_CONSTANTS_FORWARDSLASH, StringComparison.CurrentCulture);
+                        int AttachmentPathLastIndex = strAttachmentFileName.LastIndexOf(Constants.GLOBAL_CONSTANTS_FORWARDSLASH, StringComparison.CurrentCulture);
                         if (AttachmentPathLastIndex != -1)
                         {
-                            int iAttachmentLength = strImagePath.Length;
-                            strImagePath = strImagePath.Substring(AttachmentPathLastIndex+Constants.GLOBAL_CONSTANTS_INT_1, iAttachmentLength-AttachmentPathLastIndex-Constants.GLOBAL_CONSTANTS_INT_1);
+                            int iAttachmentLength = strAttachmentFileName.Length;
+                            strAttachmentFileName = strAttachmentFileName.Substring(AttachmentPathLastIndex+Constants.GLOBAL_CONSTANTS_INT_1, iAttachmentLength-AttachmentPathLastIndex-Constants.GLOBAL_CONSTANTS_INT_1);
                         }
-                        string strImage = strAttachmentFolder + Constants.GLOBAL_CONSTANTS_FORWARDSLASH + strImagePath;
-                        string strContentIDPath = string.Empty;
+                        string strCopyPath = strAttachmentFolder + Constants.GLOBAL_CONSTANTS_FORWARDSLASH + strAttachmentFileName;
+                        string strStoredFileName = string.Empty;
                         // The source file is named by the URL's last segment, e.g. "x/y/123" looks
                         // up 123 in the attachment folder. A missing URL entry for index i throws,
                         // and only this attachment is skipped.
-                        int iLastIndex1 = AttachmentURLList[i].LastIndexOf(Constants.GLOBAL_CONSTANTS_FORWARDSLASH[0]);
-                        if (iLastIndex1 != -1)
+                        int iURLSlashIndex = AttachmentURLList[i].LastIndexOf(Constants.GLOBAL_CONSTANTS_FORWARDSLASH[0]);
+                        if (iURLSlashIndex != -1)
                         {
-                            strContentIDPath = AttachmentURLList[i].Substring(iLastIndex1+Constants.GLOBAL_CONSTANTS_INT_1);
+                            strStoredFileName = AttachmentURLList[i].Substring(iURLSlashIndex+Constants.GLOBAL_CONSTANTS_INT_1);
                             // Escaped angle brackets in the URL are turned back before the name is
                             // used.
-                            strContentIDPath = strContentIDPath.Replace("&lt;", "<");
-                            strContentIDPath = strContentIDPath.Replace("&gt;", ">");
-                            strContentIDPath = strContentIDPath.Replace("&amp;", "&");
+                            strStoredFileName = strStoredFileName.Replace("&lt;", "<");
+                            strStoredFileName = strStoredFileName.Replace("&gt;", ">");
+                            strStoredFileName = strStoredFileName.Replace("&amp;", "&");
                         }
-                        string strFullContentIDPath = strAttachmentFolder + Constants.GLOBAL_CONSTANTS_FORWARDSLASH + strContentIDPath;
+                        string strStoredFilePath = strAttachmentFolder + Constants.GLOBAL_CONSTANTS_FORWARDSLASH + strStoredFileName;
                         // Attachments whose source file is missing are left out without a log
                         // entry. The copy overwrites any file of the same name, and the message
                         // attaches the copy, not the source.
-                        if (File.Exists(strFullContentIDPath) == true)
+                        if (File.Exists(strStoredFilePath) == true)
                         {
-                            File.Copy(strFullContentIDPath, strImage, true);
+                            File.Copy(strStoredFilePath, strCopyPath, true);
                             if(bInlineAttachment == true)
                             {
                                 try
@@ -1068,8 +1068,8 @@ namespace MsgViewer
                                         strInlineImagePath = strInlineImagePath + Constants.GLOBAL_CONSTANTS_FORWARDSLASH;
                                     }
                                     strInlineImagePath = strInlineImagePath + "PDS_WizardTemp";
-                                    strInlineImagePath = strInlineImagePath + Constants.GLOBAL_CONSTANTS_FORWARDSLASH + strImagePath;
-                                    File.Copy(strFullContentIDPath, strInlineImagePath, true);
+                                    strInlineImagePath = strInlineImagePath + Constants.GLOBAL_CONSTANTS_FORWARDSLASH + strAttachmentFileName;
+                                    File.Copy(strStoredFilePath, strInlineImagePath, true);
                                 }
                                 catch(Exception ex)
                                 {
@@ -1080,7 +1080,7 @@ namespace MsgViewer
                             // The flag is set once a source file has been found and copied, before
                             // Add runs.
                             strAttachmentExists = Constants.GLOBAL_CONSTANTS_TRUE_SMALL;
-                            msgMessage.Attachments.Add(new Attachment(strImage));
+                            msgMessage.Attachments.Add(new Attachment(strCopyPath));
                         }
                     }
                     catch(Exception ex)
