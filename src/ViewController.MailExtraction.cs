@@ -16,14 +16,14 @@ namespace MsgViewer
     {
         int ReadXMLFileToMessage(string strPath, ref MailMessage mailMsg)
         {
-            bool hasHTMLBody = false;
+            bool bWriteTime = false;
             string subject = string.Empty;
             string strTo = string.Empty;
             string strFrom = string.Empty;
             string strCC = string.Empty;
             string strBCC = string.Empty;
             string strSender = string.Empty;
-            string strDateCreated = string.Empty;
+            string strLastModified = string.Empty;
             string strBody = string.Empty;
             string strReceived = string.Empty;
             string strSent = string.Empty;
@@ -527,57 +527,57 @@ namespace MsgViewer
                                                 {
                                                     string fulltagAttachments = string.Empty;
                                                     string rest = xmlstringAttachments;
-                                                    string dispName;
+                                                    string attrValue;
 
                                                     while (true)
                                                     {
                                                         int ixMA = rest.IndexOf("<messageAttachment", 0, StringComparison.OrdinalIgnoreCase);
-                                                        int ixMsg = rest.IndexOf("</messageAttachment>", 0, StringComparison.OrdinalIgnoreCase);
-                                                        if (ixMA == -1 || ixMsg == -1)
+                                                        int ixAttachmentEnd = rest.IndexOf("</messageAttachment>", 0, StringComparison.OrdinalIgnoreCase);
+                                                        if (ixMA == -1 || ixAttachmentEnd == -1)
                                                             break;
 
 
-                                                        dispName = "";
+                                                        attrValue = "";
                                                         // The slice runs from the element start to its
                                                         // closing tag, so every attribute search below stays
                                                         // inside one attachment.
-                                                        fulltagAttachments = rest.Substring(ixMA, ixMsg - ixMA);
+                                                        fulltagAttachments = rest.Substring(ixMA, ixAttachmentEnd - ixMA);
 
-                                                        int ixCID = fulltagAttachments.IndexOf("OPFAttachmentContentID", 0, StringComparison.OrdinalIgnoreCase);
-                                                        if (ixCID != -1)
+                                                        int ixAttr = fulltagAttachments.IndexOf("OPFAttachmentContentID", 0, StringComparison.OrdinalIgnoreCase);
+                                                        if (ixAttr != -1)
                                                         {
                                                             // The end of the content ID value is found by
                                                             // searching for the next attribute name, which is
                                                             // assumed to follow directly.
-                                                            int ixType = rest.IndexOf("OPFAttachmentContentType", 0, StringComparison.OrdinalIgnoreCase);
-                                                            if (ixType != -1)
+                                                            int ixAttrEnd = rest.IndexOf("OPFAttachmentContentType", 0, StringComparison.OrdinalIgnoreCase);
+                                                            if (ixAttrEnd != -1)
                                                             {
                                                                 // Example: for `OPFAttachmentContentID="img1"
                                                                 // OPFAttachmentContentType=...` this gives `img1`
                                                                 // after the prefix, quotes and trailing space are
                                                                 // removed.
-                                                                dispName = fulltagAttachments.Substring(ixCID, ixType - ixCID);
-                                                                dispName = dispName.Replace("OPFAttachmentContentID=", "");
-                                                                if (dispName[0] == '\"')
-                                                                    dispName = dispName.Remove(0, 1);
-                                                                if (dispName[dispName.Length - 1] == ' ')
-                                                                    dispName = dispName.Remove(dispName.Length - 1, 1);
-                                                                if (dispName[dispName.Length - 1] == '\"')
-                                                                    dispName = dispName.Remove(dispName.Length - 1, 1);
-                                                                contentIDs.Add(dispName);
+                                                                attrValue = fulltagAttachments.Substring(ixAttr, ixAttrEnd - ixAttr);
+                                                                attrValue = attrValue.Replace("OPFAttachmentContentID=", "");
+                                                                if (attrValue[0] == '\"')
+                                                                    attrValue = attrValue.Remove(0, 1);
+                                                                if (attrValue[attrValue.Length - 1] == ' ')
+                                                                    attrValue = attrValue.Remove(attrValue.Length - 1, 1);
+                                                                if (attrValue[attrValue.Length - 1] == '\"')
+                                                                    attrValue = attrValue.Remove(attrValue.Length - 1, 1);
+                                                                contentIDs.Add(attrValue);
                                                             }
                                                         }
 
                                                         string strFN = String.Empty;
-                                                        ixCID = fulltagAttachments.IndexOf("OPFAttachmentName", 0, StringComparison.OrdinalIgnoreCase);
-                                                        if (ixCID != -1)
+                                                        ixAttr = fulltagAttachments.IndexOf("OPFAttachmentName", 0, StringComparison.OrdinalIgnoreCase);
+                                                        if (ixAttr != -1)
                                                         {
                                                             // The file name runs up to the URL attribute, which
                                                             // is assumed to follow it.
-                                                            int ixType = rest.IndexOf("OPFAttachmentURL", 0, StringComparison.OrdinalIgnoreCase);
-                                                            if (ixType != -1)
+                                                            int ixAttrEnd = rest.IndexOf("OPFAttachmentURL", 0, StringComparison.OrdinalIgnoreCase);
+                                                            if (ixAttrEnd != -1)
                                                             {
-                                                                strFN = fulltagAttachments.Substring(ixCID, ixType - ixCID);
+                                                                strFN = fulltagAttachments.Substring(ixAttr, ixAttrEnd - ixAttr);
                                                                 strFN = strFN.Replace("OPFAttachmentName=", "");
                                                                 if (strFN[0] == '\"')
                                                                     strFN = strFN.Remove(0, 1);
@@ -595,33 +595,33 @@ namespace MsgViewer
                                                             }
                                                         }
 
-                                                        ixCID = fulltagAttachments.IndexOf("OPFAttachmentURL", 0, StringComparison.OrdinalIgnoreCase);
-                                                        if (ixCID != -1)
+                                                        ixAttr = fulltagAttachments.IndexOf("OPFAttachmentURL", 0, StringComparison.OrdinalIgnoreCase);
+                                                        if (ixAttr != -1)
                                                         {
                                                             // The URL is the last attribute, so the value runs
                                                             // to the end of the slice. A closing '>' is stripped
                                                             // before the quote because the slice may end with
                                                             // `">`.
-                                                            dispName = fulltagAttachments.Substring(ixCID, fulltagAttachments.Length - ixCID);
-                                                            dispName = dispName.Replace("OPFAttachmentURL=", "");
-                                                            if (dispName[0] == '\"')
-                                                                dispName = dispName.Remove(0, 1);
-                                                            if (dispName[dispName.Length - 1] == '>')
-                                                                dispName = dispName.Remove(dispName.Length - 1, 1);
-                                                            if (dispName[dispName.Length - 1] == '\"')
-                                                                dispName = dispName.Remove(dispName.Length - 1, 1);
+                                                            attrValue = fulltagAttachments.Substring(ixAttr, fulltagAttachments.Length - ixAttr);
+                                                            attrValue = attrValue.Replace("OPFAttachmentURL=", "");
+                                                            if (attrValue[0] == '\"')
+                                                                attrValue = attrValue.Remove(0, 1);
+                                                            if (attrValue[attrValue.Length - 1] == '>')
+                                                                attrValue = attrValue.Remove(attrValue.Length - 1, 1);
+                                                            if (attrValue[attrValue.Length - 1] == '\"')
+                                                                attrValue = attrValue.Remove(attrValue.Length - 1, 1);
                                                             // fileURLs gains an entry only when a URL attribute
                                                             // exists, so it can be shorter than fileNames.
                                                             // fileURLs[i] below then throws, and that attachment
                                                             // is skipped by its catch.
-                                                            fileURLs.Add(dispName);
+                                                            fileURLs.Add(attrValue);
                                                         }
 
 
                                                         // Drops the text through the start of the current
                                                         // closing tag so the next pass finds the following
                                                         // attachment element.
-                                                        rest = rest.Remove(0, ixMsg + 5);
+                                                        rest = rest.Remove(0, ixAttachmentEnd + 5);
                                                     }
 
                                                 }
@@ -668,7 +668,7 @@ namespace MsgViewer
                             if (strPreviousElement == "<OPFMessageCopySubject>")
                                 subject = reader.Value;
                             else if (strPreviousElement == "<OPFMessageCopyModDate>")
-                                strDateCreated = reader.Value;
+                                strLastModified = reader.Value;
                             else if (strPreviousElement == "<OPFMessageCopySentTime>")
                                 strSent = reader.Value;
                             else if (strPreviousElement == "<OPFMessageCopyReceivedTime>")
@@ -762,25 +762,25 @@ namespace MsgViewer
             for (int i = 0; i < fileNames.Count; i++)
                 try
                 {
-                    string strTemp5 = string.Empty;
+                    string attachmentName = string.Empty;
                     try
                     {
                         if (fileNames[i].LastIndexOf('.') != -1)
-                            strTemp5 = fileNames[i];
+                            attachmentName = fileNames[i];
                     }
                     catch (Exception ex)
                     {
-                        strTemp5 = string.Empty;
+                        attachmentName = string.Empty;
                         string strErrMessage = String.Format("{0} exception caught", ex);
                         Log.WriteErrorLog(" " + strErrMessage + " in VC.RXF31");
                     }
 
-                    string strTemp3 = string.Empty;
+                    string contentID = string.Empty;
                     try
                     {
                         // contentIDs[i] is guarded by its own catch in case the lists differ in
                         // length; the ID then stays empty and no replacement is made.
-                        strTemp3 = contentIDs[i];
+                        contentID = contentIDs[i];
                     }
                     catch (Exception ex)
                     {
@@ -788,8 +788,8 @@ namespace MsgViewer
                         Log.WriteErrorLog(" " + strErrMessage + " in VC.RXF32");
                     }
 
-                    if (strTemp3.Length > 0 && strTemp5.Length > 0)
-                        strBody = strBody.Replace(strTemp3, strTemp5);
+                    if (contentID.Length > 0 && attachmentName.Length > 0)
+                        strBody = strBody.Replace(contentID, attachmentName);
                 }
                 catch (Exception ex)
                 {
@@ -800,13 +800,12 @@ namespace MsgViewer
             // Any remaining "cid:" reference marks the message so its attachments are also copied
             // to the temp folder below. The prefix is then removed, leaving the bare file names in
             // the body.
-            bool bPDFFile = false;
+            bool bInlineAttachment = false;
             try
             {
-                string strPDF = "cid:";
-                if (strBody.IndexOf(strPDF, 0, StringComparison.OrdinalIgnoreCase) != -1)
+                if (strBody.IndexOf("cid:", 0, StringComparison.OrdinalIgnoreCase) != -1)
                 {
-                    bPDFFile = true;
+                    bInlineAttachment = true;
                     strBody = strBody.Replace("cid:", "");
                 }
             }
@@ -835,7 +834,7 @@ namespace MsgViewer
             {
                 // Date order: sent time when the first test holds, else received time, else sent
                 // time, else the modified date. Stored times are converted from UTC to local time.
-                if (hasHTMLBody && strSent.Length > 0)
+                if (bWriteTime && strSent.Length > 0)
                 {
                     TimeZone zone = TimeZone.CurrentTimeZone;
                     DateTime vtime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(strSent), TimeZoneInfo.Local);
@@ -856,7 +855,7 @@ namespace MsgViewer
                 else
                 {
                     TimeZone zone = TimeZone.CurrentTimeZone;
-                    DateTime vtime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(strDateCreated), TimeZoneInfo.Local);
+                    DateTime vtime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(strLastModified), TimeZoneInfo.Local);
                     mailMsg.Date = vtime;
                 }
             }
@@ -864,7 +863,7 @@ namespace MsgViewer
             {
                 // If conversion fails the modified date is used as is, without time zone
                 // conversion. When that does not parse either, the date is left as it was.
-                mailMsg.Date = DateTime.TryParse(strDateCreated, out DateTime dateCreated) ? dateCreated : mailMsg.Date;
+                mailMsg.Date = DateTime.TryParse(strLastModified, out DateTime lastModifiedDate) ? lastModifiedDate : mailMsg.Date;
                 string strErrMessage = String.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strErrMessage + " in VC.RXF36");
             }
@@ -926,24 +925,24 @@ namespace MsgViewer
                             Log.WriteErrorLog(" " + strErrMessage + " in VC.RXF39");
                         }
 
-                        int IxSlash;
+                        int ixNameSlash;
                         // Keeps only the part after the last '/', so a name with a path cannot
                         // place the copy outside the attachments folder.
-                        IxSlash = fileName.LastIndexOf("/", StringComparison.CurrentCulture);
-                        if (IxSlash != -1)
+                        ixNameSlash = fileName.LastIndexOf("/", StringComparison.CurrentCulture);
+                        if (ixNameSlash != -1)
                         {
                             int iLen = fileName.Length;
-                            fileName = fileName.Substring(IxSlash + 1, iLen - IxSlash - 1);
+                            fileName = fileName.Substring(ixNameSlash + 1, iLen - ixNameSlash - 1);
                         }
 
                         string pathFileName = strAttachmentsPath + "/" + fileName;
                         string fileURLName = String.Empty;
                         // The stored file on disk is named by the last URL segment, not by the
                         // display name. XML entities are decoded first.
-                        int ixSlash = fileURLs[i].LastIndexOf('/');
-                        if (ixSlash != -1)
+                        int ixURLSlash = fileURLs[i].LastIndexOf('/');
+                        if (ixURLSlash != -1)
                         {
-                            fileURLName = fileURLs[i].Substring(ixSlash + 1);
+                            fileURLName = fileURLs[i].Substring(ixURLSlash + 1);
                             fileURLName = fileURLName.Replace("&lt;", "<");
                             fileURLName = fileURLName.Replace("&gt;", ">");
                             fileURLName = fileURLName.Replace("&amp;", "&");
@@ -955,20 +954,20 @@ namespace MsgViewer
                         if (File.Exists(fileOLMURLFileName))
                         {
                             File.Copy(fileOLMURLFileName, pathFileName, true);
-                            if (bPDFFile)
+                            if (bInlineAttachment)
                                 try
                                 {
-                                    string strCurrenPDFPath = System.IO.Path.GetTempPath();
-                                    if (strCurrenPDFPath.EndsWith("/") == false)
-                                        strCurrenPDFPath += "/";
+                                    string strInlineImagePath = System.IO.Path.GetTempPath();
+                                    if (strInlineImagePath.EndsWith("/") == false)
+                                        strInlineImagePath += "/";
                                     // For messages with inline references, a second copy goes to a
                                     // fixed subfolder of the temp directory, under the display
                                     // file name.
-                                    strCurrenPDFPath += "PDS_WizardTemp";
+                                    strInlineImagePath += "PDS_WizardTemp";
 
                                     try
                                     {
-                                        Directory.CreateDirectory(strCurrenPDFPath);
+                                        Directory.CreateDirectory(strInlineImagePath);
                                     }
                                     catch (Exception ex)
                                     {
@@ -976,8 +975,8 @@ namespace MsgViewer
                                         Log.WriteErrorLog(" " + strErrMessage + " in VC.RXF4101");
                                     }
 
-                                    strCurrenPDFPath += "/" + fileName;
-                                    File.Copy(fileOLMURLFileName, strCurrenPDFPath, true);
+                                    strInlineImagePath += "/" + fileName;
+                                    File.Copy(fileOLMURLFileName, strInlineImagePath, true);
                                 }
                                 catch (Exception ex)
                                 {
@@ -1075,7 +1074,7 @@ namespace MsgViewer
 
                 // A window controller is created for the new window and shows it, after the window
                 // has already been made key.
-                NSWindowController windowController = new NSWindowController((NSWindow)window);
+                NSWindowController windowController = new NSWindowController(window);
                 windowController.ShowWindow(this);
             }
             catch (Exception ex)
