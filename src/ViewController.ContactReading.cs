@@ -56,8 +56,8 @@ namespace MsgViewer
 					try
 					{
 						string lastTag = string.Empty;
-						List<string> nameTemp = new List<string>();
-						List<string> mail = new List<string>();
+						List<string> memberNames = new List<string>();
+						List<string> memberEmails = new List<string>();
 
 						string groupName = string.Empty;
 						string emailDefaultContact = string.Empty;
@@ -74,7 +74,7 @@ namespace MsgViewer
 						string businessDept = string.Empty;
 						string businessOrganization = string.Empty;
 						string businessHomePage = string.Empty;
-						string otherUrl = string.Empty;
+						string homeWebPage = string.Empty;
 						string otherPhone = string.Empty;
 						string mobilePhone = string.Empty;
 						string homeTel = string.Empty;
@@ -88,8 +88,8 @@ namespace MsgViewer
 						string note = string.Empty;
 						string anniversary = string.Empty;
 						string namePrefixValue = string.Empty;
-						string namePrefixTag = string.Empty;
-						string spouse = string.Empty;
+						string nameSuffix = string.Empty;
+						string nickName = string.Empty;
 						string birthDay = string.Empty;
 
 						using XmlTextReader reader = new XmlTextReader(strPath);
@@ -125,8 +125,8 @@ namespace MsgViewer
 										{
 											// Member lists are cleared at each group start, so
 											// each group file gets only its own members.
-											nameTemp.Clear();
-											mail.Clear();
+											memberNames.Clear();
+											memberEmails.Clear();
 											groupName = string.Empty;
 										}
 										else if (reader.Name == "contact")
@@ -136,7 +136,7 @@ namespace MsgViewer
 											// not inherit the previous contact's value.
 											birthDay = string.Empty;
 											anniversary = string.Empty;
-											namePrefixTag = string.Empty;
+											nameSuffix = string.Empty;
 											namePrefixValue = string.Empty;
 											outfirstName = string.Empty;
 											jobTitle = string.Empty;
@@ -161,11 +161,11 @@ namespace MsgViewer
 											mobilePhone = string.Empty;
 											otherPhone = string.Empty;
 											otherFax = string.Empty;
-											otherUrl = string.Empty;
+											homeWebPage = string.Empty;
 											homeState = string.Empty;
 											homeTel = string.Empty;
 											homeZip = string.Empty;
-											spouse = string.Empty;
+											nickName = string.Empty;
 										}
 
 										// The element just opened is the first member entry.
@@ -183,15 +183,15 @@ namespace MsgViewer
 											{
 												try
 												{
-													string barName = reader.ReadOuterXml();
-													if (barName.Length == 0) { break; }
+													string elementXml = reader.ReadOuterXml();
+													if (elementXml.Length == 0) { break; }
 
-													if (barName.IndexOf("<emailAddress", 0, StringComparison.CurrentCulture) == 0)
+													if (elementXml.IndexOf("<emailAddress", 0, StringComparison.CurrentCulture) == 0)
 													{
 														try
 														{
 															string emailTemp = string.Empty;
-															string addTemp = barName;
+															string addTemp = elementXml;
 															while (true)
 															{
 																int idx = addTemp.IndexOf("OPFContactEmailAddressAddress", 0, StringComparison.CurrentCulture);
@@ -209,10 +209,10 @@ namespace MsgViewer
 																	if (emailTmpName[emailTmpName.Length - 1] == '"') { emailTmpName = emailTmpName.Remove(emailTmpName.Length - 1, 1); }
 																	emailTemp = emailTemp.Remove(idx2, emailTemp.Length - idx2);
 																}
-																// nameTemp grows for every entry, as mail does, with
+																// memberNames grows for every entry, as memberEmails does, with
 																// an empty name where the entry has none, so index i
 																// pairs each name with its address.
-																nameTemp.Add(emailTmpName);
+																memberNames.Add(emailTmpName);
 																emailTemp = emailTemp.Replace("OPFContactEmailAddressAddress=", "");
 
 																if (emailTemp[0] == '"') { emailTemp = emailTemp.Remove(0, 1); }
@@ -221,7 +221,7 @@ namespace MsgViewer
 
 																string unTemp = emailTemp;
 
-																mail.Add(unTemp);
+																memberEmails.Add(unTemp);
 
 																// Dropping idx1 + 5 characters cuts into the Type
 																// attribute name. The next search therefore finds
@@ -412,7 +412,7 @@ namespace MsgViewer
 										}
 										else if (lastTag == "<OPFContactCopyHomeWebPage>")
 										{
-											otherUrl = reader.Value;
+											homeWebPage = reader.Value;
 										}
 										else if (lastTag == "<OPFContactCopyHomePhone>")
 										{
@@ -444,7 +444,7 @@ namespace MsgViewer
 										}
 										else if (lastTag == "<OPFContactCopySetNameSuffix>")
 										{
-											namePrefixTag = reader.Value;
+											nameSuffix = reader.Value;
 										}
 										else if (lastTag == "<OPFContactCopyBirthday>")
 										{
@@ -452,7 +452,7 @@ namespace MsgViewer
 										}
 										else if (lastTag == "<OPFContactCopyNickName>")
 										{
-											spouse = reader.Value;
+											nickName = reader.Value;
 										}
 										else if (lastTag == "<OPFContactCopyBusinessTitle>")
 										{
@@ -488,42 +488,42 @@ namespace MsgViewer
 													Log.WriteErrorLog(" " + exe + " in VC.RFS034");
 												}
 
-												string strTempPath = string.Empty;
+												string groupVcfPath = string.Empty;
 												// AppendAllText creates the file when absent and
 												// appends otherwise. Groups whose cleaned names
 												// match therefore share one file, and a file left
 												// from an earlier run keeps growing.
-												strTempPath = Path.GetTempPath() + "/TalsaTix/OLMViewer/" + groupName + ".vcf";
+												groupVcfPath = Path.GetTempPath() + "/TalsaTix/OLMViewer/" + groupName + ".vcf";
 
-												for (int i = 0; i < mail.Count; i++)
+												for (int i = 0; i < memberEmails.Count; i++)
 												{
 													try
 													{
 														// Each member becomes its own minimal card, with N
 														// and FN taken from the member name. Blank lines
 														// separate the cards.
-														string beam = "BEGIN:VCARD";
-														beam += "\n";
-														beam += "VERSION:3.0";
-														beam += "\n";
-														beam += "N:";
-														beam += nameTemp[i];
-														beam += "\n";
-														beam += "FN:";
-														beam += nameTemp[i];
-														beam += "\n";
+														string memberVcf = "BEGIN:VCARD";
+														memberVcf += "\n";
+														memberVcf += "VERSION:3.0";
+														memberVcf += "\n";
+														memberVcf += "N:";
+														memberVcf += memberNames[i];
+														memberVcf += "\n";
+														memberVcf += "FN:";
+														memberVcf += memberNames[i];
+														memberVcf += "\n";
 
-														if (mail[i].Length > 0)
+														if (memberEmails[i].Length > 0)
 														{
-															beam += "EMAIL;TYPE=PREF,INTERNET:";
-															beam += mail[i];
-															beam += "\n";
+															memberVcf += "EMAIL;TYPE=PREF,INTERNET:";
+															memberVcf += memberEmails[i];
+															memberVcf += "\n";
 														}
 
-														beam += "END:VCARD";
-														beam += "\n";
-														beam += "\n";
-														File.AppendAllText(strTempPath, beam);
+														memberVcf += "END:VCARD";
+														memberVcf += "\n";
+														memberVcf += "\n";
+														File.AppendAllText(groupVcfPath, memberVcf);
 													}
 													catch (Exception ed)
 													{
@@ -535,18 +535,18 @@ namespace MsgViewer
 
 											else if (reader.Name == "contact")
 											{
-												string jobTitleFinal = namePrefixValue;
+												string namePrefixFinal = namePrefixValue;
 												string firstNameFinal = outfirstName;
 												string middleNameFinal = outmiddleName;
-												string suffix = namePrefixTag;
+												string suffix = nameSuffix;
 												string emailDisplayFinal = emailDefaultContact;
 
-												string businessOranizationTag = businessOrganization;
+												string organization = businessOrganization;
 												string businessTitle = jobTitle;
 												string businessPhone = businessTel;
 												string businessUrl = businessHomePage;
-												string spouseValueTagOther = spouse;
-												string notesYC = note;
+												string nickNameFinal = nickName;
+												string noteText = note;
 												string anniversaryVCF = anniversary;
 												string birthDayVCF = birthDay;
 
@@ -558,11 +558,11 @@ namespace MsgViewer
 												// N is written only if some name part is set. Its
 												// order is family;given;additional;prefix;suffix, so
 												// last "Lee" and first "Ann" give "N:Lee;Ann;;;".
-												if (outlastName.Length > 0 || firstNameFinal.Length > 0 || middleNameFinal.Length > 0 || jobTitleFinal.Length > 0 || suffix.Length > 0)
+												if (outlastName.Length > 0 || firstNameFinal.Length > 0 || middleNameFinal.Length > 0 || namePrefixFinal.Length > 0 || suffix.Length > 0)
 												{
 													contactVCF += "N:";
 													contactVCF += outlastName; contactVCF += ";"; contactVCF += firstNameFinal;
-													contactVCF += ";"; contactVCF += middleNameFinal; contactVCF += ";"; contactVCF += jobTitleFinal;
+													contactVCF += ";"; contactVCF += middleNameFinal; contactVCF += ";"; contactVCF += namePrefixFinal;
 													contactVCF += ";"; contactVCF += suffix;
 													contactVCF += "\n";
 												}
@@ -571,13 +571,13 @@ namespace MsgViewer
 												// spaces, so empty parts leave gaps. First "Ann" and
 												// last "Lee" give " Ann  Lee ".
 												contactVCF += "FN:";
-												contactVCF += jobTitleFinal; contactVCF += " "; contactVCF += firstNameFinal; contactVCF += " "; contactVCF += middleNameFinal;
+												contactVCF += namePrefixFinal; contactVCF += " "; contactVCF += firstNameFinal; contactVCF += " "; contactVCF += middleNameFinal;
 												contactVCF += " "; contactVCF += outlastName; contactVCF += " "; contactVCF += suffix;
 												contactVCF += "\n";
 
-												if (businessOranizationTag.Length > 0)
+												if (organization.Length > 0)
 												{
-													contactVCF += "ORG:"; contactVCF += businessOranizationTag;
+													contactVCF += "ORG:"; contactVCF += organization;
 													if (businessDept.Length > 0) { contactVCF += ";"; contactVCF += businessDept; }
 													contactVCF += "\n";
 												}
@@ -659,19 +659,19 @@ namespace MsgViewer
 												}
 
 												if (businessUrl.Length > 0) { contactVCF += "URL;WORK:"; contactVCF += businessUrl; contactVCF += "\n"; }
-												if (otherUrl.Length > 0) { contactVCF += "URL;HOME:"; contactVCF += otherUrl; contactVCF += "\n"; }
-												if (spouseValueTagOther.Length > 0) { contactVCF += "NICKNAME:"; contactVCF += spouseValueTagOther; contactVCF += "\n"; }
+												if (homeWebPage.Length > 0) { contactVCF += "URL;HOME:"; contactVCF += homeWebPage; contactVCF += "\n"; }
+												if (nickNameFinal.Length > 0) { contactVCF += "NICKNAME:"; contactVCF += nickNameFinal; contactVCF += "\n"; }
 												if (emailDisplayFinal.Length > 0) { contactVCF += "EMAIL;TYPE=PREF,INTERNET:"; contactVCF += emailDisplayFinal; contactVCF += "\n"; }
 												// Notes of two characters or fewer are left out.
-												if (notesYC.Length > 2)
+												if (noteText.Length > 2)
 												{
 													// CRLF is replaced first; replacing "\n" first would
 													// leave a stray "\r" before each escaped newline.
 													// Newlines become the two characters \n so the note
 													// stays on one line.
-													notesYC = notesYC.Replace("\r\n", @"\n"); notesYC = notesYC.Replace("\n", @"\n");
+													noteText = noteText.Replace("\r\n", @"\n"); noteText = noteText.Replace("\n", @"\n");
 													contactVCF += "NOTE:";
-													contactVCF += notesYC; contactVCF += "\n";
+													contactVCF += noteText; contactVCF += "\n";
 												}
 												if (anniversaryVCF.Length > 0) { contactVCF += "X-ANNIVERSARY:"; contactVCF += anniversaryVCF; contactVCF += "\n"; }
 												if (birthDayVCF.Length > 0) { contactVCF += "BDAY:"; contactVCF += birthDayVCF; contactVCF += "\n"; }
@@ -696,22 +696,22 @@ namespace MsgViewer
 													// and after loading, so contacts sharing a first
 													// name reuse the file. An empty first name gives
 													// ".vcf".
-													string ssFolarPath = strTmpFolderPath;
-													ssFolarPath += "/";
-													ssFolarPath += firstNameFinal.Replace('/', '_').Replace('\\', '_');
-													ssFolarPath += ".vcf";
-													if (File.Exists(ssFolarPath)) { File.Delete(ssFolarPath); }
-													StreamWriter swMain = new StreamWriter(ssFolarPath);
+													string contactVcfPath = strTmpFolderPath;
+													contactVcfPath += "/";
+													contactVcfPath += firstNameFinal.Replace('/', '_').Replace('\\', '_');
+													contactVcfPath += ".vcf";
+													if (File.Exists(contactVcfPath)) { File.Delete(contactVcfPath); }
+													StreamWriter swMain = new StreamWriter(contactVcfPath);
 													swMain.Write(contactVCF);
 													swMain.Write("\n", 1);
 													swMain.Close();
-													if (File.Exists(ssFolarPath))
+													if (File.Exists(contactVcfPath))
 													{
 														string hasAttachment = "false";
 														// The card is read back through Aspose, so the row
 														// shows the display name and first email as the
 														// library parses them.
-														Aspose.Email.Mapi.MapiContact contact = Aspose.Email.Mapi.MapiContact.FromVCard(@ssFolarPath, System.Text.Encoding.UTF8);
+														Aspose.Email.Mapi.MapiContact contact = Aspose.Email.Mapi.MapiContact.FromVCard(contactVcfPath, System.Text.Encoding.UTF8);
 														if (contact.Attachments.Count > 0)
 														{
 															hasAttachment = "true";
@@ -755,7 +755,7 @@ namespace MsgViewer
 																			  UpdateLoadingCountFooterLabel();
 																		  });
 
-														File.Delete(ssFolarPath);
+														File.Delete(contactVcfPath);
 
 														// A stop request is checked only after a contact has
 														// been added. Group files already written stay on
