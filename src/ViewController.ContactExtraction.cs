@@ -39,7 +39,7 @@ namespace MsgViewer
             // This folder holds the scratch card, the per-contact cards and the group files.
             vCardPath += @"TalsaTix/OLMViewer/";   // set path to save vcf files
 
-            string tempVcfPath;
+            string vcfFolderPath;
             try
             {
                 // CreateDirectory does nothing if the folder already exists. A failure here is
@@ -55,7 +55,7 @@ namespace MsgViewer
 
             // Keeps the folder path, ending in "/", before the scratch file name is added to
             // vCardPath.
-            tempVcfPath = vCardPath;
+            vcfFolderPath = vCardPath;
 
             // The scratch card is rewritten for every contact; any copy left from an earlier run
             // is removed before parsing starts.
@@ -71,7 +71,7 @@ namespace MsgViewer
                     {
                         // The group file loop reads both lists at the same index, so entry i of
                         // the names must belong to entry i of the emails.
-                        List<string> grpMemberFirstNames = new List<string>();  // per group master copy
+                        List<string> grpMemberNames = new List<string>();  // per group master copy
                         List<string> grpMemberEmails = new List<string>();      // per group master copy
 
                         // These hold the fields of the group or contact being read. Contact fields
@@ -82,7 +82,7 @@ namespace MsgViewer
                         string businessFax = string.Empty;
                         string businessHomePage = string.Empty;
                         string businessPhone = string.Empty;
-                        string buisnessStreet = string.Empty;
+                        string businessStreet = string.Empty;
                         string businessZip = string.Empty;
 
                         string cellPhone = string.Empty;
@@ -98,7 +98,7 @@ namespace MsgViewer
                         string homeState = string.Empty;
                         string homeStreet = string.Empty;
                         string homeWebPage = string.Empty;
-                        string homezip = string.Empty;
+                        string homeZip = string.Empty;
 
                         string lastName = string.Empty;
                         string middleName = string.Empty;
@@ -121,7 +121,7 @@ namespace MsgViewer
                         // Holds the last tag seen, as "<name>" after a start tag and "</name>"
                         // after an end tag. Text nodes are routed to a field by this value, and
                         // the two child-list blocks below are triggered by it.
-                        string current_ks = string.Empty;
+                        string lastTag = string.Empty;
 
                         while (reader.Read())
                         {
@@ -154,7 +154,7 @@ namespace MsgViewer
                                         // group's file.
                                         if (reader.Name == "group")  // xml element <group is group name
                                         {
-                                            grpMemberFirstNames.Clear();
+                                            grpMemberNames.Clear();
                                             grpMemberEmails.Clear();
 
                                             groupName = string.Empty;
@@ -168,7 +168,7 @@ namespace MsgViewer
                                             businessFax = string.Empty;
                                             businessHomePage = string.Empty;
                                             businessPhone = string.Empty;
-                                            buisnessStreet = string.Empty;
+                                            businessStreet = string.Empty;
                                             businessZip = string.Empty;
 
                                             cellPhone = string.Empty;
@@ -184,7 +184,7 @@ namespace MsgViewer
                                             homeState = string.Empty;
                                             homeStreet = string.Empty;
                                             homeWebPage = string.Empty;
-                                            homezip = string.Empty;
+                                            homeZip = string.Empty;
 
                                             lastName = string.Empty;
                                             middleName = string.Empty;
@@ -204,13 +204,13 @@ namespace MsgViewer
 
                                         // read group member names and email
 
-                                        if (current_ks == @"<OPFGroupCopyMemberList>")
+                                        if (lastTag == @"<OPFGroupCopyMemberList>")
                                         {
                                             // This runs on the first element after
-                                            // <OPFGroupCopyMemberList>, because current_ks still
+                                            // <OPFGroupCopyMemberList>, because lastTag still
                                             // holds that previous start tag. Clearing it keeps the
                                             // block from running again on the next element.
-                                            current_ks = string.Empty;
+                                            lastTag = string.Empty;
 
                                             while (true)
                                             {
@@ -234,28 +234,28 @@ namespace MsgViewer
                                                         try
                                                         {
                                                             string tmpEmailAdr = string.Empty;
-                                                            string rel_group_emails = result;
+                                                            string remainingXml = result;
 
                                                             while (true)
                                                             {
-                                                                int i_startName = rel_group_emails.IndexOf(@"OPFContactEmailAddressAddress");
+                                                                int addressIdx = remainingXml.IndexOf(@"OPFContactEmailAddressAddress");
                                                                 // The search starts one past the address position.
                                                                 // When the address is not found it starts at 0, and
                                                                 // the check below then stops the loop anyway.
-                                                                int i_endName = rel_group_emails.IndexOf(@"OPFContactEmailAddressType", i_startName + 1);
-                                                                if ((i_startName == -1) || (i_endName == -1))
+                                                                int typeIdx = remainingXml.IndexOf(@"OPFContactEmailAddressType", addressIdx + 1);
+                                                                if ((addressIdx == -1) || (typeIdx == -1))
                                                                     break;
 
                                                                 string nameStr = "";
-                                                                tmpEmailAdr = rel_group_emails.Substring(i_startName, i_endName - i_startName);
+                                                                tmpEmailAdr = remainingXml.Substring(addressIdx, typeIdx - addressIdx);
 
-                                                                int i_startName2 = tmpEmailAdr.IndexOf(@"OPFContactEmailAddressName");
-                                                                if (i_startName2 != -1)
+                                                                int nameIdx = tmpEmailAdr.IndexOf(@"OPFContactEmailAddressName");
+                                                                if (nameIdx != -1)
                                                                 {
                                                                     // Everything from the Name attribute to the end of
                                                                     // the segment is taken as the name. In the example
                                                                     // this is `OPFContactEmailAddressName="Ann" `.
-                                                                    nameStr = tmpEmailAdr.Substring(i_startName2, tmpEmailAdr.Length - i_startName2);  // get name
+                                                                    nameStr = tmpEmailAdr.Substring(nameIdx, tmpEmailAdr.Length - nameIdx);  // get name
 
                                                                     nameStr = nameStr.Replace("OPFContactEmailAddressName=", "");
                                                                     // Strips one leading quote, then one trailing space,
@@ -273,11 +273,11 @@ namespace MsgViewer
                                                                     if (nameStr[nameStr.Length - 1] == '"')
                                                                         nameStr = nameStr.Remove(nameStr.Length - 1, 1);
 
-                                                                    tmpEmailAdr = tmpEmailAdr.Remove(i_startName2, tmpEmailAdr.Length - i_startName2);  // remove name
+                                                                    tmpEmailAdr = tmpEmailAdr.Remove(nameIdx, tmpEmailAdr.Length - nameIdx);  // remove name
                                                                 }
                                                                 // Every entry adds a name, empty when it has none, so
                                                                 // the names stay paired with the emails.
-                                                                grpMemberFirstNames.Add(nameStr);
+                                                                grpMemberNames.Add(nameStr);
 
                                                                 tmpEmailAdr = tmpEmailAdr.Replace(@"OPFContactEmailAddressAddress=", "");
                                                                 if (tmpEmailAdr[0] == '"')
@@ -297,7 +297,7 @@ namespace MsgViewer
                                                                 // its first 5 characters. The next search therefore
                                                                 // finds the following entry's Address instead of the
                                                                 // same one again.
-                                                                rel_group_emails = rel_group_emails.Remove(0, i_endName + 5);  // remove value
+                                                                remainingXml = remainingXml.Remove(0, typeIdx + 5);  // remove value
                                                             }
                                                         }
                                                         catch (Exception ex)
@@ -319,12 +319,12 @@ namespace MsgViewer
 
 
                                         // read main email
-                                        if (current_ks == @"<OPFContactCopyDefaultEmailAddress>")
+                                        if (lastTag == @"<OPFContactCopyDefaultEmailAddress>")
                                         {
                                             // This runs on the element after
                                             // <OPFContactCopyDefaultEmailAddress>, the same way
                                             // the group member list does.
-                                            current_ks = string.Empty;
+                                            lastTag = string.Empty;
 
                                             while (true)
                                             {
@@ -343,25 +343,25 @@ namespace MsgViewer
                                                         try
                                                         {
                                                             string str_mainContactEmailAdr = string.Empty;
-                                                            string s1 = result;
+                                                            string remainingXml = result;
 
                                                             while (true)
                                                             {
-                                                                int i_startName = s1.IndexOf(@"OPFContactEmailAddressAddress");
+                                                                int addressIdx = remainingXml.IndexOf(@"OPFContactEmailAddressAddress");
                                                                 // The segment ends at the Type attribute, as for
                                                                 // group members, so it holds the Name attribute
                                                                 // that follows the address.
-                                                                int i_endName = s1.IndexOf(@"OPFContactEmailAddressType", i_startName + 1);
-                                                                if ((i_startName == -1) || (i_endName == -1))
+                                                                int typeIdx = remainingXml.IndexOf(@"OPFContactEmailAddressType", addressIdx + 1);
+                                                                if ((addressIdx == -1) || (typeIdx == -1))
                                                                     break;
 
                                                                 string nameStr = "";
-                                                                str_mainContactEmailAdr = s1.Substring(i_startName, i_endName - i_startName);
+                                                                str_mainContactEmailAdr = remainingXml.Substring(addressIdx, typeIdx - addressIdx);
 
-                                                                int i_startName2 = str_mainContactEmailAdr.IndexOf(@"OPFContactEmailAddressName");  // get displayname
-                                                                if (i_startName2 != -1)
+                                                                int nameIdx = str_mainContactEmailAdr.IndexOf(@"OPFContactEmailAddressName");  // get displayname
+                                                                if (nameIdx != -1)
                                                                 {
-                                                                    nameStr = str_mainContactEmailAdr.Substring(i_startName2, str_mainContactEmailAdr.Length - i_startName2);
+                                                                    nameStr = str_mainContactEmailAdr.Substring(nameIdx, str_mainContactEmailAdr.Length - nameIdx);
                                                                     nameStr = nameStr.Replace("OPFContactEmailAddressName=", "");
                                                                     // Same trimming order as for group members: one
                                                                     // leading quote, one trailing space, one trailing
@@ -375,7 +375,7 @@ namespace MsgViewer
                                                                     if (nameStr[nameStr.Length - 1] == '"')
                                                                         nameStr = nameStr.Remove(nameStr.Length - 1, 1);
 
-                                                                    str_mainContactEmailAdr = str_mainContactEmailAdr.Remove(i_startName2, str_mainContactEmailAdr.Length - i_startName2);  // remove name
+                                                                    str_mainContactEmailAdr = str_mainContactEmailAdr.Remove(nameIdx, str_mainContactEmailAdr.Length - nameIdx);  // remove name
                                                                 }
 
                                                                 str_mainContactEmailAdr = str_mainContactEmailAdr.Replace(@"OPFContactEmailAddressAddress=", "");
@@ -406,7 +406,7 @@ namespace MsgViewer
                                                                 // Each entry found overwrites the previous one, so
                                                                 // the contact keeps the last address in the element.
                                                                 email_Address = emailAddress;
-                                                                s1 = s1.Remove(0, i_endName + 5);  // remove value
+                                                                remainingXml = remainingXml.Remove(0, typeIdx + 5);  // remove value
                                                             }
                                                         }
                                                         catch (Exception ex)
@@ -430,7 +430,7 @@ namespace MsgViewer
                                         // After the child loops above the reader may have moved
                                         // on. The tag recorded is the one the reader stands on
                                         // now, and the following Text node is matched against it.
-                                        current_ks = "<" + reader.Name + ">";
+                                        lastTag = "<" + reader.Name + ">";
 
                                         break;
                                     }
@@ -439,127 +439,127 @@ namespace MsgViewer
                                     {
                                         // Only plain Text nodes are handled, so a value stored in
                                         // a CDATA section is not read into any field.
-                                        if (current_ks == @"<OPFGroupCopyDisplayName>")
+                                        if (lastTag == @"<OPFGroupCopyDisplayName>")
                                         {
                                             groupName = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyFirstName>")
+                                        else if (lastTag == @"<OPFContactCopyFirstName>")
                                         {
                                             firstName = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyMiddleName>")
+                                        else if (lastTag == @"<OPFContactCopyMiddleName>")
                                         {
                                             middleName = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyLastName>")
+                                        else if (lastTag == @"<OPFContactCopyLastName>")
                                         {
                                             lastName = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyNotesPlain>")
+                                        else if (lastTag == @"<OPFContactCopyNotesPlain>")
                                         {
                                             notes = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessCity>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessCity>")
                                         {
                                             businessCity = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessCountry>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessCountry>")
                                         {
                                             businessCountry = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessState>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessState>")
                                         {
                                             businessState = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessStreetAddress>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessStreetAddress>")
                                         {
-                                            buisnessStreet = reader.Value;
+                                            businessStreet = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessZip>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessZip>")
                                         {
                                             businessZip = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessDepartment>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessDepartment>")
                                         {
                                             department = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessHomePage>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessHomePage>")
                                         {
                                             businessHomePage = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessFax>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessFax>")
                                         {
                                             businessFax = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessPhone>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessPhone>")
                                         {
                                             businessPhone = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessCompany>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessCompany>")
                                         {
                                             company = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyHomeCity>")
+                                        else if (lastTag == @"<OPFContactCopyHomeCity>")
                                         {
                                             homeCity = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyHomeCountry>")
+                                        else if (lastTag == @"<OPFContactCopyHomeCountry>")
                                         {
                                             homeCountry = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyHomeState>")
+                                        else if (lastTag == @"<OPFContactCopyHomeState>")
                                         {
                                             homeState = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyHomeStreetAddress>")
+                                        else if (lastTag == @"<OPFContactCopyHomeStreetAddress>")
                                         {
                                             homeStreet = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyHomeZip>")
+                                        else if (lastTag == @"<OPFContactCopyHomeZip>")
                                         {
-                                            homezip = reader.Value;
+                                            homeZip = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyHomeWebPage>")
+                                        else if (lastTag == @"<OPFContactCopyHomeWebPage>")
                                         {
                                             homeWebPage = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyHomePhone>")
+                                        else if (lastTag == @"<OPFContactCopyHomePhone>")
                                         {
                                             homePhone = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyOtherPhone>")
+                                        else if (lastTag == @"<OPFContactCopyOtherPhone>")
                                         {
                                             otherPhone = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyOtherFax>")
+                                        else if (lastTag == @"<OPFContactCopyOtherFax>")
                                         {
                                             otherFax = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyCellPhone>")
+                                        else if (lastTag == @"<OPFContactCopyCellPhone>")
                                         {
                                             cellPhone = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyTitle>")
+                                        else if (lastTag == @"<OPFContactCopyTitle>")
                                         {
                                             title = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyAnniversary>")
+                                        else if (lastTag == @"<OPFContactCopyAnniversary>")
                                         {
                                             anniversary = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopySetNameSuffix>")
+                                        else if (lastTag == @"<OPFContactCopySetNameSuffix>")
                                         {
                                             nameSuffix = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBirthday>")
+                                        else if (lastTag == @"<OPFContactCopyBirthday>")
                                         {
                                             birthday = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyNickName>")
+                                        else if (lastTag == @"<OPFContactCopyNickName>")
                                         {
                                             nickName = reader.Value;
                                         }
-                                        else if (current_ks == @"<OPFContactCopyBusinessTitle>")
+                                        else if (lastTag == @"<OPFContactCopyBusinessTitle>")
                                         {
                                             businessTitle = reader.Value;
                                         }
@@ -599,9 +599,9 @@ namespace MsgViewer
 
                                                 // write group to a file to read by contacts later
 
-                                                string tempVcfFile = string.Empty;
+                                                string groupVcfPath = string.Empty;
                                                 // This is the same folder as vCardPath.
-                                                tempVcfFile = Path.GetTempPath() + @"/TalsaTix/OLMViewer/" + groupName + @".vcf";
+                                                groupVcfPath = Path.GetTempPath() + @"/TalsaTix/OLMViewer/" + groupName + @".vcf";
 
                                                 // Cards are appended, never replaced. A group name
                                                 // that repeats, or a second run, adds to the
@@ -617,10 +617,10 @@ namespace MsgViewer
                                                         // The member's display name goes unsplit into both N
                                                         // and FN.
                                                         vCard += "N:";
-                                                        vCard += grpMemberFirstNames[i_grp];
+                                                        vCard += grpMemberNames[i_grp];
                                                         vCard += "\n";
                                                         vCard += "FN:";
-                                                        vCard += grpMemberFirstNames[i_grp];
+                                                        vCard += grpMemberNames[i_grp];
                                                         vCard += "\n";
 
                                                         // A member whose address came out empty still gets a
@@ -638,7 +638,7 @@ namespace MsgViewer
                                                         // consecutive cards in the same file.
                                                         vCard += "\n";
 
-                                                        File.AppendAllText(tempVcfFile, vCard);
+                                                        File.AppendAllText(groupVcfPath, vCard);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -652,10 +652,10 @@ namespace MsgViewer
                                                 // Copies the parsed fields under the vCard property
                                                 // they feed. email2Address, email3Address,
                                                 // privateStreet, imAddress, customCategory,
-                                                // business_extendedAddress, rel_oe3 and exportedDate
+                                                // business_extendedAddress, spouse and exportedDate
                                                 // are always empty here, so their optional lines are
                                                 // never written.
-                                                string Title_1 = title;
+                                                string namePrefix = title;
                                                 string firstname = firstName;
                                                 string middlename = middleName;
                                                 string lastname = lastName;
@@ -664,7 +664,7 @@ namespace MsgViewer
                                                 string email1Address = email_Address;
                                                 string email2Address = string.Empty;
                                                 string email3Address = string.Empty;
-                                                string organizztion = company;
+                                                string organization = company;
                                                 string jobTitle = businessTitle;
                                                 string businessTelephoneNumber = businessPhone;
                                                 string business_homePage = businessHomePage;
@@ -677,11 +677,11 @@ namespace MsgViewer
 
                                                 string home_city = homeCity;
                                                 string home_state = homeState;
-                                                string home_zip = homezip;
+                                                string home_zip = homeZip;
                                                 string home_country = homeCountry;
 
-                                                string personal_mobileTelephoneNumber = otherPhone;
-                                                string personal_faxNumber = otherFax;
+                                                string otherTelephoneNumber = otherPhone;
+                                                string otherFaxNumber = otherFax;
                                                 string imAddress = string.Empty;
                                                 string customCategory = string.Empty;
 
@@ -692,11 +692,11 @@ namespace MsgViewer
                                                 string business_country = businessCountry;
 
                                                 string nickname = nickName;
-                                                string rel_oe3 = string.Empty;
+                                                string spouse = string.Empty;
                                                 string body = notes;
                                                 string anniversaryDate = anniversary;
                                                 string birthdayDate = birthday;
-                                                string business_street = buisnessStreet;
+                                                string business_street = businessStreet;
                                                 string home_street = homeStreet;
 
                                                 string exportedDate = string.Empty;
@@ -710,7 +710,7 @@ namespace MsgViewer
                                                 // family;given;additional;prefix;suffix, with the
                                                 // title in the prefix slot. It is written only when
                                                 // at least one part is set.
-                                                if ((lastname.Length > 0) || (firstname.Length > 0) || (middlename.Length > 0) || (Title_1.Length > 0) || (suffix.Length > 0))
+                                                if ((lastname.Length > 0) || (firstname.Length > 0) || (middlename.Length > 0) || (namePrefix.Length > 0) || (suffix.Length > 0))
                                                 {
                                                     vCard += "N:";
                                                     vCard += lastname;
@@ -719,7 +719,7 @@ namespace MsgViewer
                                                     vCard += ";";
                                                     vCard += middlename;
                                                     vCard += ";";
-                                                    vCard += Title_1;
+                                                    vCard += namePrefix;
                                                     vCard += ";";
                                                     vCard += suffix;
                                                     vCard += "\n";
@@ -730,7 +730,7 @@ namespace MsgViewer
                                                 // Title "", first "Ann", middle "", last "Lee",
                                                 // suffix "" gives " Ann  Lee ".
                                                 vCard += "FN:";  // fullname
-                                                vCard += Title_1;
+                                                vCard += namePrefix;
                                                 vCard += " ";
                                                 vCard += firstname;
                                                 vCard += " ";
@@ -740,10 +740,10 @@ namespace MsgViewer
                                                 vCard += " ";
                                                 vCard += suffix;
                                                 vCard += "\n";
-                                                if (organizztion.Length > 0)
+                                                if (organization.Length > 0)
                                                 {
                                                     vCard += "ORG:";
-                                                    vCard += organizztion;
+                                                    vCard += organization;
                                                     // The department is written only as the second ORG
                                                     // component, and only when a company is set.
                                                     if (department.Length > 0)
@@ -785,16 +785,16 @@ namespace MsgViewer
                                                 }
                                                 // otherPhone and otherFax are written as TEL lines
                                                 // with no HOME or WORK type.
-                                                if (personal_mobileTelephoneNumber.Length > 0)
+                                                if (otherTelephoneNumber.Length > 0)
                                                 {
                                                     vCard += "TEL;VOICE:";
-                                                    vCard += personal_mobileTelephoneNumber;
+                                                    vCard += otherTelephoneNumber;
                                                     vCard += "\n";
                                                 }
-                                                if (personal_faxNumber.Length > 0)
+                                                if (otherFaxNumber.Length > 0)
                                                 {
                                                     vCard += "TEL;FAX:";
-                                                    vCard += personal_faxNumber;
+                                                    vCard += otherFaxNumber;
                                                     vCard += "\n";
                                                 }
                                                 if (business_extendedAddress.Length > 0 || business_city.Length > 0 || business_street.Length > 0 || business_zip.Length > 0 || business_country.Length > 0)
@@ -920,9 +920,9 @@ namespace MsgViewer
                                                 if (body.Length > 2)
                                                 {
                                                     char ccc = '\u005c';
-                                                    string cconn = ccc.ToString() + "n";
-                                                    body = body.Replace("\r\n", cconn);
-                                                    body = body.Replace("\n", cconn);
+                                                    string escapedNewline = ccc.ToString() + "n";
+                                                    body = body.Replace("\r\n", escapedNewline);
+                                                    body = body.Replace("\n", escapedNewline);
                                                     vCard += "NOTE:";
                                                     vCard += body;
                                                     vCard += "\n";
@@ -933,10 +933,10 @@ namespace MsgViewer
                                                     vCard += customCategory;
                                                     vCard += "\n";
                                                 }
-                                                if (rel_oe3.Length > 0)
+                                                if (spouse.Length > 0)
                                                 {
                                                     vCard += "X-SPOUSE:";
-                                                    vCard += rel_oe3;
+                                                    vCard += spouse;
                                                     vCard += "\n";
                                                 }
                                                 if (anniversaryDate.Length > 0)
@@ -971,7 +971,7 @@ namespace MsgViewer
                                                     sw.Write("\n");
                                                     sw.Close();
 
-                                                    string vCardSavePath = tempVcfPath;
+                                                    string vCardSavePath = vcfFolderPath;
                                                     vCardSavePath += @"/";
                                                     // The file is named after the contact's first name.
                                                     // Slashes are replaced so the name cannot point
@@ -1030,14 +1030,14 @@ namespace MsgViewer
                                             string msg = string.Format("{0} exception caught", ex);
                                             Log.WriteErrorLog(" " + msg + " in VC.RFS097");
                                             // This break leaves the switch, not the read loop.
-                                            // Reading goes on with the next node, but current_ks
+                                            // Reading goes on with the next node, but lastTag
                                             // is not updated for this end tag.
                                             break;
                                         }
 
                                         // Recording the end tag means text after a closing element
                                         // matches no field.
-                                        current_ks = "</" + reader.Name + ">";
+                                        lastTag = "</" + reader.Name + ">";
 
                                         break;
                                     }
