@@ -58,32 +58,32 @@ namespace MsgViewer
 						string Notes = string.Empty; 
 						string tempNotes = string.Empty;
 						string CCCONTENT = string.Empty;
-						string CCNOTE = string.Empty;
+						string CCPRIORITY = string.Empty;
 						string subject = string.Empty;
 						string CCSUBJECT = string.Empty;
 						string CCSTART_TIME = string.Empty;
 						string CCEND_TIME = string.Empty;
-						string CCATTENDEES = string.Empty;
-						string CCREQUIRED_ATTENDEES = string.Empty;
+						string CCINTERVAL = string.Empty;
+						string CCBYDAY = string.Empty;
 						string CCOPTIONAL_ATTENDEES = string.Empty;
-						string CCRESOURCES = string.Empty;
-						string CCLOCATION = string.Empty;
+						string CCBYMONTH = string.Empty;
+						string CCSTART_TIMEZONE = string.Empty;
 						string CCEVENT_LOCATION = string.Empty;
-						string CCSPEC_DATE = string.Empty;
-						string CCRECURRENCE_DESCRIPTION = string.Empty;
+						string CCBYMONTHDAY = string.Empty;
+						string CCRECURRENCE_TYPE = string.Empty;
 						string CCRECURRENCE_UNTIL = string.Empty;
 						string CCTIMEZONE = string.Empty;
 						string TIMEZONE = string.Empty;
-						string CCRECURRENCE = string.Empty;
+						string CCPRIVATE = string.Empty;
 						string CCRECURRENCE_START_TIME = string.Empty;
 						string CCRECURRENCE_END_TIME = string.Empty;
-						string CCOCCURRENCES = string.Empty;
-						string CCDURATION = string.Empty;
+						string CCFREEBUSY = string.Empty;
+						string CCCOUNT = string.Empty;
 						string CCREMINDER = string.Empty;
 						string CCALLDAY = string.Empty;
 						string selectedIndex = string.Empty;
 						string selectedValue = string.Empty;
-						List<string> arraySelectedOptiList = new List<string>();
+						List<string> attendeeList = new List<string>();
 						string storageDNCCID = string.Empty;
 						string organizerID = string.Empty;
 
@@ -94,7 +94,7 @@ namespace MsgViewer
 
 						string strContent = string.Empty;
 						string CDATAcontent = string.Empty;
-						bool chk = false;
+						bool stopReading = false;
 						int index=0;
 						while (reader.Read())
 						{
@@ -117,7 +117,7 @@ namespace MsgViewer
 									string strErr = String.Format("{0} exception caught", ex);
 									Log.WriteErrorLog(" "+strErr+" in VC.RFS102");
 								}
-								if(chk){break;}
+								if(stopReading){break;}
 								switch (reader.NodeType)
 								{	
 								case XmlNodeType.Element:
@@ -131,27 +131,27 @@ namespace MsgViewer
 										organizerID = string.Empty;
 										subject = string.Empty;
 										CCCONTENT = string.Empty;
-										CCNOTE = string.Empty;
+										CCPRIORITY = string.Empty;
 										subject = string.Empty;
 										CCSUBJECT = string.Empty;
 										CCSTART_TIME = string.Empty;
 										CCEND_TIME = string.Empty;
-										CCATTENDEES = string.Empty;
-										CCREQUIRED_ATTENDEES = string.Empty;
+										CCINTERVAL = string.Empty;
+										CCBYDAY = string.Empty;
 										CCOPTIONAL_ATTENDEES = string.Empty;
-										CCRESOURCES = string.Empty;
-										CCLOCATION = string.Empty;
+										CCBYMONTH = string.Empty;
+										CCSTART_TIMEZONE = string.Empty;
 										CCEVENT_LOCATION = string.Empty;
-										CCSPEC_DATE = string.Empty;
-										CCRECURRENCE_DESCRIPTION = string.Empty;
+										CCBYMONTHDAY = string.Empty;
+										CCRECURRENCE_TYPE = string.Empty;
 										CCRECURRENCE_UNTIL = string.Empty;
 										CCTIMEZONE = string.Empty;
 										TIMEZONE = string.Empty;
-										CCRECURRENCE = string.Empty;
+										CCPRIVATE = string.Empty;
 										CCRECURRENCE_START_TIME = string.Empty;
 										CCRECURRENCE_END_TIME = string.Empty;
-										CCOCCURRENCES = string.Empty;
-										CCDURATION = string.Empty;
+										CCFREEBUSY = string.Empty;
+										CCCOUNT = string.Empty;
 										CCREMINDER = string.Empty;
 										CCALLDAY = string.Empty;
 									}
@@ -160,10 +160,6 @@ namespace MsgViewer
 									strContent = "<"+reader.Name+">";
 									break;
 								case XmlNodeType.Text:
-									// The variable names do not always match the tags they
-									// receive. For example, the interval goes to CCATTENDEES and
-									// the start time zone goes to CCLOCATION. The iCalendar
-									// builder below depends on this mapping.
 									if(strContent == "<OPFCalendarEventCopySummary>")
 									{
 										CCSUBJECT = reader.Value;
@@ -194,35 +190,35 @@ namespace MsgViewer
 									}
 									else if(strContent ==  "<OPFCalendarEventGetIsPrivate>")
 									{
-										CCRECURRENCE = reader.Value;
+										CCPRIVATE = reader.Value;
 									}
 									else if(strContent ==  "<OPFCalendarEventCopyFreeBusyStatus>")
 									{
-										CCOCCURRENCES = reader.Value;
+										CCFREEBUSY = reader.Value;
 									}
 									else if(strContent ==  "<OPFRecurrencePatternType>")
 									{
-										CCRECURRENCE_DESCRIPTION = reader.Value;
+										CCRECURRENCE_TYPE = reader.Value;
 									}
 									else if(strContent ==  "<OPFRecurrenceGetOccurenceCount>")
 									{
-										CCDURATION = reader.Value;
+										CCCOUNT = reader.Value;
 									}
 									else if(strContent ==  "<OPFRecurrencePatternInterval>")
 									{
-										CCATTENDEES = reader.Value;
+										CCINTERVAL = reader.Value;
 									}
 									else if(strContent ==  "<OPFRecurrencePatternDayOfMonth>")
 									{
-										CCSPEC_DATE = reader.Value;
+										CCBYMONTHDAY = reader.Value;
 									}
 									else if(strContent ==  "<OPFRecurrencePatternMonth>")
 									{
-										CCRESOURCES = reader.Value;
+										CCBYMONTH = reader.Value;
 									}
 									else if(strContent ==  "<OPFCalendarEventCopyStartTimeZone>")
 									{
-										CCLOCATION =reader.Value;
+										CCSTART_TIMEZONE =reader.Value;
 									}
 									else if(strContent ==  "<OPFCalendarEventCopyLocation>")
 									{
@@ -243,7 +239,7 @@ namespace MsgViewer
 											{
 												// An occurrence count of "1E0" is cleared, so no
 												// COUNT part is written to the RRULE.
-												if(CCDURATION == "1E0"){CCDURATION="";}
+												if(CCCOUNT == "1E0"){CCCOUNT="";}
 											}
 											catch (Exception ex)
 											{
@@ -270,25 +266,25 @@ namespace MsgViewer
 											{
 												// Pattern types not listed here pass through
 												// unchanged and are still written after "RRULE:".
-												if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternAbsoluteYearly")
+												if(CCRECURRENCE_TYPE == "OPFRecurrencePatternAbsoluteYearly")
 												{
-													CCRECURRENCE_DESCRIPTION = "FREQ=YEARLY";
+													CCRECURRENCE_TYPE = "FREQ=YEARLY";
 												}
-												else if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternRelativeYearly")
+												else if(CCRECURRENCE_TYPE == "OPFRecurrencePatternRelativeYearly")
 												{
-													CCRECURRENCE_DESCRIPTION = "FREQ=YEARLY";
+													CCRECURRENCE_TYPE = "FREQ=YEARLY";
 												}
-												else if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternRelativeMonthly" || CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternAbsoluteMonthly")
+												else if(CCRECURRENCE_TYPE == "OPFRecurrencePatternRelativeMonthly" || CCRECURRENCE_TYPE == "OPFRecurrencePatternAbsoluteMonthly")
 												{
-													CCRECURRENCE_DESCRIPTION = "FREQ=MONTHLY";
+													CCRECURRENCE_TYPE = "FREQ=MONTHLY";
 												}
-												else if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternWeekly")
+												else if(CCRECURRENCE_TYPE == "OPFRecurrencePatternWeekly")
 												{
-													CCRECURRENCE_DESCRIPTION = "FREQ=WEEKLY";
+													CCRECURRENCE_TYPE = "FREQ=WEEKLY";
 												}
-												else if(CCRECURRENCE_DESCRIPTION == "OPFRecurrencePatternDaily")
+												else if(CCRECURRENCE_TYPE == "OPFRecurrencePatternDaily")
 												{
-													CCRECURRENCE_DESCRIPTION = "FREQ=DAILY";
+													CCRECURRENCE_TYPE = "FREQ=DAILY";
 												}
 											}
 											catch (Exception ex)
@@ -299,7 +295,7 @@ namespace MsgViewer
 											try
 											{
 												// Only one of the two zone fields gets the "TZID="
-												// prefix. CCLOCATION is prefixed only when
+												// prefix. CCSTART_TIMEZONE is prefixed only when
 												// CCTIMEZONE is empty, which is also the only case
 												// where timeZone1 falls back to it. The name is
 												// quoted, since it may hold a colon, as in
@@ -308,9 +304,9 @@ namespace MsgViewer
 												{
 													CCTIMEZONE = "TZID=\""+CCTIMEZONE+"\"";
 												}
-												else if(CCLOCATION.Length>0)
+												else if(CCSTART_TIMEZONE.Length>0)
 												{
-													CCLOCATION = "TZID=\""+CCLOCATION+"\"";
+													CCSTART_TIMEZONE = "TZID=\""+CCSTART_TIMEZONE+"\"";
 												}
 											}
 											catch (Exception ex)
@@ -339,7 +335,7 @@ namespace MsgViewer
 												Log.WriteErrorLog(" "+strErr+" in VC.RFS108");
 											}
 
-											DateTime intTime = DateTime.Today;
+											DateTime startDate = DateTime.Today;
 											DateTime endTime = DateTime.Today;
 
 											string STime1 = CCSTART_TIME;
@@ -348,21 +344,21 @@ namespace MsgViewer
 											string Notes1 = Notes;
 											string location1 = CCEVENT_LOCATION;
 											string organizer1 = organizerID;
-											string categories1 = CCNOTE;
-											string freeBusy1 = CCOCCURRENCES;
-											string isPrivate1 = CCRECURRENCE;
+											string priority1 = CCPRIORITY;
+											string freeBusy1 = CCFREEBUSY;
+											string isPrivate1 = CCPRIVATE;
 											string isAllDayEvent1 = CCALLDAY;
 											string timeZone1 = CCTIMEZONE;
-											string recurrencePatternType1 = CCRECURRENCE_DESCRIPTION;
+											string recurrencePatternType1 = CCRECURRENCE_TYPE;
 
-											List<string> attendeesDA = arraySelectedOptiList;
+											List<string> attendeesDA = attendeeList;
 
-											// By this point CCLOCATION already carries its "TZID="
+											// By this point CCSTART_TIMEZONE already carries its "TZID="
 											// prefix, so timeZone1 is either empty or starts with
 											// "TZID=".
-											if(timeZone1 == "" && CCLOCATION.Length > 0)
+											if(timeZone1 == "" && CCSTART_TIMEZONE.Length > 0)
 											{
-												timeZone1 = CCLOCATION;
+												timeZone1 = CCSTART_TIMEZONE;
 											}
 
 											string sbBuilder = "BEGIN:VCALENDAR"; 
@@ -370,13 +366,13 @@ namespace MsgViewer
 											sbBuilder = sbBuilder + "VERSION:2.0"; 
 											sbBuilder = sbBuilder + "\n"; 
 
-											bool isUtc = false;
+											bool hasTzidPrefix = false;
 
 											try
 											{
 												if(timeZone1.IndexOf("TZID",0,4, StringComparison.CurrentCultureIgnoreCase)==0)
 												{
-													isUtc = true;
+													hasTzidPrefix = true;
 												}
 											}
 											catch (Exception ex)
@@ -416,32 +412,32 @@ namespace MsgViewer
 												// the end is left as just its "T..." part.
 												if(recurrencePatternType1.Length > 0)
 												{
-													string sDmyT = intTime.ToString();
-													int fichr = sDmyT.IndexOf(' ',0);
-													if(fichr != -1)
+													string startDateText = startDate.ToString();
+													int startSpaceIndex = startDateText.IndexOf(' ',0);
+													if(startSpaceIndex != -1)
 													{
-														sDmyT = sDmyT.Substring(0,fichr);
+														startDateText = startDateText.Substring(0,startSpaceIndex);
 													}
-													string sEmyT = endTime.ToString();
-													int fichr1 = sEmyT.IndexOf(' ',0);
-													if(fichr1 != -1)
+													string endTimeText = endTime.ToString();
+													int endSpaceIndex = endTimeText.IndexOf(' ',0);
+													if(endSpaceIndex != -1)
 													{ 
-														sEmyT = sEmyT.Substring(fichr1,sEmyT.Length-fichr1);
+														endTimeText = endTimeText.Substring(endSpaceIndex,endTimeText.Length-endSpaceIndex);
 													}
-													endTime = Convert.ToDateTime(sDmyT+sEmyT);
+													endTime = Convert.ToDateTime(startDateText+endTimeText);
 													string sDate1 = "";
 													string eTime1 = "";
-													int schrt = STime1.IndexOf('T',0);
-													if(schrt != -1)
+													int tIndex = STime1.IndexOf('T',0);
+													if(tIndex != -1)
 													{
-														sDate1 = STime1.Substring(0,schrt);
+														sDate1 = STime1.Substring(0,tIndex);
 													}
 
 													eTime1 = ETime1;
-													schrt = eTime1.IndexOf('T',0);
-													if(schrt != -1)
+													tIndex = eTime1.IndexOf('T',0);
+													if(tIndex != -1)
 													{
-														eTime1 = eTime1.Remove(0,schrt);
+														eTime1 = eTime1.Remove(0,tIndex);
 													}
 													ETime1 = sDate1 + eTime1;
 
@@ -477,9 +473,9 @@ namespace MsgViewer
 												sbBuilder = sbBuilder + "ORGANIZER;CHARSET=UTF-8:"+organizer1;
 												sbBuilder = sbBuilder + "\n";
 											}
-											if(categories1.Length>0)
+											if(priority1.Length>0)
 											{
-												sbBuilder = sbBuilder + "PRIORITY:"+categories1;
+												sbBuilder = sbBuilder + "PRIORITY:"+priority1;
 												sbBuilder = sbBuilder + "\n";
 											}
 											if(freeBusy1.Length>0)
@@ -523,25 +519,25 @@ namespace MsgViewer
 												{
 													sbBuilder = sbBuilder + ";UNTIL="+CCRECURRENCE_UNTIL;
 												}
-												if(CCREQUIRED_ATTENDEES.Length>0)
+												if(CCBYDAY.Length>0)
 												{
-													sbBuilder = sbBuilder + ";BYDAY="+CCREQUIRED_ATTENDEES;
+													sbBuilder = sbBuilder + ";BYDAY="+CCBYDAY;
 												}
-												if(CCATTENDEES.Length>0)
+												if(CCINTERVAL.Length>0)
 												{
-													sbBuilder = sbBuilder + ";INTERVAL="+CCATTENDEES;
+													sbBuilder = sbBuilder + ";INTERVAL="+CCINTERVAL;
 												}
-												if(CCSPEC_DATE.Length>0)
+												if(CCBYMONTHDAY.Length>0)
 												{
-													sbBuilder = sbBuilder + ";BYMONTHDAY="+CCSPEC_DATE;
+													sbBuilder = sbBuilder + ";BYMONTHDAY="+CCBYMONTHDAY;
 												}
-												if(CCRESOURCES.Length>0)
+												if(CCBYMONTH.Length>0)
 												{
-													sbBuilder = sbBuilder + ";BYMONTH="+CCRESOURCES;
+													sbBuilder = sbBuilder + ";BYMONTH="+CCBYMONTH;
 												}
-												if(CCDURATION.Length>0)
+												if(CCCOUNT.Length>0)
 												{
-													sbBuilder = sbBuilder + ";COUNT="+CCDURATION;
+													sbBuilder = sbBuilder + ";COUNT="+CCCOUNT;
 												}
 
 												sbBuilder = sbBuilder + "\n";
@@ -585,7 +581,7 @@ namespace MsgViewer
 											}
 											try
 											{
-												MapiCalendar message1 = null;
+												MapiCalendar calendarItem = null;
 												// The appointment is read back from the temp file
 												// just written. Only a non-null result is counted
 												// and listed.
@@ -596,22 +592,22 @@ namespace MsgViewer
 													// The time zone text carries a "(UTC±hh:mm)" offset.
 													// This offset is added to or subtracted from the
 													// loaded start and end times.
-													if(CCLOCATION.Length > 0)
+													if(CCSTART_TIMEZONE.Length > 0)
 													{
 														try
 														{
-															int fichr2 = CCLOCATION.IndexOf("(UTC",StringComparison.CurrentCulture);
-															if(fichr2 != -1)
+															int utcStart = CCSTART_TIMEZONE.IndexOf("(UTC",StringComparison.CurrentCulture);
+															if(utcStart != -1)
 															{
-																int fichr3 = CCLOCATION.IndexOf(")",fichr2,StringComparison.CurrentCulture);
-																if(fichr3 != -1)
+																int utcEnd = CCSTART_TIMEZONE.IndexOf(")",utcStart,StringComparison.CurrentCulture);
+																if(utcEnd != -1)
 																{
 																	// For example, "TZID=\"(UTC+05:30) Chennai\"" gives
 																	// "UTC+05:30", then "+05:30". That becomes 5 hours
 																	// plus 30 minutes added. "(UTC-08:00)" subtracts 8
 																	// hours. "(UTC)" leaves nothing, so no shift is
 																	// made.
-																	string diffTimeZn = CCLOCATION.Substring(fichr2+1, fichr3-fichr2-1);
+																	string diffTimeZn = CCSTART_TIMEZONE.Substring(utcStart+1, utcEnd-utcStart-1);
 																	diffTimeZn = diffTimeZn.Replace("UTC","");
 																	if(diffTimeZn.Length>0)
 																	{
@@ -624,16 +620,16 @@ namespace MsgViewer
 																				// Convert.ToInt16 throws on non-numeric parts. That
 																				// throw is caught below, and the dates are then left
 																				// unadjusted.
-																				int days1 = Convert.ToInt16(timeDiff[0]);
-																				int mins1 = Convert.ToInt16(timeDiff[1]);
-																				DateTime sMailDateAdj = appointment1.StartDate;
-																				DateTime eMailDateAdj = appointment1.EndDate;
-																				sMailDateAdj = sMailDateAdj.AddHours(Convert.ToInt16(days1));
-																				sMailDateAdj = sMailDateAdj.AddMinutes(Convert.ToInt16(mins1));
-																				eMailDateAdj = eMailDateAdj.AddHours(Convert.ToInt16(days1));
-																				eMailDateAdj = eMailDateAdj.AddMinutes(Convert.ToInt16(mins1));
-																				appointment1.StartDate = sMailDateAdj;
-																				appointment1.EndDate = eMailDateAdj;
+																				int offsetHours = Convert.ToInt16(timeDiff[0]);
+																				int offsetMinutes = Convert.ToInt16(timeDiff[1]);
+																				DateTime adjustedStart = appointment1.StartDate;
+																				DateTime adjustedEnd = appointment1.EndDate;
+																				adjustedStart = adjustedStart.AddHours(offsetHours);
+																				adjustedStart = adjustedStart.AddMinutes(offsetMinutes);
+																				adjustedEnd = adjustedEnd.AddHours(offsetHours);
+																				adjustedEnd = adjustedEnd.AddMinutes(offsetMinutes);
+																				appointment1.StartDate = adjustedStart;
+																				appointment1.EndDate = adjustedEnd;
 																			}
 																		}
 																		else
@@ -642,16 +638,16 @@ namespace MsgViewer
 																			string[] timeDiff = System.Text.RegularExpressions.Regex.Split(diffTimeZn,":");
 																			if(timeDiff.Length > 1)
 																			{
-																				int days1 = Convert.ToInt16(timeDiff[0]);
-																				int mins1 = Convert.ToInt16(timeDiff[1]);
-																				DateTime sMailDateAdj = appointment1.StartDate;
-																				DateTime eMailDateAdj = appointment1.EndDate;
-																				sMailDateAdj = sMailDateAdj.Subtract(TimeSpan.FromHours(days1));
-																				sMailDateAdj = sMailDateAdj.Subtract(TimeSpan.FromMinutes(mins1));
-																				eMailDateAdj = eMailDateAdj.Subtract(TimeSpan.FromHours(days1));
-																				eMailDateAdj = eMailDateAdj.Subtract(TimeSpan.FromMinutes(mins1));
-																				appointment1.StartDate = sMailDateAdj;
-																				appointment1.EndDate = eMailDateAdj;
+																				int offsetHours = Convert.ToInt16(timeDiff[0]);
+																				int offsetMinutes = Convert.ToInt16(timeDiff[1]);
+																				DateTime adjustedStart = appointment1.StartDate;
+																				DateTime adjustedEnd = appointment1.EndDate;
+																				adjustedStart = adjustedStart.Subtract(TimeSpan.FromHours(offsetHours));
+																				adjustedStart = adjustedStart.Subtract(TimeSpan.FromMinutes(offsetMinutes));
+																				adjustedEnd = adjustedEnd.Subtract(TimeSpan.FromHours(offsetHours));
+																				adjustedEnd = adjustedEnd.Subtract(TimeSpan.FromMinutes(offsetMinutes));
+																				appointment1.StartDate = adjustedStart;
+																				appointment1.EndDate = adjustedEnd;
 																			}
 																		}
 																	}
@@ -669,25 +665,25 @@ namespace MsgViewer
 													{
 														// The MAPI calendar is built by wrapping the
 														// appointment as a request view in an empty mail
-														// message. If that fails, message1 is set to null.
+														// message. If that fails, calendarItem is set to null.
 														eMsg.AddAlternateView(appointment1.RequestApointment());
-														message1 = (MapiCalendar)Aspose.Email.Mapi.MapiMessage.FromMailMessage(eMsg).ToMapiMessageItem();
+														calendarItem = (MapiCalendar)Aspose.Email.Mapi.MapiMessage.FromMailMessage(eMsg).ToMapiMessageItem();
 													}
 													catch (Exception ex)
 													{
-														message1 = null;
+														calendarItem = null;
 														string strErr = String.Format("{0} exception caught", ex);
 														Log.WriteErrorLog(" "+strErr+" in VC.RFS116");
 													}
 
 													// The MAPI copy takes the adjusted dates only when
 													// an offset could have been applied.
-													if(CCLOCATION.Length > 0)
+													if(CCSTART_TIMEZONE.Length > 0)
 													{
 														try
 														{
-															message1.StartDate = appointment1.StartDate;
-															message1.EndDate = appointment1.EndDate;
+															calendarItem.StartDate = appointment1.StartDate;
+															calendarItem.EndDate = appointment1.EndDate;
 														}
 														catch (Exception ex)
 														{
@@ -709,7 +705,7 @@ namespace MsgViewer
 															MapiCalendarAttendees attend = new MapiCalendarAttendees();
 															attend.AppointmentRecipients = mapiRecipColl;
 															attend.ResponseRequested = false;
-															message1.Attendees = attend;
+															calendarItem.Attendees = attend;
 														}
 													}
 													catch (Exception ex)
@@ -717,8 +713,8 @@ namespace MsgViewer
 														string strErr = String.Format("{0} exception caught", ex);
 														Log.WriteErrorLog(" "+strErr+" in VC.RFS118");
 													}
-													var objSelectedRecurrenceType = "false";
-													var objSelectedRecurrenceInterval = " ";
+													var hasAttachment = "false";
+													var organizerName = " ";
 													// The organizer column holds a single space when
 													// there is no organizer, and is empty when the
 													// organizer has no display name.
@@ -726,24 +722,24 @@ namespace MsgViewer
 													{
 														if(appointment1.Organizer.DisplayName!= null && appointment1.Organizer.DisplayName.Length>0)
 														{
-															objSelectedRecurrenceInterval = appointment1.Organizer.DisplayName;
+															organizerName = appointment1.Organizer.DisplayName;
 														}
 														else
 														{
-															objSelectedRecurrenceInterval ="";
+															organizerName ="";
 														}
 
 													}
-													var objSelectedRecurrenceInterval1 = "";
+													var attendeesText = "";
 													if(appointment1.Attendees.ToString() == null || appointment1.Attendees.ToString().Length <= 0)
 													{
-														objSelectedRecurrenceInterval1 ="";
+														attendeesText ="";
 													}
 													else
 													{
-														objSelectedRecurrenceInterval1 = appointment1.Attendees.ToString();
+														attendeesText = appointment1.Attendees.ToString();
 													}
-													tableDataSourceObj.TableList.Add (new Table (objSelectedRecurrenceType, objSelectedRecurrenceInterval, objSelectedRecurrenceInterval1, appointment1.Summary, "", "", 3, null, null, appointment1));
+													tableDataSourceObj.TableList.Add (new Table (hasAttachment, organizerName, attendeesText, appointment1.Summary, "", "", 3, null, null, appointment1));
 													// curMsgCount is the running total shown by the
 													// footer label. It goes up once per listed item.
 													curMsgCount++;
