@@ -45,7 +45,7 @@ namespace MsgViewer
                     // which step failed.
                     Log.WriteErrorLog(" " + exstr + " in VC.RC101");
                 }
-                string calendarPath1 = tempCalendarPath;
+                string calendarFolder = tempCalendarPath;
 
                 // A single temporary .ics file is reused for every appointment.
                 tempCalendarPath += "tempCalendarVcf" + ".ics"; //temporary calendar file
@@ -111,7 +111,7 @@ namespace MsgViewer
                         XTR.XmlResolver = null;
                         string strCurrentXMLTag = string.Empty;
                         string strPreviousXMLTag = string.Empty;
-                        bool isContactIndexingDone = false;
+                        bool stopReading = false;
                         int calendarCnt = 0;
                         
                         // An XmlException thrown by Read itself falls outside the per-node try.
@@ -149,7 +149,7 @@ namespace MsgViewer
                                     string exstr = string.Format("{0} exception caught", ex);
                                     Log.WriteErrorLog(" " + exstr + " in VC.RFS102");
                                 }
-                                if (isContactIndexingDone == true)
+                                if (stopReading == true)
                                 {
                                     break;
                                 }
@@ -427,12 +427,12 @@ namespace MsgViewer
 
                                                 // Each address is used both as the common name and
                                                 // as the mailto target.
-                                                for (int strindex = 0; strindex < tempMailIDs.Count; strindex++)
+                                                for (int attendeeIndex = 0; attendeeIndex < tempMailIDs.Count; attendeeIndex++)
                                                 {
                                                     strCalContents += "ATTENDEE;CN=";
-                                                    strCalContents += tempMailIDs[strindex];
+                                                    strCalContents += tempMailIDs[attendeeIndex];
                                                     strCalContents += ";RSVP=TRUE:mailto:";
-                                                    strCalContents += tempMailIDs[strindex];
+                                                    strCalContents += tempMailIDs[attendeeIndex];
                                                     strCalContents += System.Environment.NewLine;
                                                 }
 
@@ -462,22 +462,22 @@ namespace MsgViewer
                                                     // ends on the day it starts.
                                                     if (type.Length > 0)
                                                     {
-                                                        string strdeltaTime = StartDate.ToString();
-                                                        int index1 = strdeltaTime.IndexOf(' ', 0);
+                                                        string startDateText = StartDate.ToString();
+                                                        int index1 = startDateText.IndexOf(' ', 0);
                                                         if (index1 != -1)
                                                         {
-                                                            strdeltaTime = strdeltaTime.Substring(0, index1);
+                                                            startDateText = startDateText.Substring(0, index1);
                                                         }
-                                                        string strCurltaTime = EndDate.ToString();
-                                                        index1 = strCurltaTime.IndexOf(' ', 0);
+                                                        string endTimeText = EndDate.ToString();
+                                                        index1 = endTimeText.IndexOf(' ', 0);
                                                         if (index1 != -1)
                                                         {
-                                                            strCurltaTime = strCurltaTime.Substring(index1, strCurltaTime.Length - index1);
+                                                            endTimeText = endTimeText.Substring(index1, endTimeText.Length - index1);
                                                         }
-                                                        EndDate = Convert.ToDateTime(strdeltaTime + strCurltaTime);
+                                                        EndDate = Convert.ToDateTime(startDateText + endTimeText);
 
-                                                        string strStartDate1 = "";
-                                                        string strEndDate1 = "";
+                                                        string startDatePart = "";
+                                                        string endTimePart = "";
                                                         {
                                                             // Example: start "20160304T093000" and end
                                                             // "20160310T103000" give end "20160304T103000". If
@@ -487,18 +487,18 @@ namespace MsgViewer
                                                             int index = StartTime.IndexOf('T', 0);
                                                             if (index != -1)
                                                             {
-                                                                strStartDate1 = StartTime.Substring(0, index);
+                                                                startDatePart = StartTime.Substring(0, index);
                                                             }
                                                             {
-                                                                strEndDate1 = EndTime;
+                                                                endTimePart = EndTime;
                                                                 {
-                                                                    index = strEndDate1.IndexOf('T', 0);
+                                                                    index = endTimePart.IndexOf('T', 0);
                                                                     if (index != -1)
                                                                     {
-                                                                        strEndDate1 = strEndDate1.Remove(0, index);
+                                                                        endTimePart = endTimePart.Remove(0, index);
                                                                     }
                                                                 }
-                                                                EndTime = strStartDate1 + strEndDate1;
+                                                                EndTime = startDatePart + endTimePart;
                                                             }
                                                         }
 
@@ -585,53 +585,53 @@ namespace MsgViewer
                                                 // parts in this fixed order.
                                                 if (type.Length > 0) //Recurring
                                                 {
-                                                    string r1 = string.Empty;
+                                                    string recurrenceRule = string.Empty;
                                                     strCalContents += "RRULE:";
                                                     strCalContents += type;
-                                                    r1 += type;
+                                                    recurrenceRule += type;
                                                     if (strUntilDate.Length > 0)
                                                     {
                                                         strCalContents += ";UNTIL=";
                                                         strCalContents += strUntilDate;
-                                                        r1 += ";UNTIL=";
-                                                        r1 += strUntilDate;
+                                                        recurrenceRule += ";UNTIL=";
+                                                        recurrenceRule += strUntilDate;
                                                     }
                                                     if (strByDay.Length > 0)
                                                     {
                                                         strCalContents += ";BYDAY=";
                                                         strCalContents += strByDay;
-                                                        r1 += ";BYDAY=";
-                                                        r1 += strByDay;
+                                                        recurrenceRule += ";BYDAY=";
+                                                        recurrenceRule += strByDay;
                                                     }
                                                     if (OPFRecurrencePatternInterval.Length > 0)
                                                     {
                                                         strCalContents += ";INTERVAL=";
                                                         strCalContents += OPFRecurrencePatternInterval;
-                                                        r1 += ";INTERVAL=";
-                                                        r1 += OPFRecurrencePatternInterval;
+                                                        recurrenceRule += ";INTERVAL=";
+                                                        recurrenceRule += OPFRecurrencePatternInterval;
                                                     }
 
                                                     if (OPFRecurrencePatternDayOfMonth.Length > 0)
                                                     {
                                                         strCalContents += ";BYMONTHDAY=";
                                                         strCalContents += OPFRecurrencePatternDayOfMonth;
-                                                        r1 += ";BYMONTHDAY=";
-                                                        r1 += OPFRecurrencePatternDayOfMonth; ;
+                                                        recurrenceRule += ";BYMONTHDAY=";
+                                                        recurrenceRule += OPFRecurrencePatternDayOfMonth; ;
                                                     }
                                                     if (OPFRecurrencePatternMonth.Length > 0)
                                                     {
                                                         strCalContents += ";BYMONTH=";
                                                         strCalContents += OPFRecurrencePatternMonth;
-                                                        r1 += ";BYMONTH=";
-                                                        r1 += OPFRecurrencePatternMonth;
+                                                        recurrenceRule += ";BYMONTH=";
+                                                        recurrenceRule += OPFRecurrencePatternMonth;
                                                     }
 
                                                     if (OPFRecurrenceGetOccurenceCount.Length > 0)
                                                     {
                                                         strCalContents += ";COUNT=";
                                                         strCalContents += OPFRecurrenceGetOccurenceCount;
-                                                        r1 += ";COUNT=";
-                                                        r1 += OPFRecurrenceGetOccurenceCount;
+                                                        recurrenceRule += ";COUNT=";
+                                                        recurrenceRule += OPFRecurrenceGetOccurenceCount;
                                                     }
                                                     strCalContents += System.Environment.NewLine;
      
@@ -700,20 +700,20 @@ namespace MsgViewer
                                                                     int indexend = OPFCalendarEventCopyStartTimeZone.IndexOf(")", indexstart, StringComparison.CurrentCulture);
                                                                     if (indexend != -1)
                                                                     {
-                                                                        string strGMT1;
+                                                                        string utcOffset;
                                                                         // indexstart + 1 skips the '(' so the slice is e.g.
                                                                         // "UTC+05:30", and removing "UTC" leaves "+05:30".
-                                                                        strGMT1 = OPFCalendarEventCopyStartTimeZone.Substring(indexstart + 1, indexend - indexstart - 1);
-                                                                        strGMT1 = strGMT1.Replace("UTC", "");
-                                                                        if (strGMT1.Length > 0)
+                                                                        utcOffset = OPFCalendarEventCopyStartTimeZone.Substring(indexstart + 1, indexend - indexstart - 1);
+                                                                        utcOffset = utcOffset.Replace("UTC", "");
+                                                                        if (utcOffset.Length > 0)
                                                                         {
                                                                             // Only a leading '+' adds time. Every other offset,
                                                                             // including one with no sign, has any '-' removed
                                                                             // and is subtracted.
-                                                                            if (strGMT1.IndexOf('+') == 0)
+                                                                            if (utcOffset.IndexOf('+') == 0)
                                                                             {
-                                                                                strGMT1 = strGMT1.Replace("+", "");
-                                                                                string[] arrSplit = Regex.Split(strGMT1, ":");
+                                                                                utcOffset = utcOffset.Replace("+", "");
+                                                                                string[] arrSplit = Regex.Split(utcOffset, ":");
                                                                                 // The offset must have an hours:minutes form. "+5"
                                                                                 // alone splits into one part and no shift is made.
                                                                                 if (arrSplit.Length > 1)
@@ -726,10 +726,10 @@ namespace MsgViewer
                                                                                     int Minutes = Convert.ToInt16(arrSplit[1]);
                                                                                     DateTime StartDateTemp = appointment.StartDate;
                                                                                     DateTime EndDateTemp = appointment.EndDate;
-                                                                                    StartDateTemp = StartDateTemp.AddHours(Convert.ToInt16(Hours));
-                                                                                    StartDateTemp = StartDateTemp.AddMinutes(Convert.ToInt16(Minutes));
-                                                                                    EndDateTemp = EndDateTemp.AddHours(Convert.ToInt16(Hours));
-                                                                                    EndDateTemp = EndDateTemp.AddMinutes(Convert.ToInt16(Minutes));
+                                                                                    StartDateTemp = StartDateTemp.AddHours(Hours);
+                                                                                    StartDateTemp = StartDateTemp.AddMinutes(Minutes);
+                                                                                    EndDateTemp = EndDateTemp.AddHours(Hours);
+                                                                                    EndDateTemp = EndDateTemp.AddMinutes(Minutes);
                                                                                     appointment.StartDate = StartDateTemp;
                                                                                     appointment.EndDate = EndDateTemp;
                                                                                 }
@@ -738,8 +738,8 @@ namespace MsgViewer
                                                                             {
                                                                                 // Example: "-08:00" becomes "08:00", and 8 hours and
                                                                                 // 0 minutes are subtracted from both start and end.
-                                                                                strGMT1 = strGMT1.Replace("-", "");
-                                                                                string[] arrSplit = Regex.Split(strGMT1, ":");
+                                                                                utcOffset = utcOffset.Replace("-", "");
+                                                                                string[] arrSplit = Regex.Split(utcOffset, ":");
                                                                                 if (arrSplit.Length > 1)
                                                                                 {
                                                                                     int Hours = Convert.ToInt16(arrSplit[0]);
@@ -812,9 +812,9 @@ namespace MsgViewer
                                                             if ((appointment != null) && (appointment.Attendees != null) && (appointment.Attendees.Count > 0))
                                                             {
                                                                 Aspose.Email.Mapi.MapiRecipientCollection collAttendees = new Aspose.Email.Mapi.MapiRecipientCollection();
-                                                                for (int index11 = 0; index11 < appointment.Attendees.Count; index11++)
+                                                                for (int attendeeIdx = 0; attendeeIdx < appointment.Attendees.Count; attendeeIdx++)
                                                                 {
-                                                                    collAttendees.Add((appointment.Attendees[index11]).ToString(), (appointment.Attendees[index11]).ToString(), Aspose.Email.Mapi.MapiRecipientType.MAPI_TO);
+                                                                    collAttendees.Add((appointment.Attendees[attendeeIdx]).ToString(), (appointment.Attendees[attendeeIdx]).ToString(), Aspose.Email.Mapi.MapiRecipientType.MAPI_TO);
                                                                 }
                                                                 Aspose.Email.Mapi.MapiCalendarAttendees mcCalendarAttendees = new Aspose.Email.Mapi.MapiCalendarAttendees();
                                                                 mcCalendarAttendees.AppointmentRecipients = collAttendees;
@@ -854,11 +854,11 @@ namespace MsgViewer
                                                             {
                                                                 string tt = string.Empty;
                                                                 
-                                                                string tempAppCalnderPath = calendarPath1 + "/" + "Calendar_" + calendarCnt.ToString() + ".ics";
+                                                                string tempAppCalendarPath = calendarFolder + "/" + "Calendar_" + calendarCnt.ToString() + ".ics";
 
-                                                                string tempAllCalnderPath = string.Empty;
+                                                                string tempAllCalendarPath = string.Empty;
 
-                                                                tempAllCalnderPath = calendarPath1 + "/" + "AllCalendars" + ".ics";
+                                                                tempAllCalendarPath = calendarFolder + "/" + "AllCalendars" + ".ics";
                                                                
                                                             }
                                                             catch (Exception ex)
