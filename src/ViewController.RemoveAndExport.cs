@@ -23,15 +23,15 @@ namespace MsgViewer
 		{
 			try
 			{
-				bool bFlag = false;
-				CheckForDeleteNodeSelection(nodeTree, ref bFlag);
-				if(bFlag==true)
+				bool hasCheckedNode = false;
+				CheckForDeleteNodeSelection(nodeTree, ref hasCheckedNode);
+				if(hasCheckedNode==true)
 				{
-					NSAlert imageNameRemove = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), InformativeText = "Are you sure, you want to remove the selected item(s) from tree control.", MessageText = "Remove Confirmation"};
-					imageNameRemove.AddButton("Yes");
-					imageNameRemove.AddButton("No");
+					NSAlert removeConfirmAlert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), InformativeText = "Are you sure, you want to remove the selected item(s) from tree control.", MessageText = "Remove Confirmation"};
+					removeConfirmAlert.AddButton("Yes");
+					removeConfirmAlert.AddButton("No");
 					// The first added button returns 1000 and the second 1001, so 1001 is "No".
-					if(imageNameRemove.RunModal()==(int)NSAlertButtonReturn.Second)	// 1001 for NO
+					if(removeConfirmAlert.RunModal()==(int)NSAlertButtonReturn.Second)	// 1001 for NO
 					{
 						return;
 					}
@@ -51,8 +51,8 @@ namespace MsgViewer
 
 				if(removeFlag==0)
 				{
-					NSAlert imageNameNoSel = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), InformativeText = "Please select onr or more items to remove.", MessageText = "No Selection"};
-					imageNameNoSel.RunModal();					
+					NSAlert noSelectionAlert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), InformativeText = "Please select onr or more items to remove.", MessageText = "No Selection"};
+					noSelectionAlert.RunModal();					
 				}
 				// All checks are cleared afterwards so leftover checked roots or ignored nodes are
 				// not acted on again.
@@ -68,22 +68,22 @@ namespace MsgViewer
 		}
 
 		/// <summary>
-		/// Stops descending at the first checked node found; bFlag is only ever set to true, so the
+		/// Stops descending at the first checked node found; hasCheckedNode is only ever set to true, so the
 		/// caller must pass it in as false.
 		/// </summary>
-		public void CheckForDeleteNodeSelection(Node node, ref bool bFlag)
+		public void CheckForDeleteNodeSelection(Node node, ref bool hasCheckedNode)
 		{
 			try
 			{
 				if(node.State==NodeState.Checked)
 				{
-					bFlag=true;
+					hasCheckedNode=true;
 					return;
 				}
 				if(node.HasChildren)
 				{
 					foreach(Node subNode in node.children)
-						CheckForDeleteNodeSelection(subNode, ref bFlag);
+						CheckForDeleteNodeSelection(subNode, ref hasCheckedNode);
 				}
 			}
 			catch (Exception ex)
@@ -123,7 +123,7 @@ namespace MsgViewer
 				// be needed for it.
 				if(node.State==NodeState.Checked && node.FullName!="DesktopRoot")		// DesktopRoot is a root node which we never need to remove
 				{
-					int lpIndexCounter=0;
+					int siblingIndex=0;
 					if(removeList.Count>0)
 						removeList.Clear();
 					foreach(Node subNode in node.Parent.children)
@@ -146,18 +146,18 @@ namespace MsgViewer
 								}
 								RemoveItemFromInputList(node.FullName);
 								
-								// lpIndexCounter counts every sibling, checked or not, so it is
+								// siblingIndex counts every sibling, checked or not, so it is
 								// the position of the matching node in the parent list; siblings
 								// are matched by Name, so two siblings with the same name would
 								// remove the first one.
-								node.Parent.NodeList.RemoveAt(lpIndexCounter);
+								node.Parent.NodeList.RemoveAt(siblingIndex);
 								
 								deleteFlag=1;
 								RefreshTree();
 								break;
 							}
 						}
-						lpIndexCounter++;
+						siblingIndex++;
 					}
 				}
 				if(node.HasChildren)
@@ -348,8 +348,8 @@ namespace MsgViewer
 				// should not go on.
 				if(inputListFin.Count <= 0)	// no files or folders selected
 				{
-					NSAlert imageNameNoOLM = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed (NSImageName.Caution), InformativeText = "You have not selected any file/folders. Please select olm file/folder(s) from left side tree explorer.", MessageText = "Details Missing" };
-					imageNameNoOLM.RunModal();
+					NSAlert noDetailsAlert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed (NSImageName.Caution), InformativeText = "You have not selected any file/folders. Please select olm file/folder(s) from left side tree explorer.", MessageText = "Details Missing" };
+					noDetailsAlert.RunModal();
 					Constants.iContinueFlag = 1;
 					return;
 				}
@@ -380,10 +380,10 @@ namespace MsgViewer
 				// Index 15 picks one entry of the culture's format list, so the folder name
 				// depends on the current culture; a '/' in it becomes '-', so it makes no
 				// subfolders.
-				string strSpecificDate = curTime.GetDateTimeFormats()[15].Replace('/', '-');
+				string dateFolderName = curTime.GetDateTimeFormats()[15].Replace('/', '-');
 				// savingDestPath is appended to each time, so repeated exports nest date folders
 				// inside the previous one.
-				Constants.savingDestPath = Constants.savingDestPath + "/" + strSpecificDate;
+				Constants.savingDestPath = Constants.savingDestPath + "/" + dateFolderName;
 				Directory.CreateDirectory(Constants.savingDestPath);
 			}
 			catch (Exception ex)
@@ -455,22 +455,22 @@ namespace MsgViewer
 					Log.WriteErrorLog(" " + s + " in VC.OEC0101");
 				}
 
-				NSAlert imageNameMat;
+				NSAlert resultAlert;
 				if(bStopFlag == true)
 				{
-					imageNameMat = new NSAlert() { AlertStyle = NSAlertStyle.Informational, InformativeText = "OLM file processing is aborted. Please check destination folder " + Constants.savingDestPath, Icon = NSImage.ImageNamed (NSImageName.Caution), MessageText = "Conversion Aborted" };
+					resultAlert = new NSAlert() { AlertStyle = NSAlertStyle.Informational, InformativeText = "OLM file processing is aborted. Please check destination folder " + Constants.savingDestPath, Icon = NSImage.ImageNamed (NSImageName.Caution), MessageText = "Conversion Aborted" };
 				}
 				else
 				{
-					imageNameMat = new NSAlert() { AlertStyle = NSAlertStyle.Informational, InformativeText = "OLM file processing is completed successfully. Please check destination folder " + Constants.savingDestPath, Icon = NSImage.ImageNamed (NSImageName.StatusAvailable), MessageText = "Conversion Complete" };
+					resultAlert = new NSAlert() { AlertStyle = NSAlertStyle.Informational, InformativeText = "OLM file processing is completed successfully. Please check destination folder " + Constants.savingDestPath, Icon = NSImage.ImageNamed (NSImageName.StatusAvailable), MessageText = "Conversion Complete" };
 				}
 
 			
-				imageNameMat.AddButton("Ok");
-				imageNameMat.AddButton("Cancel");
+				resultAlert.AddButton("Ok");
+				resultAlert.AddButton("Cancel");
 				// Result 1000 is "Ok", which also opens the log; the destination folder is opened
 				// whichever button is pressed.
-				nint nRetCode = imageNameMat.RunModal();
+				nint nRetCode = resultAlert.RunModal();
 
 				// Product type "1" is the trial edition, which gets the extra limit notice after
 				// the result alert.
@@ -519,11 +519,11 @@ namespace MsgViewer
 			{
 				ShowXButton();
 
-				NSAlert imageNameMat;
-				imageNameMat = new NSAlert() { AlertStyle = NSAlertStyle.Informational, InformativeText = "OLM file processing is not complete due to some error. Please check destination folder " + Constants.savingDestPath, Icon = NSImage.ImageNamed (NSImageName.Caution), MessageText = "Aborted" };
-				imageNameMat.AddButton("Ok");
-				imageNameMat.AddButton("Cancel");
-				nint nRetCode = imageNameMat.RunModal();
+				NSAlert errorAlert;
+				errorAlert = new NSAlert() { AlertStyle = NSAlertStyle.Informational, InformativeText = "OLM file processing is not complete due to some error. Please check destination folder " + Constants.savingDestPath, Icon = NSImage.ImageNamed (NSImageName.Caution), MessageText = "Aborted" };
+				errorAlert.AddButton("Ok");
+				errorAlert.AddButton("Cancel");
+				nint nRetCode = errorAlert.RunModal();
 
 				if (strProductType == "1")
 				{
@@ -573,24 +573,24 @@ namespace MsgViewer
 		{
 			try
 			{
-				int startIndex = 0;
+				int searchFrom = 0;
 				BodyList.Clear();
 				while (true)
 				{
-					int index = body.IndexOf("@", startIndex);
+					int index = body.IndexOf("@", searchFrom);
 					if (index == -1)
 						break;
 					int endIndex = body.IndexOf(" ", index);
 					if (endIndex == -1)
 						endIndex = body.Length;
-					int startInd = body.LastIndexOf(" ", index);
+					int tokenStart = body.LastIndexOf(" ", index);
 					// Resuming the search at the token end means two '@' in one token add only one
 					// entry; an empty body or one without '@' leaves BodyList empty and returns
 					// true.
-					startIndex = endIndex;
+					searchFrom = endIndex;
 
 
-					string strItem = body.Substring(startInd + 1, endIndex - startInd - 1);
+					string strItem = body.Substring(tokenStart + 1, endIndex - tokenStart - 1);
 					// Line breaks are stripped only, not split on, so "x@y\nz" comes back as one
 					// joined token.
 					strItem = strItem.Replace("\r", "");
