@@ -84,7 +84,7 @@ namespace MsgViewer
                 // inputListFin and inputListFinRoot1 are read at the same index iFileCount. Every
                 // path through one pass must advance iFileCount exactly once, or later folders
                 // would pick up the wrong destination name and status row.
-                foreach (var inputFile in inputListFin)
+                foreach (var inputFolder in inputListFin)
                 {
                     // A stop request is honoured only between folders here. Inside a folder, the
                     // per-file check below handles it.
@@ -130,17 +130,17 @@ namespace MsgViewer
                     BeginInvokeOnMainThread(() => { UpdateProgressBar(); });
 
                     //Create Destination Folder
-                    string rootFolderLast = "";
+                    string destFolderName = "";
                     string destPath = "";
                     try
                     {
                         // The output subfolder uses the name stored at the same index as this
                         // input folder. For example, index 2 writes to savingDestPath + "/" +
                         // inputListFinRoot1[2].
-                        rootFolderLast = inputListFinRoot1[iFileCount];
+                        destFolderName = inputListFinRoot1[iFileCount];
 
                         destPath = Constants.savingDestPath;
-                        destPath = destPath + "/" + rootFolderLast;
+                        destPath = destPath + "/" + destFolderName;
                     }
                     catch (Exception ex)
                     {
@@ -150,21 +150,21 @@ namespace MsgViewer
                     // EnumerateFiles is lazy: the sequence is walked once to count and again below
                     // to process. Only .xml files directly in the folder are taken, never
                     // subfolders.
-                    var files = Directory.EnumerateFiles(inputFile, "*.xml", SearchOption.TopDirectoryOnly);
-                    int tmpcount = 0;
+                    var files = Directory.EnumerateFiles(inputFolder, "*.xml", SearchOption.TopDirectoryOnly);
+                    int xmlFileCount = 0;
                     try
                     {
                         // This counts the files only. The total feeds the progress step and the
                         // "processed / total" figure in the log.
                         foreach (string currentFile in files)
                         {
-                            tmpcount = tmpcount + 1;
+                            xmlFileCount = xmlFileCount + 1;
                         }
 
                         // An empty folder still gets one row in every status list and advances
                         // both counters, which keeps later folders' indices aligned. No
                         // destination folder is created for it.
-                        if (tmpcount == 0)
+                        if (xmlFileCount == 0)
                         {
                             TotMailCountList.Insert((iFileCount), 0);
                             ExportedStatusList.Insert((iFileCount), "Complete");
@@ -213,13 +213,13 @@ namespace MsgViewer
                     {
                         iFileCountForDisplay++;
                         // This is the progress step per file. For example, 4 files gives 25 and 3
-                        // files gives 33.33…. tmpcount is at least 1 here because empty folders
+                        // files gives 33.33…. xmlFileCount is at least 1 here because empty folders
                         // continued above.
-                        ProgressValue = 100 / ((double)tmpcount);
+                        ProgressValue = 100 / ((double)xmlFileCount);
                         // The rows are inserted as "In Progress" now so the UI can show the folder
                         // while it is working. The same indices are then overwritten in place as
                         // files are handled.
-                        TotMailCountList.Insert((iFileCount), tmpcount);
+                        TotMailCountList.Insert((iFileCount), xmlFileCount);
                         ExportedStatusList.Insert((iFileCount), "In Progress");
                         TotExportedCountList.Insert((iFileCount), 0);
                         TotEmailAddCountList.Insert((iFileCount), 0);
@@ -329,14 +329,14 @@ namespace MsgViewer
                                         }
                                     }
 
-                                    MapiMessage msg1 = null;
+                                    MapiMessage mapiMessage = null;
                                     try
                                     {
                                         // The MAPI form is needed only for the attachment filter
                                         // below. If conversion fails, the file is skipped entirely
                                         // with "continue", so none of its addresses are written
                                         // and it is not counted as exported.
-                                        msg1 = MapiMessage.FromMailMessage(message1, MapiConversionOptions.UnicodeFormat);
+                                        mapiMessage = MapiMessage.FromMailMessage(message1, MapiConversionOptions.UnicodeFormat);
                                     }
                                     catch (Exception ex)
                                     {
@@ -435,7 +435,7 @@ namespace MsgViewer
                                                 {
                                                     // The attachment filter keeps only messages with at
                                                     // least one attachment in their MAPI form.
-                                                    if (msg1.Attachments.Count > 0)
+                                                    if (mapiMessage.Attachments.Count > 0)
                                                     {
                                                         bTagMatched = true;
                                                     }
@@ -567,7 +567,7 @@ namespace MsgViewer
                                                         // The trial-limit break here leaves only the
                                                         // filter-entry loop. The outer checks then stop any
                                                         // further work.
-                                                        foreach (string toCheckID in Constants.ToList)
+                                                        foreach (string filterEntry in Constants.ToList)
                                                         {
                                                             if ((strProductType == "1") && (iTotAttCountGlobal >= 25))
                                                             {
@@ -585,7 +585,7 @@ namespace MsgViewer
                                                                 // form, and the duplicate list then holds that form
                                                                 // for these entries.
                                                                 string maTmp = ma.ToString();
-                                                                if (maTmp.Contains(toCheckID, StringComparison.OrdinalIgnoreCase))
+                                                                if (maTmp.Contains(filterEntry, StringComparison.OrdinalIgnoreCase))
                                                                 {
                                                                     bTagMatched = true;
                                                                     matchFound = 1;
@@ -620,7 +620,6 @@ namespace MsgViewer
                                                     }
                                                     else
                                                     {
-                                                        MailAddressCollection messageTo1 = new MailAddressCollection();
                                                         try
                                                         {
                                                             // Unfiltered To path: every recipient is written,
@@ -651,7 +650,6 @@ namespace MsgViewer
                                                 }
                                                 else
                                                 {
-                                                    MailAddressCollection messageTo1 = new MailAddressCollection();
                                                     try
                                                     {
                                                         foreach (MailAddress ma in message1.To)
@@ -692,7 +690,7 @@ namespace MsgViewer
                                                         // entry. Duplicates are held back by
                                                         // FindAddressInCcFList, which is keyed by ma.ToString()
                                                         // in this path.
-                                                        foreach (string toCheckID in Constants.CcList)
+                                                        foreach (string filterEntry in Constants.CcList)
                                                         {
                                                             if ((strProductType == "1") && (iTotAttCountGlobal >= 25))
                                                             {
@@ -705,7 +703,7 @@ namespace MsgViewer
                                                                     break;
                                                                 }
                                                                 string maTmp = ma.ToString();
-                                                                if (maTmp.Contains(toCheckID, StringComparison.OrdinalIgnoreCase))
+                                                                if (maTmp.Contains(filterEntry, StringComparison.OrdinalIgnoreCase))
                                                                 {
                                                                     bTagMatched = true;
                                                                     matchFound = 1;
@@ -737,7 +735,6 @@ namespace MsgViewer
                                                     }
                                                     else
                                                     {
-                                                        MailAddressCollection messageCc1 = new MailAddressCollection();
                                                         // In this Cc path the try sits inside the loop. A
                                                         // failing recipient is logged and the rest are still
                                                         // tried, whereas in the path below one failure ends
@@ -771,7 +768,6 @@ namespace MsgViewer
                                                 }
                                                 else
                                                 {
-                                                    MailAddressCollection messageCc1 = new MailAddressCollection();
                                                     try
                                                     {
                                                         foreach (MailAddress ma in message1.CC)
@@ -808,7 +804,7 @@ namespace MsgViewer
                                                         int matchFound = 0;
                                                         MailAddressCollection messageBcc1 = new MailAddressCollection();
                                                         messageBcc1 = message1.Bcc;
-                                                        foreach (string toCheckID in Constants.BccList)
+                                                        foreach (string filterEntry in Constants.BccList)
                                                         {
                                                             if ((strProductType == "1") && (iTotAttCountGlobal >= 25))
                                                             {
@@ -821,7 +817,7 @@ namespace MsgViewer
                                                                     break;
                                                                 }
                                                                 string maTmp = ma.Address;
-                                                                if (maTmp.Contains(toCheckID, StringComparison.OrdinalIgnoreCase))
+                                                                if (maTmp.Contains(filterEntry, StringComparison.OrdinalIgnoreCase))
                                                                 {
                                                                     bTagMatched = true;
                                                                     matchFound = 1;
@@ -852,7 +848,6 @@ namespace MsgViewer
                                                     }
                                                     else
                                                     {
-                                                        MailAddressCollection messageBcc1 = new MailAddressCollection();
                                                         // The try sits per recipient here as well, so one
                                                         // bad Bcc entry does not stop the rest.
                                                         foreach (MailAddress ma in message1.Bcc)
@@ -883,7 +878,6 @@ namespace MsgViewer
                                                 }
                                                 else
                                                 {
-                                                    MailAddressCollection messageBcc1 = new MailAddressCollection();
                                                     try
                                                     {
                                                         foreach (MailAddress ma in message1.Bcc)
@@ -1048,7 +1042,6 @@ namespace MsgViewer
                                                 Log.WriteErrorLog($" {message} in VC.Thread28");
                                             }
 
-                                            MailAddressCollection messageTo1 = new MailAddressCollection();
                                             try
                                             {
                                                 foreach (MailAddress ma in message1.To)
@@ -1074,7 +1067,6 @@ namespace MsgViewer
                                                 Log.WriteErrorLog($" {message} in VC.Thread29");
                                             }
 
-                                            MailAddressCollection messageCc1 = new MailAddressCollection();
                                             try
                                             {
                                                 foreach (MailAddress ma in message1.CC)
@@ -1100,7 +1092,6 @@ namespace MsgViewer
                                                 Log.WriteErrorLog($" {message} in VC.Thread30");
                                             }
 
-                                            MailAddressCollection messageBcc1 = new MailAddressCollection();
                                             try
                                             {
                                                 foreach (MailAddress ma in message1.Bcc)
