@@ -311,18 +311,18 @@ namespace MsgViewer
         /// file does not exist yet. Commas in the display name and the original address string
         /// become spaces so each row keeps three columns; the Address column is written as is.
         /// </summary>
-        public void writeEmailAddr(string path, string file, MailAddress data)
+        public void writeEmailAddr(string path, string file, MailAddress address)
         {
             // The display name is used first, then the user part of the address, and otherwise the
             // name column stays empty.
-            string new_name = string.Empty;
-            if (data.DisplayName != null && data.DisplayName.Length > 0)
+            string displayName = string.Empty;
+            if (address.DisplayName != null && address.DisplayName.Length > 0)
             {
-                new_name = data.DisplayName;
+                displayName = address.DisplayName;
             }
-            else if (data.User != null && data.User.Length > 0)
+            else if (address.User != null && address.User.Length > 0)
             {
-                new_name = data.User;
+                displayName = address.User;
             }
             string filePath = path + "/" + file;
             if (!File.Exists(filePath))
@@ -331,18 +331,18 @@ namespace MsgViewer
                 // is appended after this header.
                 File.WriteAllText(filePath, "Email Address, Display Name, Email String", System.Text.Encoding.UTF8);
                 File.AppendAllText(filePath, "\n");
-                string inner_disp_name = new_name.Replace(",", " ");
-				string inner_orig_name = data.OriginalAddressString.Replace(",", " ");
-				string inner_concat_name = data.Address + "," + inner_disp_name + "," + inner_orig_name;
-                File.AppendAllText(filePath, inner_concat_name);
+                string csvDisplayName = displayName.Replace(",", " ");
+				string csvOriginalAddress = address.OriginalAddressString.Replace(",", " ");
+				string csvRow = address.Address + "," + csvDisplayName + "," + csvOriginalAddress;
+                File.AppendAllText(filePath, csvRow);
                 File.AppendAllText(filePath, "\n");
             }
             else
             {
-                string inner_disp_name = new_name.Replace(",", " ");
-				string inner_orig_name = data.OriginalAddressString.Replace(",", " ");
-				string inner_concat_name = data.Address + "," + inner_disp_name + "," + inner_orig_name;
-                File.AppendAllText(filePath, inner_concat_name);
+                string csvDisplayName = displayName.Replace(",", " ");
+				string csvOriginalAddress = address.OriginalAddressString.Replace(",", " ");
+				string csvRow = address.Address + "," + csvDisplayName + "," + csvOriginalAddress;
+                File.AppendAllText(filePath, csvRow);
                 File.AppendAllText(filePath, "\n");
             }
         }
@@ -351,7 +351,7 @@ namespace MsgViewer
             /// and is not stripped of commas, so a value that holds a comma shifts the columns of
             /// its row.
             /// </summary>
-            public void writeEmailAddrBody(string path, string file, string data)
+            public void writeEmailAddrBody(string path, string file, string address)
             {
 			
 			string filePath = path + "/" + file;
@@ -359,14 +359,14 @@ namespace MsgViewer
 			{
 				File.WriteAllText(filePath, "Email Address, Display Name, Email String", System.Text.Encoding.UTF8);
 				File.AppendAllText(filePath, "\n");
-				string inner_concat_name = data + "," + data + "," + data;
-				File.AppendAllText(filePath, inner_concat_name);
+				string csvRow = address + "," + address + "," + address;
+				File.AppendAllText(filePath, csvRow);
 				File.AppendAllText(filePath, "\n");
 			}
 			else
 			{
-				string inner_concat_name = data + "," + data + "," + data;
-				File.AppendAllText(filePath, inner_concat_name);
+				string csvRow = address + "," + address + "," + address;
+				File.AppendAllText(filePath, csvRow);
 				File.AppendAllText(filePath, "\n");
 			}
 		}
@@ -491,31 +491,31 @@ namespace MsgViewer
 		/// the configured limit. Any failure while saving also gives false, so such a message is
 		/// filtered out.
 		/// </summary>
-		public bool CheckSize(MailMessage obj)
+		public bool CheckSize(MailMessage message)
 		{
 			try
 			{
 				MemoryStream ms = new MemoryStream();
-				obj.Save(ms, SaveOptions.DefaultEml);
+				message.Save(ms, SaveOptions.DefaultEml);
 				var size = ms.Length;
 
 				// Check6SizeType selects the unit: 1 means kilobytes and 2 means megabytes, and
 				// any other value leaves the number as bytes. For example, 2.5 with type 2 gives
 				// 2.5 * 1024 * 1024 = 2621440 bytes.
-				var size_in_bytes = Constants.Check6SizeDouble;
+				var sizeLimit = Constants.Check6SizeDouble;
 				if (Constants.Check6SizeType == 1)
 				{
-					size_in_bytes *= 1024; // kilobytes
+					sizeLimit *= 1024; // kilobytes
 				}
 				else if (Constants.Check6SizeType == 2)
 				{
-					size_in_bytes = size_in_bytes * 1024 * 1024; // megabytes
+					sizeLimit = sizeLimit * 1024 * 1024; // megabytes
 				}
 
 				// Convert.ToInt64 rounds the fraction to the nearest whole byte.
-				var val_size_in_bytes = Convert.ToInt64(size_in_bytes); // size in bytes
+				var sizeLimitBytes = Convert.ToInt64(sizeLimit); // size in bytes
 
-				if (size < val_size_in_bytes)
+				if (size < sizeLimitBytes)
 				{
 					return true;
 				}
@@ -539,13 +539,13 @@ namespace MsgViewer
 				DateTime eDate = Constants.Check8EDate;
 				DateTime cDate = mailDate;
 
-				DateTime tDate1 = new DateTime(sDate.Year, sDate.Month, sDate.Day);
-				DateTime cDate1 = new DateTime(cDate.Year, cDate.Month, cDate.Day);
+				DateTime startDay = new DateTime(sDate.Year, sDate.Month, sDate.Day);
+				DateTime mailDay = new DateTime(cDate.Year, cDate.Month, cDate.Day);
 
-				if (DateTime.Compare(cDate1, tDate1) >= 0)
+				if (DateTime.Compare(mailDay, startDay) >= 0)
 				{
-					DateTime tDate2 = new DateTime(eDate.Year, eDate.Month, eDate.Day);
-					if (DateTime.Compare(cDate1, tDate2) < 0)
+					DateTime endDay = new DateTime(eDate.Year, eDate.Month, eDate.Day);
+					if (DateTime.Compare(mailDay, endDay) < 0)
 					{
 						return true;
 					}
