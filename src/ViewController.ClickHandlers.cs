@@ -39,7 +39,7 @@ namespace MsgViewer
 						// Cleared first so that if reading the attachments throws, the previous
 						// item's list is not left on screen.
 						Tab1Att.StringValue = " ";
-						string attStrPub = String.Empty;
+						string attNames = String.Empty;
 						try{
 							// Each name is taken from LongFileName, then DisplayName, then
 							// FileName, and nameless attachments are skipped. Names are joined
@@ -53,13 +53,13 @@ namespace MsgViewer
 								else if (att.FileName != null)
 									attStr = att.FileName;
 								if (attStr.Length > 0) {
-									attStrPub += attStr;
-									attStrPub += "; ";
+									attNames += attStr;
+									attNames += "; ";
 								}
 
 							}
-							Tab1Att.StringValue = attStrPub;
-							Tab1Att.ToolTip = attStrPub;
+							Tab1Att.StringValue = attNames;
+							Tab1Att.ToolTip = attNames;
 						}catch(Exception e){
 							string excStr = string.Format ("{0} exception caught", e);
 							Log.WriteErrorLog (" " + excStr + " in VC.TVC02");
@@ -250,20 +250,20 @@ namespace MsgViewer
 
 
 						Tab1Att.StringValue = " ";
-						string attStrPub = String.Empty;
+						string attNames = String.Empty;
 						try{
 							foreach (Aspose.Email.Attachment att in appntObj.Attachments) {
 								string attStr = string.Empty;
 								if (att.Name != null)
 									attStr = att.Name;
 								if (attStr.Length > 0) {
-									attStrPub += attStr;
-									attStrPub += "; ";
+									attNames += attStr;
+									attNames += "; ";
 								}
 
 							}
-							Tab1Att.StringValue = attStrPub;
-							Tab1Att.ToolTip = attStrPub;
+							Tab1Att.StringValue = attNames;
+							Tab1Att.ToolTip = attNames;
 						}catch(Exception e){
 							string excStr = string.Format ("{0} exception caught", e);
 							Log.WriteErrorLog (" " + excStr + " in VC.TVC02");
@@ -308,7 +308,7 @@ namespace MsgViewer
 					}
 
 					Tab1Att.StringValue = " ";
-					string attStr2 = String.Empty;
+					string attNames = String.Empty;
 					try{
 						
 						foreach (Aspose.Email
@@ -317,12 +317,12 @@ namespace MsgViewer
 							string singleAttStr = String.Empty;
 							if(item.Name != null){ singleAttStr = item.Name;}
 							if(singleAttStr.Length>0){
-								attStr2 += singleAttStr;
-								attStr2 += "; ";
+								attNames += singleAttStr;
+								attNames += "; ";
 							}
 						}
-						Tab1Att.StringValue = attStr2;
-						Tab1Att.ToolTip = attStr2; 
+						Tab1Att.StringValue = attNames;
+						Tab1Att.ToolTip = attNames; 
 
 					}catch(Exception e){
 						string excStr = string.Format ("{0} exception caught", e);
