@@ -583,14 +583,14 @@ namespace MsgViewer
 					int endIndex = body.IndexOf(" ", index);
 					if (endIndex == -1)
 						endIndex = body.Length;
-					int tokenStart = body.LastIndexOf(" ", index);
+					int spaceBefore = body.LastIndexOf(" ", index);
 					// Resuming the search at the token end means two '@' in one token add only one
 					// entry; an empty body or one without '@' leaves BodyList empty and returns
 					// true.
 					searchFrom = endIndex;
 
 
-					string strItem = body.Substring(tokenStart + 1, endIndex - tokenStart - 1);
+					string strItem = body.Substring(spaceBefore + 1, endIndex - spaceBefore - 1);
 					// Line breaks are stripped only, not split on, so "x@y\nz" comes back as one
 					// joined token.
 					strItem = strItem.Replace("\r", "");
